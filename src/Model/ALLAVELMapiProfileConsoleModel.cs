@@ -1,0 +1,205 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace SyviZa.Model
+{
+  /// <summary>
+  /// Runs one helper console process that lists the MAPI profiles. It follows the same request and
+  /// reply scheme as the folder-tree model.
+  /// </summary>
+  public class ALLAVELMapiProfileConsoleModel : ALLAVELConsoleModel
+  {
+    /// <summary>
+    /// Allows the base class to kill the helper process when it quits.
+    /// </summary>
+    protected override bool _killFallbackOnQuit => true;
+
+    private ALLAVELMapiProfileConsoleThread _allaVelMapiProfileConsoleThread;
+    private event EventHandler ALLAVELConsoleProcessRunning;
+    private event EventHandler ALLAVELConsoleProcessExited;
+    private readonly object _lockRunningFlags = new object();
+    private bool _gotMapiProfiles;
+    public GetMapiProfilesArgs _getMapiProfilesArgs = new GetMapiProfilesArgs();
+    public SetCacheTempRootArgs _setCacheTempRootArgs = new SetCacheTempRootArgs();
+    private bool _gotSetCacheTempRoot;
+
+    public ALLAVELMapiProfileConsoleModel()
+    {
+      _CreateALLAVELMapiProfileConsoleThread();
+      ALLAVELConsoleProcessRunning += ALLAVELMapiProfileConsoleModel_Running;
+      ALLAVELConsoleProcessExited += ALLAVELMapiProfileConsoleModel_Exited;
+    }
+
+    /// <summary>
+    /// Resets the state so that Init starts a new process after an exit.
+    /// </summary>
+    private void _CreateALLAVELMapiProfileConsoleThread()
+    {
+      _allaVelMapiProfileConsoleThread = new ALLAVELMapiProfileConsoleThread(this);
+      _processALLAVELConsole = null;
+      lock (_lockRunningFlags)
+      {
+        _isALLAVELConsoleProcessRunning = false;
+        _isALLAVELConsoleProcessExited = false;
+      }
+    }
+
+    /// <summary>
+    /// Called on the helper's Initializing line. It marks the process as running unless it has
+    /// already exited.
+    /// </summary>
+    private void ALLAVELMapiProfileConsoleModel_Running(object sender,
+      EventArgs e)
+    {
+      lock (_lockRunningFlags)
+        _isALLAVELConsoleProcessRunning = !_processALLAVELConsole.HasExited;
+    }
+
+    /// <summary>
+    /// Records the exit code. GetMapiProfiles turns a nonzero code into an exception.
+    /// </summary>
+    private void ALLAVELMapiProfileConsoleModel_Exited(object sender, EventArgs e)
+    {
+      lock (_lockRunningFlags)
+      {
+        IsBusy = false;
+        _isALLAVELConsoleProcessRunning = false;
+        _isALLAVELConsoleProcessExited = true;
+        ExitCode = (e as EventThreadBase).ExitCode;
+      }
+    }
+
+    /// <summary>
+    /// Called from the output thread for each reply. Exceptions are swallowed to keep the reader
+    /// alive.
+    /// </summary>
+    public void ProcessConsoleEvent(
+      string json,
+      string command,
+      int exitCode = 0)
+    {
+      try
+      {
+        switch (command)
+        {
+          case "Initializing":
+            IsInitialized = true;
+            EventHandler eventHandler = ALLAVELConsoleProcessRunning;
+            if (eventHandler == null)
+              break;
+            eventHandler(this, new EventArgs());
+            break;
+          case "ALLAVELConsoleProcessStarted":
+            break;
+          // A failed parse stores null, which the caller receives as a successful result.
+          case "GetMapiProfiles":
+            object result1 = new GetMapiProfilesArgs();
+            if (Tools.Json.NetJsonReader.ReadObject(json, ref result1))
+              _getMapiProfilesArgs = result1 as GetMapiProfilesArgs;
+            else
+              _getMapiProfilesArgs = null;
+            _gotMapiProfiles = true;
+            break;
+          case "SetCacheTempRoot":
+            object result2 = new SetCacheTempRootArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref result2);
+            _setCacheTempRootArgs = result2 as SetCacheTempRootArgs;
+            _gotSetCacheTempRoot = true;
+            break;
+          // Releases a waiting GetMapiProfiles caller when the process dies.
+          case "ALLAVELConsoleProcessExited":
+            _gotMapiProfiles = true;
+            EventThreadBase eventThreadBase = new EventThreadBase();
+            eventThreadBase.ExitCode = exitCode;
+            ALLAVELConsoleProcessExited?.Invoke(this, eventThreadBase);
+            break;
+        }
+      }
+      catch (Exception ex)
+      {
+      }
+    }
+
+    /// <summary>
+    /// Blocks until the helper reports Initializing or exits, with no timeout.
+    /// </summary>
+    public bool Run(bool use64)
+    {
+      if (_isALLAVELConsoleProcessRunning)
+        return true;
+      if (_isALLAVELConsoleProcessExited)
+        _CreateALLAVELMapiProfileConsoleThread();
+      if (_allaVelMapiProfileConsoleThread.Init(use64))
+      {
+        // No byte order mark, so the first JSON line reaches the helper exactly as written.
+        _UTF8StandardInput =
+          new StreamWriter(_processALLAVELConsole.StandardInput.BaseStream, new UTF8Encoding(false));
+        _allaVelMapiProfileConsoleThread.StartThreadError();
+        _allaVelMapiProfileConsoleThread.StartThreadOutput();
+        while (!_isALLAVELConsoleProcessRunning && !_isALLAVELConsoleProcessExited)
+          Thread.Sleep(10);
+      }
+      return !_isALLAVELConsoleProcessExited;
+    }
+
+    /// <summary>
+    /// Returns null if no process is running or no reply arrives within the limit. A nonzero exit
+    /// code throws.
+    /// </summary>
+    public GetMapiProfilesArgs GetMapiProfiles()
+    {
+      if (_isALLAVELConsoleProcessRunning)
+      {
+        _gotMapiProfiles = false;
+        int num1 = 0;
+        // 6000 polls of 10 ms give about 60 seconds.
+        int num2 = 6000;
+        Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
+          new ALLAVELCommand(){ Command = "GetMapiProfiles"});
+        WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
+        while (!_gotMapiProfiles && num1 < num2)
+        {
+          ++num1;
+          Thread.Sleep(10);
+        }
+        if (num1 == num2)
+          return null;
+        if (ExitCode == 0)
+          return _getMapiProfilesArgs;
+        throw new Tools.ExceptionEx(ExitCode);
+      }
+      return null;
+    }
+
+    public SetCacheTempRootArgs SetCacheTempRoot(string cacheFolder,
+      string tempFolder)
+    {
+      if (_isALLAVELConsoleProcessRunning)
+      {
+        _gotSetCacheTempRoot = false;
+        int num1 = 0;
+        // 100 polls of 10 ms give about one second.
+        int num2 = 100;
+        Tools.Json.NetJsonWriter netJength = new Tools.Json.NetJsonWriter(
+          new ALLAVELCommandSetCacheTempRoot()
+          {
+            Command = nameof (SetCacheTempRoot),
+
+            CacheFolder = cacheFolder,
+            TempFolder = tempFolder
+          });
+        WriteLineIntoUTF8StandardInput(netJength.BuildJson());
+        while (!_gotSetCacheTempRoot && num1 < num2)
+        {
+          ++num1;
+          Thread.Sleep(10);
+        }
+        return num1 == num2 ? null :
+          _setCacheTempRootArgs;
+      }
+      return null;
+    }
+  }
+}

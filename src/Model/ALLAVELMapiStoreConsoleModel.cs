@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace SyviZa.Model
+{
+  /// <summary>
+  /// Runs one helper console process that lists the message stores of a given MAPI profile.
+  /// </summary>
+  public class ALLAVELMapiStoreConsoleModel : ALLAVELConsoleModel
+  {
+    /// <summary>
+    /// Allows the base class to kill the helper process when it quits.
+    /// </summary>
+    protected override bool _killFallbackOnQuit => true;
+
+    private ALLAVELMapiStoreConsoleThread _allaVelMapiStoreConsoleThread;
+    private event EventHandler ALLAVELConsoleProcessRunning;
+    private event EventHandler ALLAVELConsoleProcessExited;
+    private readonly object _lockRunningFlags = new object();
+    private bool _gotMapiStores;
+    public GetMapiStoresArgs _getMapiStoresArgs = new GetMapiStoresArgs();
+    public SetCacheTempRootArgs _setCacheTempRootArgs = new SetCacheTempRootArgs();
+    private bool _gotSetCacheTempRoot;
+
+    public ALLAVELMapiStoreConsoleModel()
+    {
+      _CreateALLAVELMapiStoreConsoleThread();
+      IsInitialized = false;
+      ALLAVELConsoleProcessRunning += ALLAVELMapiStoreConsoleModel_Running;
+      ALLAVELConsoleProcessExited += ALLAVELMapiStoreConsoleModel_Exited;
+    }
+
+    /// <summary>
+    /// Resets the state so that Init starts a new process after an exit.
+    /// </summary>
+    private void _CreateALLAVELMapiStoreConsoleThread()
+    {
+      _allaVelMapiStoreConsoleThread = new ALLAVELMapiStoreConsoleThread(this);
+      _processALLAVELConsole = null;
+      lock (_lockRunningFlags)
+      {
+        _isALLAVELConsoleProcessRunning = false;
+        _isALLAVELConsoleProcessExited = false;
+      }
+    }
+
+    /// <summary>
+    /// Called on the helper's Initializing line. Requests send only while this flag is set.
+    /// </summary>
+    private void ALLAVELMapiStoreConsoleModel_Running(object sender, EventArgs e)
+    {
+      lock (_lockRunningFlags)
+        _isALLAVELConsoleProcessRunning = !_processALLAVELConsole.HasExited;
+    }
+
+    /// <summary>
+    /// Records the exit code. GetMapiStores throws when it is nonzero.
+    /// </summary>
+    private void ALLAVELMapiStoreConsoleModel_Exited(object sender, EventArgs e)
+    {
+      lock (_lockRunningFlags)
+      {
+        IsBusy = false;
+        _isALLAVELConsoleProcessRunning = false;
+        _isALLAVELConsoleProcessExited = true;
+        ExitCode = (e as EventThreadBase).ExitCode;
+      }
+    }
+
+    /// <summary>
+    /// Called from the output thread for each reply. Exceptions are swallowed.
+    /// </summary>
+    public void ProcessConsoleEvent(
+      string json,
+      string command,
+      int exitCode = 0)
+    {
+      try
+      {
+        switch (command)
+        {
+          case "Initializing":
+            IsInitialized = true;
+            EventHandler eventHandler = ALLAVELConsoleProcessRunning;
+            if (eventHandler == null)
+              break;
+            eventHandler(this, new EventArgs());
+            break;
+          case "ALLAVELConsoleProcessStarted":
+            break;
+          // A failed parse stores null and still releases the waiter.
+          case "GetMapiStores":
+            object result1 = new GetMapiStoresArgs();
+            if (Tools.Json.NetJsonReader.ReadObject(json, ref result1))
+              _getMapiStoresArgs = result1 as GetMapiStoresArgs;
+            else
+              _getMapiStoresArgs = null;
+            _gotMapiStores = true;
+            break;
+          case "SetCacheTempRoot":
+            object result2 = new SetCacheTempRootArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref result2);
+            _setCacheTempRootArgs = result2 as SetCacheTempRootArgs;
+            _gotSetCacheTempRoot = true;
+            break;
+          // Wakes a waiting GetMapiStores caller when the process dies.
+          case "ALLAVELConsoleProcessExited":
+            _gotMapiStores = true;
+            EventThreadBase eventThreadBase = new EventThreadBase();
+            eventThreadBase.ExitCode = exitCode;
+            ALLAVELConsoleProcessExited?.Invoke(this, eventThreadBase);
+            break;
+        }
+      }
+      catch (Exception ex)
+      {
+      }
+    }
+
+    /// <summary>
+    /// Blocks until Initializing or exit, with no timeout.
+    /// </summary>
+    public bool Run(bool use64)
+    {
+      if (_isALLAVELConsoleProcessRunning)
+        return true;
+      if (_isALLAVELConsoleProcessExited)
+        _CreateALLAVELMapiStoreConsoleThread();
+      if (_allaVelMapiStoreConsoleThread.Init(use64))
+      {
+        // No byte order mark, so the JSON lines reach the helper exactly as written.
+        _UTF8StandardInput =
+          new StreamWriter(_processALLAVELConsole.StandardInput.BaseStream, new UTF8Encoding(false));
+        _allaVelMapiStoreConsoleThread.StartThreadError();
+        _allaVelMapiStoreConsoleThread.StartThreadOutput();
+        while (!_isALLAVELConsoleProcessRunning && !_isALLAVELConsoleProcessExited)
+          Thread.Sleep(10);
+      }
+      return !_isALLAVELConsoleProcessExited;
+    }
+
+    /// <summary>
+    /// Returns null if no process is running or there is no reply within about 60 seconds. A
+    /// nonzero exit code throws.
+    /// </summary>
+    public GetMapiStoresArgs GetMapiStores(string MapiProfile)
+    {
+      if (_isALLAVELConsoleProcessRunning)
+      {
+        _gotMapiStores = false;
+        int num1 = 0;
+        int num2 = 6000;
+        Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
+          new ALLAVELCommandGetMapiStores()
+          {
+            Command = "GetMapiStores",
+            Profile = MapiProfile
+          });
+        // This writes through the process's own StandardInput, not the UTF-8 writer the other
+        // requests use.
+        _processALLAVELConsole.StandardInput.WriteLine(netJsonWriter.BuildJson());
+        while (!_gotMapiStores && num1 < num2)
+        {
+          ++num1;
+          Thread.Sleep(10);
+        }
+        if (num1 == num2)
+          return null;
+        if (ExitCode == 0)
+          return _getMapiStoresArgs;
+        throw new Tools.ExceptionEx(ExitCode);
+      }
+      return null;
+    }
+
+    public SetCacheTempRootArgs SetCacheTempRoot(string cacheFolder,
+      string tempFolder)
+    {
+      if (_isALLAVELConsoleProcessRunning)
+      {
+        _gotSetCacheTempRoot = false;
+        int num1 = 0;
+        // 100 polls of 10 ms give about one second.
+        int num2 = 100;
+        Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
+          new ALLAVELCommandSetCacheTempRoot()
+          {
+            Command = nameof (SetCacheTempRoot),
+            CacheFolder = cacheFolder,
+            TempFolder = tempFolder
+          });
+        WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
+        while (!_gotSetCacheTempRoot && num1 < num2)
+        {
+          ++num1;
+          Thread.Sleep(10);
+        }
+        return num1 == num2 ? null :
+          _setCacheTempRootArgs;
+      }
+      return null;
+    }
+  }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
+
+namespace SyviZa.Model
+{
+  /// <summary>
+  /// Starts the MAPI store helper process and reads its standard output.
+  /// </summary>
+  internal class ALLAVELMapiStoreConsoleThread : BaseThread
+  {
+    private ALLAVELMapiStoreConsoleModel _allaVelMapiStoreConsoleModel;
+
+    public ALLAVELMapiStoreConsoleThread(ALLAVELMapiStoreConsoleModel allaVelQueryConsoleModel) => _allaVelMapiStoreConsoleModel = allaVelQueryConsoleModel;
+
+    /// <summary>
+    /// Returns false if a process already exists or the launch throws Win32Exception.
+    /// </summary>
+    public bool Init(bool use64)
+    {
+      bool result = true;
+      if (_allaVelMapiStoreConsoleModel._processALLAVELConsole == null)
+      {
+        ProcessStartInfo startInfo = new ProcessStartInfo
+        {
+          CreateNoWindow = true,
+          FileName = use64 ? App.ALLAVEL64ExeName : App.ALLAVEL32ExeName,
+          RedirectStandardError = true,
+          RedirectStandardInput = true,
+          RedirectStandardOutput = true,
+          UseShellExecute = false,
+          StandardOutputEncoding = Encoding.UTF8,
+          StandardErrorEncoding = Encoding.UTF8
+        };
+        try
+        {
+          _allaVelMapiStoreConsoleModel._processALLAVELConsole = Process.Start(startInfo);
+          _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessStarted");
+          // Tracked in App.RunningProcess until output ends after exit.
+          lock (App.RunningProcess)
+            App.RunningProcess.Add(_allaVelMapiStoreConsoleModel._processALLAVELConsole);
+        }
+        catch (Win32Exception ex)
+        {
+          result = false;
+        }
+      }
+      else
+        result = false;
+      return result;
+    }
+
+    /// <summary>
+    /// Standard error is redirected at start but is never read here.
+    /// </summary>
+    public override void RunThreadError()
+    {
+    }
+
+    /// <summary>
+    /// Three phases: wait for Initializing, dispatch replies until Finalizing, then read licence
+    /// messages.
+    /// </summary>
+    public override void RunThreadOutput()
+    {
+      try
+      {
+        string json;
+        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        {
+          // The match is by fixed position, offset 17 and length 12. Lines of 29 characters or
+          // fewer are ignored.
+          if (json.Length > 29 && json.Substring(17, 12) == "Initializing")
+          {
+            _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(json, "Initializing");
+            break;
+          }
+        }
+        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        {
+          // Lines carrying "Ready" at offset 2 are skipped.
+          if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
+          {
+            if (json.Length > 27 && json.Substring(17, 10) == "Finalizing")
+            {
+              _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(json, "Finalizing");
+              break;
+            }
+            object result = new QueryArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref result);
+            QueryArgs queryArgs = result as QueryArgs;
+            _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(json, queryArgs.Command);
+            Thread.Sleep(10);
+          }
+        }
+        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        {
+          if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
+          {
+            object result = new LicenseArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref result);
+            LicenseArgs licenseArgs = result as LicenseArgs;
+            _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(json, licenseArgs.Command);
+          }
+        }
+      }
+      catch (NullReferenceException ex)
+      {
+        _allaVelMapiStoreConsoleModel._processALLAVELConsole = null;
+      }
+      // Only a process that has really exited is unregistered and reported.
+      if (_allaVelMapiStoreConsoleModel._processALLAVELConsole == null || !_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited)
+        return;
+      lock (App.RunningProcess)
+        App.RunningProcess.Remove(_allaVelMapiStoreConsoleModel._processALLAVELConsole);
+      _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.Close();
+      _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelMapiStoreConsoleModel._processALLAVELConsole.ExitCode);
+    }
+  }
+}
