@@ -10,7 +10,7 @@ namespace SyviZa.Model
   /// Requests block the caller until the output thread reports a matching reply or the process
   /// exits.
   /// </summary>
-  public class ALLAVELFolderTreeConsoleModel : ALLAVELConsoleModel
+  public class A4MFolderTreeConsoleModel : A4MConsoleModel
   {
     /// <summary>
     /// Allows the base class to kill the helper process when it quits.
@@ -26,7 +26,7 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs _setCacheTempRootArgs = new SetCacheTempRootArgs();
     private bool _gotSetCacheTempRoot;
 
-    public ALLAVELFolderTreeConsoleModel()
+    public A4MFolderTreeConsoleModel()
     {
       _CreateALLAVELFolderTreeConsoleThread();
       ALLAVELConsoleProcessRunning += ALLAVELFolderTreeConsoleModel_Running;
@@ -40,11 +40,11 @@ namespace SyviZa.Model
     private void _CreateALLAVELFolderTreeConsoleThread()
     {
       _allaVelFolderTreeConsoleThread = new ALLAVELFolderTreeConsoleThread(this);
-      _processALLAVELConsole = null;
+      _processA4MConsole = null;
       lock (_lockRunningFlags)
       {
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = false;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = false;
       }
     }
 
@@ -55,7 +55,7 @@ namespace SyviZa.Model
     private void ALLAVELFolderTreeConsoleModel_Running(object sender, EventArgs e)
     {
       lock (_lockRunningFlags)
-        _isALLAVELConsoleProcessRunning = !_processALLAVELConsole.HasExited;
+        _isA4MConsoleProcessRunning = !_processA4MConsole.HasExited;
     }
 
     /// <summary>
@@ -67,8 +67,8 @@ namespace SyviZa.Model
       lock (_lockRunningFlags)
       {
         IsBusy = false;
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = true;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = true;
         ExitCode = (e as EventThreadBase).ExitCode;
       }
     }
@@ -133,26 +133,26 @@ namespace SyviZa.Model
     /// </summary>
     public bool Run(bool use64)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
         return true;
-      if (_isALLAVELConsoleProcessExited)
+      if (_isA4MConsoleProcessExited)
         _CreateALLAVELFolderTreeConsoleThread();
       if (_allaVelFolderTreeConsoleThread.Init(use64))
       {
         // UTF8Encoding(false) writes no byte order mark, which would otherwise reach the helper as
         // stray bytes ahead of the first JSON line.
         _UTF8StandardInput =
-          new StreamWriter(_processALLAVELConsole.StandardInput.BaseStream, new UTF8Encoding(false));
+          new StreamWriter(_processA4MConsole.StandardInput.BaseStream, new UTF8Encoding(false));
         _allaVelFolderTreeConsoleThread.StartThreadError();
         _allaVelFolderTreeConsoleThread.StartThreadOutput();
         // The output thread sets one of these two flags, so this wait relies on that thread having
         // started.
-        while (!_isALLAVELConsoleProcessRunning && !_isALLAVELConsoleProcessExited)
+        while (!_isA4MConsoleProcessRunning && !_isA4MConsoleProcessExited)
           Thread.Sleep(10);
       }
       // Returns true when the helper is running. It also returns true when Init failed before any
       // exit was seen.
-      return !_isALLAVELConsoleProcessExited;
+      return !_isA4MConsoleProcessExited;
     }
 
     /// <summary>
@@ -175,11 +175,11 @@ namespace SyviZa.Model
       bool processOnlyEmails,
       bool includeItemCount)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotFolderTree = false;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
-          new ALLAVELGetFolderTree()
+          new A4MGetFolderTree()
           {
             Command = nameof (GetFolderTree),
             ProjectFolder = projectFolder,
@@ -210,14 +210,14 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs SetCacheTempRoot(string cacheFolder,
       string tempFolder)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
         int num1 = 0;
         // 100 polls of 10 ms give about a one-second limit for the reply.
         int num2 = 100;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
-          new ALLAVELCommandSetCacheTempRoot()
+          new A4MCommandSetCacheTempRoot()
           {
             Command = nameof (SetCacheTempRoot),
             CacheFolder = cacheFolder,

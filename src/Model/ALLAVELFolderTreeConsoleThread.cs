@@ -12,9 +12,9 @@ namespace SyviZa.Model
   /// </summary>
   internal class ALLAVELFolderTreeConsoleThread : BaseThread
   {
-    private ALLAVELFolderTreeConsoleModel _allaVelFolderTreeConsoleModel;
+    private A4MFolderTreeConsoleModel _allaVelFolderTreeConsoleModel;
 
-    public ALLAVELFolderTreeConsoleThread(ALLAVELFolderTreeConsoleModel allaVelQueryConsoleModel) => _allaVelFolderTreeConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELFolderTreeConsoleThread(A4MFolderTreeConsoleModel allaVelQueryConsoleModel) => _allaVelFolderTreeConsoleModel = allaVelQueryConsoleModel;
 
     /// <summary>
     /// Starts a process only when the model holds none. It returns false when one already exists or
@@ -23,12 +23,12 @@ namespace SyviZa.Model
     public bool Init(bool use64)
     {
       bool result = true;
-      if (_allaVelFolderTreeConsoleModel._processALLAVELConsole == null)
+      if (_allaVelFolderTreeConsoleModel._processA4MConsole == null)
       {
         ProcessStartInfo startInfo = new ProcessStartInfo
         {
           CreateNoWindow = true,
-          FileName = use64 ? App.ALLAVEL64ExeName : App.ALLAVEL32ExeName,
+          FileName = use64 ? App.A4M64ExeName : App.A4M32ExeName,
           RedirectStandardError = true,
           RedirectStandardInput = true,
           RedirectStandardOutput = true,
@@ -38,12 +38,12 @@ namespace SyviZa.Model
         };
         try
         {
-          _allaVelFolderTreeConsoleModel._processALLAVELConsole = Process.Start(startInfo);
+          _allaVelFolderTreeConsoleModel._processA4MConsole = Process.Start(startInfo);
           _allaVelFolderTreeConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessStarted");
           // Registered in App.RunningProcess so the application can find it. It is removed there
           // when output ends after exit.
           lock (App.RunningProcess)
-            App.RunningProcess.Add(_allaVelFolderTreeConsoleModel._processALLAVELConsole);
+            App.RunningProcess.Add(_allaVelFolderTreeConsoleModel._processA4MConsole);
         }
         catch (Win32Exception ex)
         {
@@ -60,15 +60,15 @@ namespace SyviZa.Model
     /// </summary>
     public override void RunThreadError()
     {
-      while (!_allaVelFolderTreeConsoleModel._processALLAVELConsole.HasExited)
+      while (!_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited)
       {
-        while (_allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardError.ReadLine() != null)
+        while (_allaVelFolderTreeConsoleModel._processA4MConsole.StandardError.ReadLine() != null)
         {
         }
         Thread.Sleep(10);
       }
       // Reads whatever is left in the pipe after exit.
-      while (_allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardError.ReadLine() != null)
+      while (_allaVelFolderTreeConsoleModel._processA4MConsole.StandardError.ReadLine() != null)
       {
       }
     }
@@ -82,7 +82,7 @@ namespace SyviZa.Model
       try
       {
         string json;
-        while (!_allaVelFolderTreeConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // The check is positional: the word must sit at offset 17. A line shorter than 30
           // characters is skipped.
@@ -92,7 +92,7 @@ namespace SyviZa.Model
             break;
           }
         }
-        while (!_allaVelFolderTreeConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // Lines with "Ready" at offset 2 are acknowledgements and are not dispatched.
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
@@ -109,7 +109,7 @@ namespace SyviZa.Model
             Thread.Sleep(10);
           }
         }
-        while (!_allaVelFolderTreeConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited && (json = _allaVelFolderTreeConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
           {
@@ -122,16 +122,16 @@ namespace SyviZa.Model
       }
       catch (NullReferenceException ex)
       {
-        _allaVelFolderTreeConsoleModel._processALLAVELConsole = null;
+        _allaVelFolderTreeConsoleModel._processA4MConsole = null;
       }
       // The exit event fires only for a process that has really exited. Otherwise waiters are
       // released only by other paths.
-      if (_allaVelFolderTreeConsoleModel._processALLAVELConsole == null || !_allaVelFolderTreeConsoleModel._processALLAVELConsole.HasExited)
+      if (_allaVelFolderTreeConsoleModel._processA4MConsole == null || !_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited)
         return;
       lock (App.RunningProcess)
-        App.RunningProcess.Remove(_allaVelFolderTreeConsoleModel._processALLAVELConsole);
-      _allaVelFolderTreeConsoleModel._processALLAVELConsole.StandardOutput.Close();
-      _allaVelFolderTreeConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelFolderTreeConsoleModel._processALLAVELConsole.ExitCode);
+        App.RunningProcess.Remove(_allaVelFolderTreeConsoleModel._processA4MConsole);
+      _allaVelFolderTreeConsoleModel._processA4MConsole.StandardOutput.Close();
+      _allaVelFolderTreeConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelFolderTreeConsoleModel._processA4MConsole.ExitCode);
     }
   }
 }

@@ -9,7 +9,7 @@ namespace SyviZa.Model
   /// Runs one helper console process that lists the MAPI profiles. It follows the same request and
   /// reply scheme as the folder-tree model.
   /// </summary>
-  public class ALLAVELMapiProfileConsoleModel : ALLAVELConsoleModel
+  public class A4MMapiProfileConsoleModel : A4MConsoleModel
   {
     /// <summary>
     /// Allows the base class to kill the helper process when it quits.
@@ -25,7 +25,7 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs _setCacheTempRootArgs = new SetCacheTempRootArgs();
     private bool _gotSetCacheTempRoot;
 
-    public ALLAVELMapiProfileConsoleModel()
+    public A4MMapiProfileConsoleModel()
     {
       _CreateALLAVELMapiProfileConsoleThread();
       ALLAVELConsoleProcessRunning += ALLAVELMapiProfileConsoleModel_Running;
@@ -38,11 +38,11 @@ namespace SyviZa.Model
     private void _CreateALLAVELMapiProfileConsoleThread()
     {
       _allaVelMapiProfileConsoleThread = new ALLAVELMapiProfileConsoleThread(this);
-      _processALLAVELConsole = null;
+      _processA4MConsole = null;
       lock (_lockRunningFlags)
       {
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = false;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = false;
       }
     }
 
@@ -54,7 +54,7 @@ namespace SyviZa.Model
       EventArgs e)
     {
       lock (_lockRunningFlags)
-        _isALLAVELConsoleProcessRunning = !_processALLAVELConsole.HasExited;
+        _isA4MConsoleProcessRunning = !_processA4MConsole.HasExited;
     }
 
     /// <summary>
@@ -65,8 +65,8 @@ namespace SyviZa.Model
       lock (_lockRunningFlags)
       {
         IsBusy = false;
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = true;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = true;
         ExitCode = (e as EventThreadBase).ExitCode;
       }
     }
@@ -127,21 +127,21 @@ namespace SyviZa.Model
     /// </summary>
     public bool Run(bool use64)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
         return true;
-      if (_isALLAVELConsoleProcessExited)
+      if (_isA4MConsoleProcessExited)
         _CreateALLAVELMapiProfileConsoleThread();
       if (_allaVelMapiProfileConsoleThread.Init(use64))
       {
         // No byte order mark, so the first JSON line reaches the helper exactly as written.
         _UTF8StandardInput =
-          new StreamWriter(_processALLAVELConsole.StandardInput.BaseStream, new UTF8Encoding(false));
+          new StreamWriter(_processA4MConsole.StandardInput.BaseStream, new UTF8Encoding(false));
         _allaVelMapiProfileConsoleThread.StartThreadError();
         _allaVelMapiProfileConsoleThread.StartThreadOutput();
-        while (!_isALLAVELConsoleProcessRunning && !_isALLAVELConsoleProcessExited)
+        while (!_isA4MConsoleProcessRunning && !_isA4MConsoleProcessExited)
           Thread.Sleep(10);
       }
-      return !_isALLAVELConsoleProcessExited;
+      return !_isA4MConsoleProcessExited;
     }
 
     /// <summary>
@@ -150,14 +150,14 @@ namespace SyviZa.Model
     /// </summary>
     public GetMapiProfilesArgs GetMapiProfiles()
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotMapiProfiles = false;
         int num1 = 0;
         // 6000 polls of 10 ms give about 60 seconds.
         int num2 = 6000;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
-          new ALLAVELCommand(){ Command = "GetMapiProfiles"});
+          new A4MCommand(){ Command = "GetMapiProfiles"});
         WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
         while (!_gotMapiProfiles && num1 < num2)
         {
@@ -176,14 +176,14 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs SetCacheTempRoot(string cacheFolder,
       string tempFolder)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
         int num1 = 0;
         // 100 polls of 10 ms give about one second.
         int num2 = 100;
         Tools.Json.NetJsonWriter netJength = new Tools.Json.NetJsonWriter(
-          new ALLAVELCommandSetCacheTempRoot()
+          new A4MCommandSetCacheTempRoot()
           {
             Command = nameof (SetCacheTempRoot),
 

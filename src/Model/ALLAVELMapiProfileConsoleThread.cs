@@ -11,9 +11,9 @@ namespace SyviZa.Model
   /// </summary>
   internal class ALLAVELMapiProfileConsoleThread : BaseThread
   {
-    private ALLAVELMapiProfileConsoleModel _allaVelMapiProfileConsoleModel;
+    private A4MMapiProfileConsoleModel _allaVelMapiProfileConsoleModel;
 
-    public ALLAVELMapiProfileConsoleThread(ALLAVELMapiProfileConsoleModel allaVelQueryConsoleModel) => _allaVelMapiProfileConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELMapiProfileConsoleThread(A4MMapiProfileConsoleModel allaVelQueryConsoleModel) => _allaVelMapiProfileConsoleModel = allaVelQueryConsoleModel;
 
     /// <summary>
     /// Returns false if a process already exists or the launch throws Win32Exception.
@@ -21,12 +21,12 @@ namespace SyviZa.Model
     public bool Init(bool use64)
     {
       bool result = true;
-      if (_allaVelMapiProfileConsoleModel._processALLAVELConsole == null)
+      if (_allaVelMapiProfileConsoleModel._processA4MConsole == null)
       {
         ProcessStartInfo startInfo = new ProcessStartInfo
         {
           CreateNoWindow = true,
-          FileName = use64 ? App.ALLAVEL64ExeName : App.ALLAVEL32ExeName,
+          FileName = use64 ? App.A4M64ExeName : App.A4M32ExeName,
           RedirectStandardError = true,
           RedirectStandardInput = true,
           RedirectStandardOutput = true,
@@ -36,11 +36,11 @@ namespace SyviZa.Model
         };
         try
         {
-          _allaVelMapiProfileConsoleModel._processALLAVELConsole = Process.Start(startInfo);
+          _allaVelMapiProfileConsoleModel._processA4MConsole = Process.Start(startInfo);
           _allaVelMapiProfileConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessStarted");
           // Tracked in App.RunningProcess until output ends after exit.
           lock (App.RunningProcess)
-            App.RunningProcess.Add(_allaVelMapiProfileConsoleModel._processALLAVELConsole);
+            App.RunningProcess.Add(_allaVelMapiProfileConsoleModel._processA4MConsole);
         }
         catch (Win32Exception ex)
         {
@@ -57,14 +57,14 @@ namespace SyviZa.Model
     /// </summary>
     public override void RunThreadError()
     {
-      while (!_allaVelMapiProfileConsoleModel._processALLAVELConsole.HasExited)
+      while (!_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited)
       {
-        while (_allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardError.ReadLine() != null)
+        while (_allaVelMapiProfileConsoleModel._processA4MConsole.StandardError.ReadLine() != null)
         {
         }
         Thread.Sleep(10);
       }
-      while (_allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardError.ReadLine() != null)
+      while (_allaVelMapiProfileConsoleModel._processA4MConsole.StandardError.ReadLine() != null)
       {
       }
     }
@@ -78,7 +78,7 @@ namespace SyviZa.Model
       try
       {
         string json;
-        while (!_allaVelMapiProfileConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // The match is by fixed position, offset 17 and length 12. Shorter lines are ignored.
           if (json.Length > 29 && json.Substring(17, 12) == "Initializing")
@@ -87,7 +87,7 @@ namespace SyviZa.Model
             break;
           }
         }
-        while (!_allaVelMapiProfileConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // Lines carrying "Ready" at offset 2 are skipped.
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
@@ -104,7 +104,7 @@ namespace SyviZa.Model
             Thread.Sleep(10);
           }
         }
-        while (!_allaVelMapiProfileConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiProfileConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
           {
@@ -117,15 +117,15 @@ namespace SyviZa.Model
       }
       catch (NullReferenceException ex)
       {
-        _allaVelMapiProfileConsoleModel._processALLAVELConsole = null;
+        _allaVelMapiProfileConsoleModel._processA4MConsole = null;
       }
       // Only a process that has really exited is unregistered and reported.
-      if (_allaVelMapiProfileConsoleModel._processALLAVELConsole == null || !_allaVelMapiProfileConsoleModel._processALLAVELConsole.HasExited)
+      if (_allaVelMapiProfileConsoleModel._processA4MConsole == null || !_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited)
         return;
       lock (App.RunningProcess)
-        App.RunningProcess.Remove(_allaVelMapiProfileConsoleModel._processALLAVELConsole);
-      _allaVelMapiProfileConsoleModel._processALLAVELConsole.StandardOutput.Close();
-      _allaVelMapiProfileConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelMapiProfileConsoleModel._processALLAVELConsole.ExitCode);
+        App.RunningProcess.Remove(_allaVelMapiProfileConsoleModel._processA4MConsole);
+      _allaVelMapiProfileConsoleModel._processA4MConsole.StandardOutput.Close();
+      _allaVelMapiProfileConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelMapiProfileConsoleModel._processA4MConsole.ExitCode);
     }
   }
 }

@@ -8,7 +8,7 @@ namespace SyviZa.Model
   /// <summary>
   /// Runs one helper console process that lists the message stores of a given MAPI profile.
   /// </summary>
-  public class ALLAVELMapiStoreConsoleModel : ALLAVELConsoleModel
+  public class A4MMapiStoreConsoleModel : A4MConsoleModel
   {
     /// <summary>
     /// Allows the base class to kill the helper process when it quits.
@@ -24,7 +24,7 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs _setCacheTempRootArgs = new SetCacheTempRootArgs();
     private bool _gotSetCacheTempRoot;
 
-    public ALLAVELMapiStoreConsoleModel()
+    public A4MMapiStoreConsoleModel()
     {
       _CreateALLAVELMapiStoreConsoleThread();
       IsInitialized = false;
@@ -38,11 +38,11 @@ namespace SyviZa.Model
     private void _CreateALLAVELMapiStoreConsoleThread()
     {
       _allaVelMapiStoreConsoleThread = new ALLAVELMapiStoreConsoleThread(this);
-      _processALLAVELConsole = null;
+      _processA4MConsole = null;
       lock (_lockRunningFlags)
       {
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = false;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = false;
       }
     }
 
@@ -52,7 +52,7 @@ namespace SyviZa.Model
     private void ALLAVELMapiStoreConsoleModel_Running(object sender, EventArgs e)
     {
       lock (_lockRunningFlags)
-        _isALLAVELConsoleProcessRunning = !_processALLAVELConsole.HasExited;
+        _isA4MConsoleProcessRunning = !_processA4MConsole.HasExited;
     }
 
     /// <summary>
@@ -63,8 +63,8 @@ namespace SyviZa.Model
       lock (_lockRunningFlags)
       {
         IsBusy = false;
-        _isALLAVELConsoleProcessRunning = false;
-        _isALLAVELConsoleProcessExited = true;
+        _isA4MConsoleProcessRunning = false;
+        _isA4MConsoleProcessExited = true;
         ExitCode = (e as EventThreadBase).ExitCode;
       }
     }
@@ -124,21 +124,21 @@ namespace SyviZa.Model
     /// </summary>
     public bool Run(bool use64)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
         return true;
-      if (_isALLAVELConsoleProcessExited)
+      if (_isA4MConsoleProcessExited)
         _CreateALLAVELMapiStoreConsoleThread();
       if (_allaVelMapiStoreConsoleThread.Init(use64))
       {
         // No byte order mark, so the JSON lines reach the helper exactly as written.
         _UTF8StandardInput =
-          new StreamWriter(_processALLAVELConsole.StandardInput.BaseStream, new UTF8Encoding(false));
+          new StreamWriter(_processA4MConsole.StandardInput.BaseStream, new UTF8Encoding(false));
         _allaVelMapiStoreConsoleThread.StartThreadError();
         _allaVelMapiStoreConsoleThread.StartThreadOutput();
-        while (!_isALLAVELConsoleProcessRunning && !_isALLAVELConsoleProcessExited)
+        while (!_isA4MConsoleProcessRunning && !_isA4MConsoleProcessExited)
           Thread.Sleep(10);
       }
-      return !_isALLAVELConsoleProcessExited;
+      return !_isA4MConsoleProcessExited;
     }
 
     /// <summary>
@@ -147,20 +147,20 @@ namespace SyviZa.Model
     /// </summary>
     public GetMapiStoresArgs GetMapiStores(string MapiProfile)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotMapiStores = false;
         int num1 = 0;
         int num2 = 6000;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
-          new ALLAVELCommandGetMapiStores()
+          new A4MCommandGetMapiStores()
           {
             Command = "GetMapiStores",
             Profile = MapiProfile
           });
         // This writes through the process's own StandardInput, not the UTF-8 writer the other
         // requests use.
-        _processALLAVELConsole.StandardInput.WriteLine(netJsonWriter.BuildJson());
+        _processA4MConsole.StandardInput.WriteLine(netJsonWriter.BuildJson());
         while (!_gotMapiStores && num1 < num2)
         {
           ++num1;
@@ -178,14 +178,14 @@ namespace SyviZa.Model
     public SetCacheTempRootArgs SetCacheTempRoot(string cacheFolder,
       string tempFolder)
     {
-      if (_isALLAVELConsoleProcessRunning)
+      if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
         int num1 = 0;
         // 100 polls of 10 ms give about one second.
         int num2 = 100;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
-          new ALLAVELCommandSetCacheTempRoot()
+          new A4MCommandSetCacheTempRoot()
           {
             Command = nameof (SetCacheTempRoot),
             CacheFolder = cacheFolder,

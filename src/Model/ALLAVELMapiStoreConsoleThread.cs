@@ -11,9 +11,9 @@ namespace SyviZa.Model
   /// </summary>
   internal class ALLAVELMapiStoreConsoleThread : BaseThread
   {
-    private ALLAVELMapiStoreConsoleModel _allaVelMapiStoreConsoleModel;
+    private A4MMapiStoreConsoleModel _allaVelMapiStoreConsoleModel;
 
-    public ALLAVELMapiStoreConsoleThread(ALLAVELMapiStoreConsoleModel allaVelQueryConsoleModel) => _allaVelMapiStoreConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELMapiStoreConsoleThread(A4MMapiStoreConsoleModel allaVelQueryConsoleModel) => _allaVelMapiStoreConsoleModel = allaVelQueryConsoleModel;
 
     /// <summary>
     /// Returns false if a process already exists or the launch throws Win32Exception.
@@ -21,12 +21,12 @@ namespace SyviZa.Model
     public bool Init(bool use64)
     {
       bool result = true;
-      if (_allaVelMapiStoreConsoleModel._processALLAVELConsole == null)
+      if (_allaVelMapiStoreConsoleModel._processA4MConsole == null)
       {
         ProcessStartInfo startInfo = new ProcessStartInfo
         {
           CreateNoWindow = true,
-          FileName = use64 ? App.ALLAVEL64ExeName : App.ALLAVEL32ExeName,
+          FileName = use64 ? App.A4M64ExeName : App.A4M32ExeName,
           RedirectStandardError = true,
           RedirectStandardInput = true,
           RedirectStandardOutput = true,
@@ -36,11 +36,11 @@ namespace SyviZa.Model
         };
         try
         {
-          _allaVelMapiStoreConsoleModel._processALLAVELConsole = Process.Start(startInfo);
+          _allaVelMapiStoreConsoleModel._processA4MConsole = Process.Start(startInfo);
           _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessStarted");
           // Tracked in App.RunningProcess until output ends after exit.
           lock (App.RunningProcess)
-            App.RunningProcess.Add(_allaVelMapiStoreConsoleModel._processALLAVELConsole);
+            App.RunningProcess.Add(_allaVelMapiStoreConsoleModel._processA4MConsole);
         }
         catch (Win32Exception ex)
         {
@@ -68,7 +68,7 @@ namespace SyviZa.Model
       try
       {
         string json;
-        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiStoreConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // The match is by fixed position, offset 17 and length 12. Lines of 29 characters or
           // fewer are ignored.
@@ -78,7 +78,7 @@ namespace SyviZa.Model
             break;
           }
         }
-        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiStoreConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           // Lines carrying "Ready" at offset 2 are skipped.
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
@@ -95,7 +95,7 @@ namespace SyviZa.Model
             Thread.Sleep(10);
           }
         }
-        while (!_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.ReadLine()) != null)
+        while (!_allaVelMapiStoreConsoleModel._processA4MConsole.HasExited && (json = _allaVelMapiStoreConsoleModel._processA4MConsole.StandardOutput.ReadLine()) != null)
         {
           if (json.Length <= 7 || !(json.Substring(2, 5) == "Ready"))
           {
@@ -108,15 +108,15 @@ namespace SyviZa.Model
       }
       catch (NullReferenceException ex)
       {
-        _allaVelMapiStoreConsoleModel._processALLAVELConsole = null;
+        _allaVelMapiStoreConsoleModel._processA4MConsole = null;
       }
       // Only a process that has really exited is unregistered and reported.
-      if (_allaVelMapiStoreConsoleModel._processALLAVELConsole == null || !_allaVelMapiStoreConsoleModel._processALLAVELConsole.HasExited)
+      if (_allaVelMapiStoreConsoleModel._processA4MConsole == null || !_allaVelMapiStoreConsoleModel._processA4MConsole.HasExited)
         return;
       lock (App.RunningProcess)
-        App.RunningProcess.Remove(_allaVelMapiStoreConsoleModel._processALLAVELConsole);
-      _allaVelMapiStoreConsoleModel._processALLAVELConsole.StandardOutput.Close();
-      _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelMapiStoreConsoleModel._processALLAVELConsole.ExitCode);
+        App.RunningProcess.Remove(_allaVelMapiStoreConsoleModel._processA4MConsole);
+      _allaVelMapiStoreConsoleModel._processA4MConsole.StandardOutput.Close();
+      _allaVelMapiStoreConsoleModel.ProcessConsoleEvent(null, "ALLAVELConsoleProcessExited", _allaVelMapiStoreConsoleModel._processA4MConsole.ExitCode);
     }
   }
 }

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Navigation;
 using System.Windows.Media;
 using SyviZa.ViewModel;
-using StreamExtension;
 
 namespace SyviZa.View
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SyviZa.ViewModel;
-using StreamExtension;
 
 namespace SyviZa.View
 {

@@ -1,4 +1,3 @@
-using SyviZa.Logging;
 using SyviZa.ViewModel;
 using System;
 using System.Diagnostics;

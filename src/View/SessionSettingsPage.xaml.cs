@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using SyviZa.Controls;
-using SyviZa.Util;
 using SyviZa.ViewModel;
 using static SyviZa.ViewModel.MainWindow_VM;
 

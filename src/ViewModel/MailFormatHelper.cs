@@ -16,7 +16,7 @@ namespace SyviZa.ViewModel
         /// The source flag matters only for MapiPst, OLM, OST and PST, which accept a location only
         /// as a source; every other listed format accepts one either way.
         /// </summary>
-        public static bool AcceptsLocation(SyviZa.MailFormat mailFormat, bool source = true)
+        public static bool AcceptsLocation(MailFormat mailFormat, bool source = true)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                 || mailFormat == MailFormat.DBX
@@ -45,7 +45,7 @@ namespace SyviZa.ViewModel
         /// Differs from AcceptsLocation: no IMAP or MAPI, and MapiPst, OLM, OST and PST are
         /// accepted with no source/target condition.
         /// </summary>
-        public static bool AcceptsLocalTargetLocation(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsLocalTargetLocation(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                 || mailFormat == MailFormat.DBX
@@ -74,7 +74,7 @@ namespace SyviZa.ViewModel
         /// required only as a source, in addition to the four store formats AcceptsLocation already
         /// limits to source.
         /// </summary>
-        public static bool NeedsLocation(SyviZa.MailFormat mailFormat, bool source = true)
+        public static bool NeedsLocation(MailFormat mailFormat, bool source = true)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                 || mailFormat == MailFormat.DBX
@@ -102,12 +102,12 @@ namespace SyviZa.ViewModel
         /// Only the two OAuth connectors need a token file. IMAP uses its own settings file through
         /// NeedsImapFile.
         /// </summary>
-        public static bool NeedsOAuthTokenFile(SyviZa.MailFormat mailFormat)
+        public static bool NeedsOAuthTokenFile(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.Gmail || mailFormat == MailFormat.Microsoft365;
         }
 
-        public static bool NeedsImapFile(SyviZa.MailFormat mailFormat)
+        public static bool NeedsImapFile(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.IMAP;
         }
@@ -115,7 +115,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// The formats listed here write selectable fields, so they need a fields file name.
         /// </summary>
-        public static bool NeedsFieldsFileName(SyviZa.MailFormat mailFormat)
+        public static bool NeedsFieldsFileName(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                 || mailFormat == MailFormat.HTML
@@ -127,7 +127,7 @@ namespace SyviZa.ViewModel
                 ;
         }
 
-        public static bool HasMailStore(SyviZa.MailFormat mailFormat)
+        public static bool HasMailStore(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.MAPI;
         }
@@ -137,7 +137,7 @@ namespace SyviZa.ViewModel
         /// formats use their enum name, so renaming one of those enum members changes the script
         /// name.
         /// </summary>
-        public static string FormatDateRangeScript(SyviZa.MailFormat mailFormat)
+        public static string FormatDateRangeScript(MailFormat mailFormat)
         {
             string script = "SyviZa";
 
@@ -153,30 +153,30 @@ namespace SyviZa.ViewModel
             return script;
         }
 
-        public static SyviZa.MailFormat GetImapMailSubFormat(string account)
+        public static MailFormat GetImapMailSubFormat(string account)
         {
-            SyviZa.MailFormat format = MailFormat.IMAP;
+            MailFormat format = MailFormat.IMAP;
 
             account = account.ToLower();
 
             // The checks run in order and the first match wins.
             if (account.Contains("@aol."))
             {
-                format = SyviZa.MailFormat.AOL;
+                format = MailFormat.AOL;
             }
             else if (account.Contains("@gmail."))
             {
-                format = SyviZa.MailFormat.Gmail;
+                format = MailFormat.Gmail;
             }
             else if (account.Contains("@yahoo."))
             {
-                format = SyviZa.MailFormat.Yahoo;
+                format = MailFormat.Yahoo;
             }
 
             return format;
         }
 
-        public static bool AcceptsDuplicatePattern(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsDuplicatePattern(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.DBX
                 || mailFormat == MailFormat.DiskImage
@@ -197,7 +197,7 @@ namespace SyviZa.ViewModel
         /// A subset of AcceptsDuplicatePattern: archive and store formats that take the pattern on
         /// files.
         /// </summary>
-        public static bool AcceptsDuplicatePatternForFiles(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsDuplicatePatternForFiles(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.GoogleVault
                 || mailFormat == MailFormat.MapiPst
@@ -213,7 +213,7 @@ namespace SyviZa.ViewModel
         /// Depends on live keyboard state, so the result changes depending on whether Left Ctrl is
         /// held when the call is made. Only Mbox qualifies.
         /// </summary>
-        public static bool AcceptsExtendedDuplicatePatternForFiles(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsExtendedDuplicatePatternForFiles(MailFormat mailFormat)
         {
             return Keyboard.IsKeyDown(Key.LeftCtrl) && mailFormat == MailFormat.Mbox;
         }
@@ -221,7 +221,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Same as AcceptsDuplicatePattern without the single-file stores MapiPst, OLM and OST.
         /// </summary>
-        public static bool AcceptsDuplicatePatternForSubfolders(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsDuplicatePatternForSubfolders(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.DBX
                 || mailFormat == MailFormat.DiskImage
@@ -243,7 +243,7 @@ namespace SyviZa.ViewModel
         /// As a source, only EMLX and Maildir are folder-only. As a target, the formats that write
         /// one file per message are also folder-only.
         /// </summary>
-        public static bool AcceptsOnlyPathName(SyviZa.MailFormat mailFormat, bool source)
+        public static bool AcceptsOnlyPathName(MailFormat mailFormat, bool source)
         {
             return source 
                 ? (mailFormat == MailFormat.EMLX || mailFormat == MailFormat.Maildir) 
@@ -259,7 +259,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Targets are a narrower set than sources: CSV, TSV, EML, JSON, MapiMsg and Msg drop out.
         /// </summary>
-        public static bool AcceptsPathOrFileName(SyviZa.MailFormat mailFormat, bool source)
+        public static bool AcceptsPathOrFileName(MailFormat mailFormat, bool source)
         {
             return source
                 ? (mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
@@ -294,7 +294,7 @@ namespace SyviZa.ViewModel
                 );
         }
 
-        public static bool AcceptsOnlyFileName(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsOnlyFileName(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.DiskImage || mailFormat == MailFormat.OLM
                    || mailFormat == MailFormat.OST
@@ -305,7 +305,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Tabular outputs always go to one file, with no folder option.
         /// </summary>
-        public static bool AcceptsExportOnlyToASingleFile(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsExportOnlyToASingleFile(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                    || mailFormat == MailFormat.JSON
@@ -313,7 +313,7 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool AcceptsMatchSource(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsMatchSource(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.EML || mailFormat == MailFormat.EMLX || mailFormat == MailFormat.MapiMsg || mailFormat == MailFormat.Msg;
         }
@@ -321,7 +321,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Same as AcceptsOnlyFileName plus MapiPst.
         /// </summary>
-        public static bool RequiresSingleFile(SyviZa.MailFormat mailFormat)
+        public static bool RequiresSingleFile(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.DiskImage || mailFormat == MailFormat.MapiPst 
                    || mailFormat == MailFormat.OLM 
@@ -343,7 +343,7 @@ namespace SyviZa.ViewModel
                 ;
         }
 
-        public static bool IsMsgFormat(SyviZa.MailFormat mailFormat)
+        public static bool IsMsgFormat(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.MapiMsg
                 || mailFormat == MailFormat.Msg
@@ -359,11 +359,11 @@ namespace SyviZa.ViewModel
         {
             bool isGoogleFormat = false;
 
-            if (mailFormat == SyviZa.MailFormat.Gmail)
+            if (mailFormat == MailFormat.Gmail)
             {
                 return true;
             }
-            else if (mailFormat == SyviZa.MailFormat.IMAP && imapFullFilePath != null && System.IO.File.Exists(imapFullFilePath))
+            else if (mailFormat == MailFormat.IMAP && imapFullFilePath != null && System.IO.File.Exists(imapFullFilePath))
             {
                 try
                 {
@@ -403,21 +403,21 @@ namespace SyviZa.ViewModel
         /// </summary>
         public static bool HasSizeInfo(MailFormat mailFormat)
         {
-            return mailFormat != SyviZa.MailFormat.DiskImage 
-                && mailFormat != SyviZa.MailFormat.Gmail 
-                && mailFormat != SyviZa.MailFormat.GoogleVault
-                && mailFormat != SyviZa.MailFormat.IMAP
-                && mailFormat != SyviZa.MailFormat.MAPI
-                && mailFormat != SyviZa.MailFormat.MapiPst
-                && mailFormat != SyviZa.MailFormat.Microsoft365
-                && mailFormat != SyviZa.MailFormat.OLM
-                && mailFormat != SyviZa.MailFormat.OST
-                && mailFormat != SyviZa.MailFormat.PST
-                && mailFormat != SyviZa.MailFormat.Takeout
+            return mailFormat != MailFormat.DiskImage 
+                && mailFormat != MailFormat.Gmail 
+                && mailFormat != MailFormat.GoogleVault
+                && mailFormat != MailFormat.IMAP
+                && mailFormat != MailFormat.MAPI
+                && mailFormat != MailFormat.MapiPst
+                && mailFormat != MailFormat.Microsoft365
+                && mailFormat != MailFormat.OLM
+                && mailFormat != MailFormat.OST
+                && mailFormat != MailFormat.PST
+                && mailFormat != MailFormat.Takeout
                 ;
         }
 
-        public static bool HasLocalLocation(SyviZa.MailFormat mailFormat)
+        public static bool HasLocalLocation(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                 || mailFormat == MailFormat.DBX
@@ -444,7 +444,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Online sources and PST stores that expose a folder hierarchy rather than only a path.
         /// </summary>
-        public static bool HasLogicalLocation(SyviZa.MailFormat mailFormat)
+        public static bool HasLogicalLocation(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.Gmail
                    || mailFormat == MailFormat.IMAP
@@ -454,7 +454,7 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool AcceptsFileStore(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsFileStore(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.MapiPst
                    || mailFormat == MailFormat.OLM
@@ -463,12 +463,12 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool AcceptsDelegateAddress(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsDelegateAddress(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.Microsoft365;
         }
 
-        public static bool AcceptsMailLocationFinder(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsMailLocationFinder(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.DBX
                    || mailFormat == MailFormat.SeaMonkey
@@ -476,12 +476,12 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool AcceptsTargetFolderOption(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsTargetFolderOption(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.FreeForm || mailFormat == MailFormat.PlainText;
         }
 
-        public static bool CanAppendMail(SyviZa.MailFormat mailFormat)
+        public static bool CanAppendMail(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.MapiPst || mailFormat == MailFormat.Mbox
                    || mailFormat == MailFormat.PlainText
@@ -490,12 +490,12 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool CanCreateIndex(SyviZa.MailFormat mailFormat)
+        public static bool CanCreateIndex(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.HTML;
         }
 
-        public static bool AcceptsExportToASingleFileOption(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsExportToASingleFileOption(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.Mbox 
                 || mailFormat == MailFormat.PDF
@@ -508,9 +508,9 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Builds a new set on each call. The formats listed write one file per message.
         /// </summary>
-        public static bool CreatesMultipleFiles(SyviZa.MailFormat mailFormat)
+        public static bool CreatesMultipleFiles(MailFormat mailFormat)
         {
-            return new HashSet<SyviZa.MailFormat>
+            return new HashSet<MailFormat>
                 { MailFormat.EML, MailFormat.EMLX, MailFormat.FreeForm, MailFormat.HTML,
                   MailFormat.MapiMsg, MailFormat.Msg,
                   MailFormat.PDF,
@@ -523,15 +523,15 @@ namespace SyviZa.ViewModel
         /// PST accepts a native query only without Outlook. AcceptsNativeFilterSection takes the
         /// opposite view for PST.
         /// </summary>
-        public static bool AcceptsNativeSearchQuery(SyviZa.MailFormat mailFormat, bool hasOutlookOption)
+        public static bool AcceptsNativeSearchQuery(MailFormat mailFormat, bool hasOutlookOption)
         {
-            return (new SyviZa.MailFormat[]
+            return (new MailFormat[]
                 {
                     MailFormat.Gmail, MailFormat.IMAP,  MailFormat.Microsoft365
                 }).Contains(mailFormat) || (mailFormat == MailFormat.PST && !hasOutlookOption);
         }
 
-        public static bool AcceptsNativeFilterSection(SyviZa.MailFormat mailFormat, bool hasOutlookOption)
+        public static bool AcceptsNativeFilterSection(MailFormat mailFormat, bool hasOutlookOption)
         {
             return mailFormat == MailFormat.Gmail
                    || mailFormat == MailFormat.IMAP
@@ -542,21 +542,21 @@ namespace SyviZa.ViewModel
                    ;
         }
 
-        public static bool AcceptsUseOutlookOption(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsUseOutlookOption(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.MapiMsg || mailFormat == MailFormat.Msg 
                 || mailFormat == MailFormat.MapiPst || mailFormat == MailFormat.PST
                 ;
         }
 
-        public static bool AcceptsExcelOption(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsExcelOption(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.CSV || mailFormat == MailFormat.CsvExcel
                    || mailFormat == MailFormat.TSV || mailFormat == MailFormat.TsvExcel
                 ;
         }
 
-        public static bool AcceptsIncludeHiddenFoldersOption(SyviZa.MailFormat mailFormat)
+        public static bool AcceptsIncludeHiddenFoldersOption(MailFormat mailFormat)
         {
             return mailFormat == MailFormat.OST || mailFormat == MailFormat.MAPI || mailFormat == MailFormat.MapiPst || mailFormat == MailFormat.PST;
         }
@@ -564,7 +564,7 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// The unpurged folder option exists only for OST, and for PST when Outlook is not used.
         /// </summary>
-        public static bool AcceptsIncludeUnpurgedFolderOption(SyviZa.MailFormat mailFormat, bool hasOutlookOption)
+        public static bool AcceptsIncludeUnpurgedFolderOption(MailFormat mailFormat, bool hasOutlookOption)
         {
             return mailFormat == MailFormat.OST || (mailFormat == MailFormat.PST && !hasOutlookOption);
         }
@@ -619,7 +619,7 @@ namespace SyviZa.ViewModel
         /// With the Outlook option, Msg and PST are renamed to their Mapi variants. Otherwise the
         /// enum name is passed through, so renaming an enum member changes the console argument.
         /// </summary>
-        public static string ConvertMailFormatToConsoleMailFormat(SyviZa.MailFormat mailFormat, bool hasOutlookOption)
+        public static string ConvertMailFormatToConsoleMailFormat(MailFormat mailFormat, bool hasOutlookOption)
         {
             string consoleMailFormat = "";
 
@@ -637,7 +637,7 @@ namespace SyviZa.ViewModel
         /// The strings are Win32 file-dialog filters: "label|pattern" pairs joined by '|'. The
         /// spaces around '|' become part of the label and pattern text.
         /// </summary>
-        public static string GetDialogFilter(SyviZa.MailFormat mailFormat)
+        public static string GetDialogFilter(MailFormat mailFormat)
         {
             switch (mailFormat)
             {

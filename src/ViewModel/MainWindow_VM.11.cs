@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using MVVM;
-using MaterialDesignThemes.Wpf;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 using Microsoft.Win32;
 

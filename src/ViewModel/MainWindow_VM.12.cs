@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using SyviZa.Interfaces;
-using SyviZa.ViewModel.Commands;
 using SyviZa.Tools;
 
 namespace SyviZa.ViewModel

@@ -1,7 +1,5 @@
-using SyviZa.Support;
 using SyviZa.Tools;
 using SyviZa.View;
-using SyviZa.ViewModel.Forms;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -7,13 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using SyviZa.Controls;
-using SyviZa.Core.Console;
 using SyviZa.Interfaces;
 using SyviZa.Model;
-using SyviZa.MVVM;
+using MVVM;
 using SyviZa.Tools;
 using SyviZa.View;
-using MessageBox = SyviZa.View.MessageBox;
 using Timer = System.Timers.Timer;
 
 namespace SyviZa.ViewModel
@@ -800,20 +798,6 @@ namespace SyviZa.ViewModel
 			public Session Session { get; set; }
 		}
 
-		/// <summary>
-		/// KillConsole defaults to true; a caller must set it to false to leave the console alive
-		/// when the worker ends.
-		/// </summary>
-		public class ExBackgroundWorker : BackgroundWorker
-		{
-			public ExBackgroundWorker()
-			{
-				KillConsole = true;
-			}
-
-			public bool KillConsole { get; set; }
-		}
-
 		public int CleaningUpPanelZIndex
 		{
 			get { return _cleaningUpPanelZIndex; }
@@ -880,5 +864,23 @@ namespace SyviZa.ViewModel
 		public bool KeyFoundOnStartup { get; set; }
 		public bool FreshInstall { get; set; }
 		public bool DefaultProjectFoundOnStartup { get; set; }
+	}
+
+	/// <summary>
+	/// KillConsole defaults to true; a caller must set it to false to leave the console alive
+	/// when the worker ends.
+	/// </summary>
+	public class ExBackgroundWorker : BackgroundWorker
+	{
+		public ExBackgroundWorker()
+		{
+			KillConsole = true;
+		}
+
+		public bool KillConsole { get; set; }
+
+		public bool CanProcess { get; set; }
+
+		public bool StopProcess { get; set; }
 	}
 }

@@ -17,7 +17,6 @@ using System.Windows;
 using System.Windows.Interop;
 using MessageBox = System.Windows.MessageBox;
 using Microsoft.Win32;
-using SyviZa.ViewModel.IncrementalExporter;
 
 namespace SyviZa.ViewModel
 {

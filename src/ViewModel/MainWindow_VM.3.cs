@@ -1,4 +1,4 @@
-using SyviZa.MVVM;
+using MVVM;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -17,7 +17,6 @@ using CheckBox = System.Windows.Controls.CheckBox;
 using WpfMessageBox = System.Windows.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
-using SyviZa.DataModel;
 using SyviZa.Interfaces;
 using SyviZa.Tools;
 

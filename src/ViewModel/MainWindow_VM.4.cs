@@ -10,20 +10,6 @@ using SyviZa.Interfaces;
 
 namespace SyviZa.ViewModel {
     public partial class MainWindow_VM : MVVM.Base_VM, INavigatorObserver {
-        private A4MEdition _currentA4MEdition;
-
-        public bool IsMsgSourceOutlookOptionAvailable { get; set; }
-        public bool IsPstSourceOutlookOptionAvailable { get; set; }
-
-        public bool IsMsgTargetOutlookOptionAvailable { get; set; }
-        public bool IsPstTargetOutlookOptionAvailable { get; set; }
-
-
-        public bool IsHomePageSelected { get; set; }
-        public bool IsNewsPageSelected { get; set; }
-
-
-        public bool KeyFoundOnStartup { get; set; }
 
 
 

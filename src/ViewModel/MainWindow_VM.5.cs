@@ -11,7 +11,6 @@ using SyviZa.Model;
 using SyviZa.Tools;
 using SyviZa.View;
 using MVVM;
-using SyviZa.Resources.Draw;
 using SyviZa.Interfaces;
 using System.Linq;
 using System.ComponentModel;

@@ -4,31 +4,19 @@ using System.Linq;
 using System.ComponentModel;
 using System.Security.Principal;
 
-using Microsoft.Azure.Storage.Blob;
 
 using MVVM;
 using SyviZa.Interfaces;
-using SyviZa.Commands;
 using SyviZa.View;
-using SyviZa.Resources;
 using SyviZa.Model;
 using SyviZa.Tools;
 
 using WForms = System.Windows.Forms;
 using Point = System.Windows.Point;
 using WpfApp = System.Windows.Application;
-using System.Text.Json;
-using Microsoft.Azure.Storage;
-using Microsoft.Azure.Storage.Auth;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using A4MQCLib;
-using SyviZa.Tools.ExceptionMgmt;
 using System.ComponentModel.Design;
-using DataGridCellInfo = SyviZa.Model.Delivery_Server.DataGridCellInfo;
-using DataGridColumnInfo = SyviZa.Model.Delivery_Server.DataGridColumnInfo;
 using System.Data.Common;
-using SyviZa.Model.Delivery_Server;
 
 namespace SyviZa.ViewModel
 {

@@ -13,7 +13,7 @@ using System.Windows.Threading;
 
 namespace SyviZa.ViewModel
 {
-    public class MainWindow_VM : MVVM.Base_VM, INavigatorObserver
+    public partial class MainWindow_VM : MVVM.Base_VM, INavigatorObserver
     {
         public void DeleteSelectedSession(string sourceType = null)
         {

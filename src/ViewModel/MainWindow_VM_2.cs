@@ -7,7 +7,6 @@ using System.Windows.Controls;
 
 using SyviZa.Interfaces;
 using SyviZa.Model;
-using SyviZa.View.Sections.Page;
 using MVVM;
 using Newtonsoft.Json;
 using Microsoft.Win32;

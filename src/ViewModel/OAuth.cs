@@ -1,5 +1,5 @@
 using SyviZa.Model;
-using SyviZa.MVVM;
+using MVVM;
 using System;
 using System.IO;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SyviZa.Model;
-using SyviZa.MVVM;
+using MVVM;
 
 namespace SyviZa.ViewModel
 {

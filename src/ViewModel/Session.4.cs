@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SyviZa.Stub.Command_Line;
-using SyviZa.MVVM;
+using MVVM;
 using SyviZa.Model;
-using SyviZa.Setup;
 using SyviZa.Tools;
 
 namespace SyviZa.ViewModel
@@ -395,7 +393,7 @@ namespace SyviZa.ViewModel
         }
 
 
-        public Model.Progress Progress
+        public Progress Progress
         {
             get { return _progress; }
             private set

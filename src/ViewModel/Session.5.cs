@@ -5,9 +5,7 @@ using SyviZa.Model;
 using System.IO;
 using System.Windows;
 using SyviZa.Tools;
-using SyviZa.GoogleApiUtils;
 using Newtonsoft.Json;
-using SyviZa.Biz;
 
 namespace SyviZa.ViewModel
 {

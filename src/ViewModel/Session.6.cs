@@ -188,7 +188,6 @@ namespace SyviZa.ViewModel
         /// <summary>
         /// Reset to zero at the start of every run.
         /// </summary>
-        private int _savItemsProcessed;
 
         /// <summary>
         /// Start running a session.
@@ -312,7 +311,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private SessionStatus _savStatus;
 
         /// <summary>
         /// Resume a session if it has been paused.
@@ -355,7 +353,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _isDragTarget;
 
         public bool IsDragTarget
         {
@@ -370,7 +367,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _isInsertAbove;
 
         public bool IsInsertAbove
         {
@@ -385,7 +381,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _isDropAtEnd;
 
         public bool IsDropAtEnd
         {
@@ -400,7 +395,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _isChecked;
 
         public bool IsChecked
         {
@@ -421,7 +415,6 @@ namespace SyviZa.ViewModel
         }
 
         #region Sessions panel UI elements
-        private bool _showRunButton;
 
         public bool ShowRunButton
         {
@@ -436,7 +429,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _enableRunButton = true;
 
         public bool EnableRunButton
         {
@@ -451,7 +443,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showPauseButton = false;
 
         public bool ShowPauseButton
         {
@@ -466,7 +457,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showStopButton;
 
         public bool ShowStopButton
         {
@@ -481,7 +471,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _enableStopButton;
 
         public bool EnableStopButton
         {
@@ -496,7 +485,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showRunMenu = true;
 
         public bool ShowRunMenu
         {
@@ -511,7 +499,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _enableRunMenu = true;
 
         public bool EnableRunMenu
         {
@@ -526,7 +513,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showPauseMenu = false;
 
         public bool ShowPauseMenu
         {
@@ -541,7 +527,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showStopMenu;
 
         public bool ShowStopMenu
         {
@@ -556,7 +541,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _enableStopMenu;
 
         public bool EnableStopMenu
         {
@@ -594,7 +578,6 @@ namespace SyviZa.ViewModel
         }
         #endregion
 
-        private bool _showSourceMicrosoftV6;
 
         public bool ShowSourceMicrosoftV6
         {
@@ -609,7 +592,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showSourceGoogleV6;
 
         public bool ShowSourceGoogleV6
         {
@@ -624,7 +606,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showSourceFolderOrFilePopup = false;
 
         public bool ShowSourceFolderOrFilePopup
         {
@@ -639,7 +620,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showTargetFolderOrFilePopup = false;
 
         public bool ShowTargetFolderOrFilePopup
         {
@@ -654,7 +634,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private string _labelTargetMailLocationLink;
 
         public string LabelTargetMailLocationLink
         {
@@ -669,7 +648,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showMenuOpenTarget = false;
 
         public bool ShowMenuOpenTarget
         {
@@ -684,7 +662,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-        private bool _showMenuLocateTargetInExplorer = true;
 
         public bool ShowMenuLocateTargetInExplorer
         {

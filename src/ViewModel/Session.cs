@@ -7,17 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SyviZa.Context;
-using SyviZa.Core.Context;
-using SyviZa.Core;
-using SyviZa.Core.MailFormat.IMAP.CloudAttachment;
-using SyviZa.Core.Utilities;
 using SyviZa.Model;
-using SyviZa.Core.Secrets;
-using SyviZa.Core.MailFormat;
-using SyviZa.Core.MailFormat.IMAP;
-using SyviZa.Context.Extensions;
-using SyviZa.Core.Candy;
 
 namespace SyviZa.ViewModel
 {

@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 using MVVM;
 using SyviZa.Model;
-using static SyviZa.Tools.GL;
+using static SyviZa.ViewModel.GL;
 
 namespace SyviZa.ViewModel
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using SyviZa.Model;
-using SyviZa.ViewModel.MVVM;
+using MVVM;
 
 namespace SyviZa.ViewModel
 {

@@ -1,4 +1,3 @@
-using SyviZa.Core.Mail;
 using System;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows;
 
-using SyviZa.Utilities;
 using SyviZa.Tools;
 using SyviZa.Model;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows;
 
-using SyviZa.Utilities;
 using SyviZa.Tools;
 using SyviZa.Model;
 

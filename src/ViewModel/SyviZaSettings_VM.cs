@@ -9,9 +9,7 @@ using System.Net.Mail;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using SyviZa.MailItems.Outlook;
-using SyviZa.MVVM;
-using SyviZa.Outlook;
+using MVVM;
 using SyviZa.Tools;
 
 
