@@ -173,7 +173,7 @@ namespace SyviZa.Model
       bool preserveSourcePst,
       bool mapiOpenRemoteStore,
       bool processOnlyEmails,
-      bool includeItemCount)
+      bool includeItemCount = true)
     {
       if (_isA4MConsoleProcessRunning)
       {

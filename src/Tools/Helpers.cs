@@ -87,7 +87,7 @@ namespace SyviZa.Tools
     /// <summary>
     /// With the default size, 7 gives "007". Values of 1000 and above are never padded.
     /// </summary>
-    public static string PadLeftIndex(int i, int paddingSize = 3)
+    public static string PadLeftIndex(this int i, int paddingSize = 3)
     {
       if (i >= 1000)
         return i.ToString();

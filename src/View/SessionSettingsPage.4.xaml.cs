@@ -263,12 +263,12 @@ namespace SyviZa.View
 					switch (targetFormat.Key)
 					{
 						case MailFormat.CSV:
-						case MailFormat.CSVPST:
+						case MailFormat.CsvExcel:
 							txbTargetHasExcelOption.Text = "CSV for Excel";
 							break;
 
 						case MailFormat.TSV:
-						case MailFormat.TSVPST:
+						case MailFormat.TsvExcel:
 							txbTargetHasExcelOption.Text = "TSV for Excel";
 							break;
 					}
@@ -284,7 +284,7 @@ namespace SyviZa.View
 
 					// The order of these checks matters: a format that matches more than one
 					// predicate takes the first branch's placeholder.
-					if (MailFormatHelper.AcceptsOnlyPathName(targetFormat.Key))
+					if (MailFormatHelper.AcceptsOnlyPathName(targetFormat.Key, false))
 					{
 						tbxTargetMailLocation_placeholder.Text = App.Localized["lblEnterPathName"] ?? ""; // "Enter path name";
 						_mainWindow_VM.SelectedSession.ShowTargetFolderOrFilePopup = false;
@@ -294,7 +294,7 @@ namespace SyviZa.View
 						tbxTargetMailLocation_placeholder.Text = App.Localized["lblEnterFileName"] ?? ""; // "Enter file name";
 						_mainWindow_VM.SelectedSession.ShowTargetFolderOrFilePopup = false;
 					}
-					else if (MailFormatHelper.AcceptsPathOrFileName(targetFormat.Key))
+					else if (MailFormatHelper.AcceptsPathOrFileName(targetFormat.Key, false))
 					{
 						// Check if the export-all-to-a-single-file option applies
 						if (MailFormatHelper.AcceptsExportToASingleFileOption(targetFormat.Key))
@@ -524,7 +524,7 @@ namespace SyviZa.View
 
 							// Reset the target namespaces
 							_mainWindow_VM.SelectedSession.IsTargetNamespacesLoaded = false;
-							_mainWindow_VM.SelectedSession.ResetTargetNamespaces();
+							_mainWindow_VM.SelectedSession.ResetTargetNamespaces(true);
 
 							// Build the target namespaces, if they are enabled
 							if (chbxTargetHasNamespace.IsChecked == true)

@@ -223,7 +223,7 @@ namespace SyviZa.View {
                     }
                     _mainWindow_VM.SelectedSession.ClearSourceFolderTree(true, true);
                     _mainWindow_VM.SelectedSession.EnableReloadSourceFolderTreeLink = true;
-                    _mainWindow_VM.SelectedSession.CloseSourceFolderTreeConsole();
+                    _mainWindow_VM.SelectedSession.CloseSourceFolderTreeConsole(ClosingMode.Kill);
                     _mainWindow_VM.SelectedSession.ResetSourceFolderTree(false);
 
                     // Build folder tree 

@@ -575,7 +575,7 @@ namespace SyviZa.View
                                 else
                                 {
                                     // Decrypt
-                                    StringEncryptDecryptArgs args = A4MQueryConsoleModel.Get().StringEncryptDecrypt(isEncryptString: false, encryptedKeyEntry);
+                                    StringEncryptDecryptArgs args = A4MQueryConsoleModel.Get().StringEncryptDecrypt(encrypt: false, encryptedKeyEntry);
                                     // On a decrypt failure the key stays empty, and an empty
                                     // password is stored for that provider.
                                     if (args.ErrorCode == 0)
@@ -1387,7 +1387,7 @@ namespace SyviZa.View
 
                 if (_mainWindow_VM.SelectedSession!.SessionSettings.SourceMailFormat == MailFormat.Gmail)
                 {
-                    _mainWindow_VM.SelectedSession.ReloadSourceFolderTree(clearCheckboxes: true);
+                    _mainWindow_VM.SelectedSession.ReloadSourceFolderTree_V();
                 }
             }
         }

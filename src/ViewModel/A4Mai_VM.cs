@@ -75,7 +75,7 @@ namespace SyviZa.ViewModel
         /// Item1 keeps the provider name as received and Item2 the key text; IsProviderConfigured
         /// also treats the exact text "(Available)" as configured.
         /// </summary>
-        public Dictionary<string, (string, string)> ApiKeyDictionary;       // provider -> (provider name, api key)
+        public Dictionary<string, (string Name, string ApiKey)> ApiKeyDictionary;       // provider -> (provider name, api key)
         public Dictionary<string, string> EndpointDictionary;
         public Dictionary<string, string> RegionDictionary;
         public Dictionary<string, string> ProjectIdDictionary;

@@ -22,7 +22,7 @@ namespace SyviZa.ViewModel
         /// Any value not listed is written as "32M", the same value the reverse parser falls back
         /// to.
         /// </summary>
-        public static string ConvertMaxSearchSizeToString(MaxSearchSize maxSearchSize)
+        public static string ConvertMaxSearchSizeToString(this MaxSearchSize maxSearchSize)
         {
             return maxSearchSize switch
             {
@@ -53,7 +53,7 @@ namespace SyviZa.ViewModel
             };
         }
 
-        public static string ConvertMinImageSizeToString(MinImageSize minImageSize)
+        public static string ConvertMinImageSizeToString(this MinImageSize minImageSize)
         {
             return minImageSize switch
             {
@@ -90,7 +90,7 @@ namespace SyviZa.ViewModel
             };
         }
 
-        public static string ConvertPdfFileStandardToString(PdfFileStandard pdfFileStandard)
+        public static string ConvertPdfFileStandardToString(this PdfFileStandard pdfFileStandard)
         {
             return pdfFileStandard switch
             {
@@ -187,7 +187,7 @@ namespace SyviZa.ViewModel
         /// BasedOnRegistry is written as "Registry". Both NoLimit and any unlisted value are
         /// written as the empty string.
         /// </summary>
-        public static string ConvertLimitPstFileSizeToString(LimitPstFileSize limitPstFileSize)
+        public static string ConvertLimitPstFileSizeToString(this LimitPstFileSize limitPstFileSize)
         {
             return limitPstFileSize switch
             {

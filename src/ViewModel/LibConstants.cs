@@ -457,14 +457,17 @@ namespace SyviZa.ViewModel
         XML,
         Yahoo,
         /// <summary>
-        /// The HEADER_ entries sit after every real format, so their ordinals are the highest in
-        /// the enum, 38 through 42.
+        /// The HEADER_ entries sit after the first real formats, with ordinals 38 through 42.
+        /// Formats added later follow them, so no stored ordinal moves.
         /// </summary>
         HEADER_1,
         HEADER_2,
         HEADER_3,
         HEADER_4,
-        HEADER_5
+        HEADER_5,
+        ZimbraZCS,
+        CSV_Report,
+        RTF
     }
 
     /// <summary>
@@ -756,7 +759,8 @@ namespace SyviZa.ViewModel
         MirrorSource,
         SingleFile,
         Template,
-        XFolder
+        XFolder,
+        UseDefault
     }
 
     /// <summary>

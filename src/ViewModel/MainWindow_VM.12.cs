@@ -24,7 +24,7 @@ namespace SyviZa.ViewModel
 			// call. The project INI is then saved, which persists the new open state.
 			if (!SessionListIsOpen && Enable_ShowHideSessionListMenu)
 			{
-				ShowSessionList(show: true, animate: true, toggle: false);
+				ShowSessionList(true, true, false);
 				Project.SaveProjectIniFile(true, -1);
 			}
 

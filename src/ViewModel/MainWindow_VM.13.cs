@@ -764,6 +764,25 @@ namespace SyviZa.ViewModel
             return _filteredSessions != null && _filteredSessions.Contains(s);
         }
 
+        /// <summary>
+        /// Hooks the session list and every session, so status changes rebuild a status filter.
+        /// Unhooking first stops a double subscription when the filter is applied again.
+        /// </summary>
+        private void SubscribeToActiveFilterUpdates()
+        {
+            UnsubscribeFromActiveFilterUpdates();
+            Project.Sessions.CollectionChanged += OnActiveFilterSessionsCollectionChanged;
+            foreach (Session s in Project.Sessions)
+                s.PropertyChanged += OnSessionPropertyChangedForActiveFilter;
+        }
+
+        private void UnsubscribeFromActiveFilterUpdates()
+        {
+            Project.Sessions.CollectionChanged -= OnActiveFilterSessionsCollectionChanged;
+            foreach (Session s in Project.Sessions)
+                s.PropertyChanged -= OnSessionPropertyChangedForActiveFilter;
+        }
+
         private void OnActiveFilterSessionsCollectionChanged(
             object sender, NotifyCollectionChangedEventArgs e)
         {

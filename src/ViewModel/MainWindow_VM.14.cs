@@ -510,12 +510,12 @@ namespace SyviZa.ViewModel
 		/// </summary>
 		public void UpdateUI_Pages()
 		{
-			if ((SyviZaSettingsPage.AiTab.IsSelected && !ALLAVELLicense.CanUseAi) || (SyviZaSettingsPage.PdfTab.IsSelected && !ALLAVELLicense.CanUsePdfFormat))
+			if ((SyviZaSettingsPage.AiTab.IsSelected && !A4MLicense.CanUseAi) || (SyviZaSettingsPage.PdfTab.IsSelected && !A4MLicense.CanUsePdfFormat))
 			{
 				SyviZaSettingsPage.GeneralTab.IsSelected = true;
 			}
 
-			if ((ProjectSettingsPage.AiTab.IsSelected && !ALLAVELLicense.CanUseAi) || (ProjectSettingsPage.PdfTab.IsSelected && !ALLAVELLicense.CanUsePdfFormat))
+			if ((ProjectSettingsPage.AiTab.IsSelected && !A4MLicense.CanUseAi) || (ProjectSettingsPage.PdfTab.IsSelected && !A4MLicense.CanUsePdfFormat))
 			{
 				ProjectSettingsPage.ProjectTab.IsSelected = true;
 			}
@@ -841,7 +841,7 @@ namespace SyviZa.ViewModel
 			if (_getAppNewsArgs == null || _getAppNewsArgs.ErrorCode != 0)
 			{
 				WaitCursor();
-				_getAppNewsArgs = ALLAVELQueryConsoleModel.Get(false).GetAppNews();
+				_getAppNewsArgs = A4MQueryConsoleModel.Get(false).GetAppNews();
 				ResetCursor();
 			}
 			return _getAppNewsArgs;

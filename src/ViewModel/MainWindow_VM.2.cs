@@ -362,9 +362,9 @@ namespace SyviZa.ViewModel
 				}
 
 				EmailFieldList_VM emailFieldList_VM = new(
-					owner: this,
-					selectedMailFormat: SelectedSession.SessionSettings.TargetMailFormat,
-					emailFieldListFilePath: efl_fullName);
+					mainWindow_VM: this,
+					mailFormat: SelectedSession.SessionSettings.TargetMailFormat,
+					filePath: efl_fullName);
 
 				EmailFieldListDlg emailFieldListDlg = new(emailFieldList_VM, MainWindow);
 
@@ -453,9 +453,9 @@ namespace SyviZa.ViewModel
 			if (emailFieldListArgs.ErrorCode == 0)
 			{
 				EmailFieldList_VM emailFieldList_VM = new(
-					owner: this,
-					selectedMailFormat: SelectedSession.SessionSettings.TargetMailFormat,
-					emailFieldListFilePath: null);
+					mainWindow_VM: this,
+					mailFormat: SelectedSession.SessionSettings.TargetMailFormat,
+					filePath: null);
 
 				EmailFieldListDlg emailFieldListDlg = new(emailFieldList_VM, MainWindow);
 

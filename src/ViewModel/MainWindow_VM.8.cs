@@ -39,7 +39,7 @@ namespace SyviZa.ViewModel
                 var doResetCacheAndTempFolders = false;
                 // A missing FileVersion key is treated like the old versions and also triggers the
                 // cache reset below.
-                if (iniFileReader.Read("INI", "FileVersion", out var strValue))
+                if (iniFileReader.Read("INI", "FileVersion", out string strValue))
                 {
                     if (strValue == "1.0" || strValue == "1.1") doResetCacheAndTempFolders = true;
                 }
@@ -48,7 +48,7 @@ namespace SyviZa.ViewModel
                     doResetCacheAndTempFolders = true;
                 }
 
-                if (iniFileReader.Read("App", "CheckAppUpdate", out var bValue))
+                if (iniFileReader.Read("App", "CheckAppUpdate", out bool bValue))
                 {
                     SyviZaSettings_VM.Get().CheckAppUpdate = bValue;
                 }
@@ -256,7 +256,7 @@ namespace SyviZa.ViewModel
                 // bValue still holds the result of the SmartCaseDetection read here; when the key
                 // is missing it is the value left by the failed Read, not the false assigned just
                 // above, so CaseDetection and SmartCaseDetection can disagree.
-                SyviZaSettings_VM.Get().CaseDetection = (CaseDetection)(bValue ? CaseDetection.SmartCaseDetection : CaseDetection.CaseInsensitive);
+                SyviZaSettings_VM.Get().CaseDetection = (CaseDetection)(bValue ? CaseDetection.Auto : CaseDetection.Ignore);
 
                 if (iniFileReader.Read("Filter", "Tokenization", out bValue))
                 {
@@ -268,7 +268,7 @@ namespace SyviZa.ViewModel
                 }
                 // Same pattern as CaseDetection: bValue comes from the Tokenization read, and on a
                 // missing key it is whatever the failed Read left in it.
-                SyviZaSettings_VM.Get().TokenizationMode = bValue ? TokenizationMode.TokenBased : TokenizationMode.SubTokenBased;
+                SyviZaSettings_VM.Get().TokenizationMode = bValue ? TokenizationMode.On : TokenizationMode.Off;
 
                 if (iniFileReader.Read("Filter", "IncludeEmptyFolders", out bValue))
                 {

@@ -162,7 +162,7 @@ namespace SyviZa.ViewModel
             }
         }
 
-        public void OpenSearchBoxFolderAssistant(bool open, bool focus = true)
+        public void OpenSearchBoxFolderAssistant(bool open = false, bool focus = true)
         {
             // Check if control is null
             if (SessionSettingsPage == null || SelectedSession == null)
@@ -197,7 +197,7 @@ namespace SyviZa.ViewModel
             SessionSettingsPage.SearchBoxFolder.AcceptEntry();
         }
 
-        public void OpenSearchBoxItemAssistant(bool open, bool focus = true)
+        public void OpenSearchBoxItemAssistant(bool open = false, bool focus = true)
         {
             // Check if control is null
             if (SessionSettingsPage == null || SelectedSession == null)
@@ -614,7 +614,7 @@ namespace SyviZa.ViewModel
                 switch (this.SelectedSession.SessionSettings.TargetMailFormat)
                 {
                     case MailFormat.CSV:
-                    case MailFormat.Excel:
+                    case MailFormat.CsvExcel:
                     {
                         // Field files go under the user templates folder in its fields subfolder.
                         // A target format with no case here imports nothing.
@@ -648,7 +648,7 @@ namespace SyviZa.ViewModel
                     }
                     case MailFormat.PlainText:
                     {
-                        this.InstallA4MFileIn(A4MFileManager.A4MFileType.PlainTextFieldsFile, App.UserTemplatesFolderPath + System.IO.Path.DirectorySeparatorChar + App.FieldsFolderName, false);
+                        this.InstallA4MFileIn(A4MFileManager.A4MFileType.TextFieldsFile, App.UserTemplatesFolderPath + System.IO.Path.DirectorySeparatorChar + App.FieldsFolderName, false);
                         break;
                     }
                     case MailFormat.RTF:

@@ -892,7 +892,7 @@ namespace SyviZa.ViewModel
                         RefreshSessionListCommandsEnabled();
                         if (AreSessionListCommandsBlockedByRunAllGraying)
                         {
-                            _ShowStatusBarMessage($"Some commands are unavailable during {RunAllButtonLabel}", seconds: 8, activateUrls: false);
+                            _ShowStatusBarMessage($"Some commands are unavailable during {RunAllButtonLabel}", 8);
                             _runAllHintShowing = true;
                         }
                     }

@@ -351,7 +351,7 @@ namespace SyviZa.ViewModel
             // Upper bound on query consoles running at the same time.
             MaxConcurrentQueryConsoles = 1000;
 
-            A4MFileManager = SyviZa.ViewModel.A4MFileManager.Get();
+            A4MFileManager = global::SyviZa.ViewModel.A4MFileManager.Get();
 
             ShowMsgInvalidLastProject = false;
             ShowMsgLastProjectNotFound = false;
@@ -398,7 +398,7 @@ namespace SyviZa.ViewModel
             // The labels run from 100% to 150% in steps of 10.
             ZoomList = new List<String> { "100%", "110%", "120%", "130%", "140%", "150%" };
 
-            Gui = SyviZa.ViewModel.Gui.Get();
+            Gui = global::SyviZa.ViewModel.Gui.Get();
 
             SyviZaSettings_VM.Get().ProjectsFolderPath = ProjectsFolderPath;
 
@@ -410,7 +410,7 @@ namespace SyviZa.ViewModel
             // Zoom can be overridden from the file.
             _ReadAppIniFile();
 
-            SyviZa.ViewModel.Gui.Get().ReadGuiIniFile();
+            global::SyviZa.ViewModel.Gui.Get().ReadGuiIniFile();
             OAuth.Get().ReadAuthGoogleIniFile();
             OAuth.Get().ReadAuthMicrosoftIniFile();
 
@@ -503,8 +503,8 @@ namespace SyviZa.ViewModel
             MenuItem_RecentProjects = new MenuItem_RecentProjects(MainWindow.mnuRecentProjects, A4MIniPath);
             MenuItem_RecentProjects.MenuItemClick += RecentProjects_MenuItemClick;
 
-            SyviZa.Tools.Palette.Instance.DarkModeChanged += (s, e) => NotifyPropertyChanged("ShowMainPageOpacityMask");
-            SyviZa.Tools.Palette.Instance.DarkModeChanged += (s, e) =>
+            global::SyviZa.Tools.Palette.Instance.DarkModeChanged += (s, e) => NotifyPropertyChanged("ShowMainPageOpacityMask");
+            global::SyviZa.Tools.Palette.Instance.DarkModeChanged += (s, e) =>
             {
                 NotifyPropertyChanged("ShowDarkModeMenu");
                 NotifyPropertyChanged("ShowDarkModeMenuSeparator");
@@ -722,7 +722,7 @@ namespace SyviZa.ViewModel
             ProcessingProgressPanelZIndex = -1;
             CleaningUpPanelZIndex = -1;
             CleaningUpEnable = false;
-            Palette = SyviZa.Tools.Palette.Instance;
+            Palette = global::SyviZa.Tools.Palette.Instance;
 
             ProcessA4MAuthenticator = null;
 

@@ -41,7 +41,7 @@ namespace SyviZa.ViewModel
         {
             SelectTemplate_VM vm = new SelectTemplate_VM(this);
             View.SelectTemplateDlg dialog = new View.SelectTemplateDlg(vm, this.MainWindow, "Delete Session Templates", true);
-            vm.LoadTemplates(loadBuiltIn: true);
+            vm.LoadTemplates(deleteMode: true);
 
             this.MainWindow.Opacity = 0.5;
             try { dialog.ShowDialog(); } finally { this.MainWindow.Opacity = 1.0; }
@@ -55,7 +55,7 @@ namespace SyviZa.ViewModel
         {
             SelectTemplate_VM vm = new SelectTemplate_VM(this);
             View.SelectTemplateDlg dialog = new View.SelectTemplateDlg(vm, this.MainWindow, "Add From Template", false);
-            vm.LoadTemplates(loadBuiltIn: false);
+            vm.LoadTemplates(deleteMode: false);
 
             this.MainWindow.Opacity = 0.5;
             bool? result;
@@ -189,7 +189,7 @@ namespace SyviZa.ViewModel
                 System.Windows.Forms.DialogResult r;
                 try
                 {
-                    r = SyviZa.Tools.FolderBrowserDialogEx.ShowDialog(folderDlg, ownerWin);
+                    r = SyviZa.Tools.FolderBrowserDialogEx.ShowDialog(folderDlg, ownerWin, true);
                 }
                 finally { ownerWin.ReleaseHandle(); }
                 // This reset is outside the finally, so if the dialog throws, the window stays

@@ -523,8 +523,8 @@ namespace SyviZa.ViewModel
                         return "Error";
                     case SessionStatus.Unsaved:
                         return "Unsaved";
-                    case SessionStatus.Editing:
-                    // Editing and any unlisted status share this default label.
+                    case SessionStatus.NotReady:
+                    // NotReady and any unlisted status share this default label.
                     default:
                         return "Editing";
                 }
@@ -566,7 +566,7 @@ namespace SyviZa.ViewModel
                         return "Editing (some settings are missing or incorrect)";
                     case SessionStatus.Unsaved:
                         return "Unsaved";
-                    case SessionStatus.Editing:
+                    case SessionStatus.NotReady:
                     default:
                         return "Editing (required settings missing)";
                 }

@@ -410,12 +410,12 @@ namespace SyviZa.ViewModel
 
                 bool isGoogleFormat = MailFormatHelper.IsGoogleFormat(format, a4mImapPath);
 
-                if (SessionSettings.SourceMailFormat == MailFormat.Unknown ||
+                if (SessionSettings.SourceMailFormat == MailFormat.None ||
                     (MailFormatHelper.NeedsOAuthTokenFile(SessionSettings.SourceMailFormat) && SessionSettings.SourceOAuthTokenFullFileName == "(None)") ||
                     (MailFormatHelper.NeedsImapFile(SessionSettings.SourceMailFormat) && SessionSettings.SourceImapFullFileName == "(None)") ||
                     (SessionSettings.SourceMailFormat == MailFormat.MAPI && SessionSettings.SourceMapiProfile == "(None)") ||
                     (MailFormatHelper.NeedsLocation(SessionSettings.SourceMailFormat, true) && sourceMailLocation == "") ||
-                    SessionSettings.TargetMailFormat == MailFormat.Unknown ||
+                    SessionSettings.TargetMailFormat == MailFormat.None ||
                     (MailFormatHelper.NeedsOAuthTokenFile(SessionSettings.TargetMailFormat) && SessionSettings.TargetOAuthTokenFullFileName == "(None)") ||
                     (MailFormatHelper.NeedsImapFile(SessionSettings.TargetMailFormat) && SessionSettings.TargetImapFullFileName == "(None)") ||
                     (MailFormatHelper.NeedsLocation(SessionSettings.TargetMailFormat, false) && targetMailLocation == "") ||
@@ -480,7 +480,7 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// The session counts as default only while both formats are Unknown, all folders and items
+        /// The session counts as default only while both formats are None, all folders and items
         /// are selected, and no script is chosen. A null SessionSettings also counts as default.
         /// The session-item UI is refreshed in every case.
         /// </summary>
@@ -488,7 +488,7 @@ namespace SyviZa.ViewModel
         {
             if (SessionSettings != null)
             {
-                if (SessionSettings.SourceMailFormat != MailFormat.Unknown || SessionSettings.TargetMailFormat != MailFormat.Unknown
+                if (SessionSettings.SourceMailFormat != MailFormat.None || SessionSettings.TargetMailFormat != MailFormat.None
                     || SessionSettings.IsChecked_ProcessAllFolders == false || SessionSettings.IsChecked_ProcessAllItems == false
                     || SessionSettings.ScriptFileFullName != "(None)")
                 {

@@ -703,7 +703,7 @@ namespace SyviZa.ViewModel
                     {
                         CounterCheckedFolderTreeItems++;
                     }
-                    this.ManageFolderTree.CountCheckedFolderTreeItems(_sourceFolderTreeView[0], ref this._counterFolderTreeItems, ref this._counterCheckedFolderTreeItems);
+                    this.ManageFolderTree.CountCheckedFolderTreeItems(_sourceFolderTreeView[0], ref this.CounterFolderTreeItems, ref this.CounterCheckedFolderTreeItems);
                     _SelectedFoldersLabel("Selected folders: " + CounterCheckedFolderTreeItems.ToString() + "/" + CounterFolderTreeItems.ToString() + hideEmptyFoldersCounter);
                 }
             }
@@ -713,7 +713,7 @@ namespace SyviZa.ViewModel
                 {
                     CounterFolderTreeItems++;
                     ManageFolderTree manageFolderTree = new ManageFolderTree();
-                    manageFolderTree.CountCheckedFolderTreeItems(_sourceFolderTreeView[0], ref this._counterFolderTreeItems, ref this._counterCheckedFolderTreeItems);
+                    manageFolderTree.CountCheckedFolderTreeItems(_sourceFolderTreeView[0], ref this.CounterFolderTreeItems, ref this.CounterCheckedFolderTreeItems);
                     // Without a special root, the root is not a selectable folder. It is counted
                     // for the walk and then taken off, so a root with 4 subfolders gives 4.
                     if (CounterFolderTreeItems > 0)
@@ -889,7 +889,7 @@ namespace SyviZa.ViewModel
 
                 case "Ended":
                     if (Status != SessionStatus.Stopped)
-                        Status = (finishedEventArgs.ItemsPercent == 100) ? SessionStatus.Successful : SessionStatus.SuccessfulButErrors;
+                        Status = (finishedEventArgs.ItemsPercent == 100) ? SessionStatus.Successful : SessionStatus.CompletedWithIssues;
                     break;
 
                 case "Nothing":
@@ -964,6 +964,82 @@ namespace SyviZa.ViewModel
 
             // Notify MainWindows_VM of the completion of the console process
             Finished?.Invoke(this, null);
+        }
+        /// <summary>
+        /// Console application raised the Finalized event: the run is over, so the progress is
+        /// saved and MainWindow_VM is told, which starts a waiting session.
+        /// </summary>
+        private void A4MSessionConsoleModel_Finalized(object sender, EventArgs e)
+        {
+            SaveProgressIniFile(true);
+            Finalized?.Invoke(this, null);
+        }
+        /// <summary>
+        /// The process exited without Finalizing and without a stop request.
+        /// </summary>
+        private void A4MSessionConsoleModel_Failed(object sender, EventArgs e)
+        {
+            Status = SessionStatus.Failed;
+            ConsoleStatus = SyviZa.ViewModel.ConsoleStatus.Failed;
+            SaveProgressIniFile(true);
+            Finalized?.Invoke(this, null);
+        }
+        /// <summary>
+        /// Console application wrote a line to its error output: the error log has new data.
+        /// </summary>
+        private void A4MSessionConsoleModel_ErrorOccured(object sender, EventArgs e)
+        {
+            _errorOccurredDuringRun = true;
+            NewErrorLogDataAvailable = true;
+        }
+        /// <summary>
+        /// The process exited after Finalizing or a stop request. A stop that ended before any
+        /// Finished line leaves Stopping here, and a nonzero exit code gets its message from the
+        /// query console.
+        /// </summary>
+        private void A4MSessionConsoleModel_ProcessExitCode(object sender, EventArgs e)
+        {
+            int exitCode = ((EventThreadBase)e).ExitCode;
+            if (IsStopping)
+                Status = SessionStatus.Stopped;
+            ConsoleStatus = SyviZa.ViewModel.ConsoleStatus.Finalized;
+            if (exitCode != 0)
+                ExitCodeMessage = A4MQueryConsoleModel.Get()?.GetExitCodeMessage(exitCode)?.Result ?? "";
+            SaveProgressIniFile(true);
+            Finalized?.Invoke(this, null);
+        }
+        /// <summary>
+        /// Copies the running totals of an "Item" or "Finished" line into Progress. When there was
+        /// nothing to process, the error log is shown without highlighting the log icon.
+        /// </summary>
+        private void SetCommonProgressFields(EventArgsWithTotals e, bool wasNothingToProcess = false)
+        {
+            this.Progress.PercentProcessed = e.ItemsPercent.GetValueOrDefault();
+            // Same rule as FolderBytesProcessed in ItemRead.
+            this.Progress.BytesProcessed = (this.Progress.SourceSize * this.Progress.PercentProcessed) / 100;
+            this.Progress.ItemsProcessed = e.ItemsProcessed;
+            this.Progress.ItemsCompleted = e.ItemsCompleted;
+            this.Progress.ItemsSkipped = e.ItemsSkipped;
+            this.Progress.ItemsSkippedFilter = e.ItemsSkippedFilter;
+            this.Progress.ItemsSkippedIncremental = e.ItemsSkippedIncremental;
+            this.Progress.ItemsSkippedInvalid = e.ItemsSkippedInvalid;
+            this.Progress.ItemsSkippedUnprocessed = e.ItemsSkippedUnprocessed;
+            this.Progress.ItemsFailed = e.ItemsFailed;
+            this.Progress.FoldersProcessed = e.FoldersProcessed;
+            this.Progress.FoldersSkipped = e.FoldersSkipped;
+            this.Progress.FoldersSkippedInvalid = e.FoldersSkippedInvalid;
+            this.Progress.TotalTokensUsed = e.TotalTokensUsed;
+            this.Progress.ErrorSource = e.ErrorSource;
+            this.Progress.ErrorTarget = e.ErrorTarget;
+            this.Progress.ErrorOther = e.ErrorOther;
+            this.Progress.ElapsedTime = e.ElapsedTime;
+            this.Progress.ItemsPerSecond = e.ThroughputItems.GetValueOrDefault();
+            this.Progress.BytesPerSecond = e.ThroughputBytes.GetValueOrDefault();
+            if (wasNothingToProcess)
+            {
+                _errorOccurredDuringRun = true;
+                NewErrorLogDataAvailable = false;
+            }
         }
 
         /// <summary>

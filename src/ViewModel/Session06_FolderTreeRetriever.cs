@@ -542,7 +542,7 @@ namespace SyviZa.ViewModel
       }
     }
     
-    public void ClearSourceFolderTree(bool backgroundQuit, bool resetFilterFolderList = false)
+    public void ClearSourceFolderTree(bool backgroundQuit = false, bool resetFilterFolderList = false)
     {
       SelectedFoldersLabel = "";
       // Saves the session first so the folder list reread next reflects the current selection or

@@ -372,12 +372,12 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// Sets EnableAppendMail from the target format. When the format is NotSet, nothing happens
+        /// Sets EnableAppendMail from the target format. When the format is None, nothing happens
         /// and the previous value stays.
         /// </summary>
         public void UpdateEnableAppendMail()
         {
-            if (TargetMailFormat != MailFormat.NotSet)
+            if (TargetMailFormat != MailFormat.None)
             {
                 if (CanAppendMail)
                 {
@@ -1367,7 +1367,7 @@ namespace SyviZa.ViewModel
         /// </summary>
         public void PreFillTargetSection()
         {
-            if (TargetMailFormat == MailFormat.NotSet)
+            if (TargetMailFormat == MailFormat.None)
             {
                 // EML is used only when no format is chosen. An existing choice is kept.
                 TargetMailFormat = MailFormat.EML;
