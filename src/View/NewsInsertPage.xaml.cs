@@ -95,7 +95,7 @@ namespace SyviZa.View
             }
 
             // (4) Iterate over the news list that has been retrieved, and filter entries depending on their validity feature
-            if (getAppNewsArgs.Result.Data != null && getAppNewsArgs.Result.Data.Items.Count > 1)
+            if (getAppNewsArgs.Result.Data != null && getAppNewsArgs.Result.Data.Items.Count > 0)
             {
                 for (int i = 0; i < getAppNewsArgs.Result.Data.Items.Count; i++)
                 {

@@ -37,8 +37,8 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// Matching is exact and case-sensitive. Any text not listed, including "32M" itself, falls
-        /// through to _32M.
+        /// Matching is exact and case-sensitive. The empty text written for NoLimit reads back as
+        /// NoLimit. Any text not listed, including "32M" itself, falls through to _32M.
         /// </summary>
         public static MaxSearchSize ConvertStringToMaxSearchSize(string strMaxSearchSize)
         {
@@ -48,7 +48,7 @@ namespace SyviZa.ViewModel
                 "1M" => MaxSearchSize._1M,
                 "10M" => MaxSearchSize._10M,
                 "64M" => MaxSearchSize._64M,
-                "No limit" or "No Limit" => MaxSearchSize.NoLimit,
+                NO_LIMIT_STR_CC or "No limit" or "No Limit" => MaxSearchSize.NoLimit,
                 _ => MaxSearchSize._32M
             };
         }

@@ -1850,7 +1850,7 @@ public sealed class Gui : MVVM.Base_VM
                 SyviZaSettings_VM.Get().LastSourceMailLocation_OtherFormat = lastSourceMailLocation_OtherFormat;
             }
 
-            if (iniFileReader.Read("UI-Source", MailFormat.PST.ToString(), out string lastSourceMailLocation_PST))
+            if (iniFileReader.Read("UI-Source", MailFormat.MapiPst.ToString(), out string lastSourceMailLocation_PST))
             {
                 SyviZaSettings_VM.Get().LastSourceMailLocation_PST = lastSourceMailLocation_PST;
             }

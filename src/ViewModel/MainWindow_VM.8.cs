@@ -400,11 +400,11 @@ namespace SyviZa.ViewModel
                     SyviZaSettings_VM.Get().FontName = FontName.Arial;
                 }
 
-                if (iniFileReader.Read("PDF", "FontSize", typeof(FontSize), out enumValue))
+                if (iniFileReader.Read("PDF", "FontSize", out strValue))
                 {
-                    // The enum value read is prefixed with "_" to match the FontSize member names,
-                    // such as FontSize._9.
-                    SyviZaSettings_VM.Get().FontSize = _ConvertStringToFontSize(("_" + enumValue));
+                    // The stored size (e.g. "9") is prefixed with "_" to match the FontSize member
+                    // names, such as FontSize._9.
+                    SyviZaSettings_VM.Get().FontSize = _ConvertStringToFontSize(("_" + strValue));
                 }
                 else
                 {
@@ -416,7 +416,7 @@ namespace SyviZa.ViewModel
                     SyviZaSettings_VM.Get().PageOrientation = (PageOrientation)enumValue;
                 }
 
-                if (iniFileReader.Read("PDF", "PageMargins", typeof(PageMargins), out enumValue))
+                if (iniFileReader.Read("PDF", "Margins", typeof(PageMargins), out enumValue))
                 {
                     SyviZaSettings_VM.Get().PageMargins = (PageMargins)enumValue;
                 }

@@ -837,6 +837,9 @@ namespace SyviZa.ViewModel
             try
             {
                 SelectedSession.Stop();
+                // A stopped waiting session is back to Ready and must leave the queue, or
+                // _Session_Ended would still start it.
+                _sessionsWaiting.Remove(SelectedSession);
             }
             catch (Exception) { }
 

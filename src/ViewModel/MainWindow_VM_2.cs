@@ -222,12 +222,12 @@ namespace SyviZa.ViewModel
                         SyviZaSettings_VM.Get().CacheFolder = newCacheTempFolderPath;
                         // The query console is told about the new root only when the chosen path
                         // differs from the stored one.
-                        A4MQueryConsoleModel.Get().SetCacheTempRoot(newCacheTempFolderPath, SyviZaSettings_VM.Get().CacheFolder);
+                        A4MQueryConsoleModel.Get().SetCacheTempRoot(newCacheTempFolderPath, SyviZaSettings_VM.Get().TempFolder);
                     }
                     else if (!isCacheFolder && newCacheTempFolderPath != SyviZaSettings_VM.Get().TempFolder)
                     {
                         SyviZaSettings_VM.Get().TempFolder = newCacheTempFolderPath;
-                        A4MQueryConsoleModel.Get().SetCacheTempRoot(SyviZaSettings_VM.Get().TempFolder, newCacheTempFolderPath);
+                        A4MQueryConsoleModel.Get().SetCacheTempRoot(SyviZaSettings_VM.Get().CacheFolder, newCacheTempFolderPath);
                     }
                 }
             }
@@ -430,10 +430,6 @@ namespace SyviZa.ViewModel
 
                             // Display the error message
                             _ShowLicenseValidationErrorMessage(ref args);
-
-                            // Returns straight after the error message, leaving the rest of the
-                            // method unrun.
-                            return;
                         }
                         else
                         {

@@ -854,6 +854,7 @@ namespace SyviZa.ViewModel
                 Status = SessionStatus.Processing;
             ItemReadEventArgs itemReadEventArgs = e as ItemReadEventArgs;
             SetCommonProgressFields(itemReadEventArgs);
+            _mainWindow_VM.UpdateTaskbarItemInfo(this);
             this.Progress.ItemName = itemReadEventArgs.ItemName;
             this.Progress.FolderProcessed = itemReadEventArgs.FolderProcessed;
             this.Progress.FolderPercent = itemReadEventArgs.FolderPercent.GetValueOrDefault();
