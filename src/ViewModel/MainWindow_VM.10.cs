@@ -883,6 +883,7 @@ namespace SyviZa.ViewModel
                 {
                     // Unlike the duplicate path, a failed project save is not reported here.
                     Project.SaveProjectIniFile();
+                    UpdateUI_SessionsItems();
                     
                     // The filter state is read before it is cleared, so the callback below still
                     // knows a filter was active.

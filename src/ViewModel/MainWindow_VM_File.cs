@@ -287,15 +287,10 @@ namespace SyviZa.ViewModel
                 if (File.Exists(sourceIni))
                     File.Copy(sourceIni, Path.Combine(destFolder, App.A4MProjectIniName));
 
-                string sourceLogs = Path.Combine(sourceFolder, App.LogsFolderName);
-                if (Directory.Exists(sourceLogs))
-                {
-                    string destLogs = Path.Combine(destFolder, App.LogsFolderName);
-                    Directory.CreateDirectory(destLogs);
-                    // Copy only session INI files — preserve backup state of source project
-                    foreach (string sessionIni in Directory.GetFiles(sourceLogs, "*" + App.SettingsIniExt))
-                        File.Copy(sessionIni, Path.Combine(destLogs, Path.GetFileName(sessionIni)));
-                }
+                // Copy only the session INI files, which sit beside Project.ini; the Logs data is
+                // left behind.
+                foreach (string sessionIni in Directory.GetFiles(sourceFolder, "*" + App.SettingsIniExt))
+                    File.Copy(sessionIni, Path.Combine(destFolder, Path.GetFileName(sessionIni)));
 
                 return true;
             }
