@@ -534,7 +534,7 @@ namespace SyviZa.View
 						}
 						else
 						{
-							cbxSourceImapAddress.GetBindingExpression(Selector.SelectedValueProperty).UpdateSource();
+							cbxTargetImapAddress.GetBindingExpression(Selector.SelectedValueProperty).UpdateSource();
 						}
 
 						// Update the Edit IMAP token file link
