@@ -70,5 +70,19 @@ namespace SyviZa.Tests
         {
             Assert.Throws<IOException>(() => new KeyFileReader(Path.Combine(_dir, "none.key")));
         }
+    
+        [Fact]
+        public void SizeSettingsReadBackAsTheyAreWritten()
+        {
+            foreach (MaxSearchSize size in Enum.GetValues<MaxSearchSize>())
+            {
+                Assert.Equal(size, EnumIniConverter.ConvertStringToMaxSearchSize(size.ConvertMaxSearchSizeToString()));
+            }
+            foreach (LimitPstFileSize size in Enum.GetValues<LimitPstFileSize>())
+            {
+                Assert.Equal(size, EnumIniConverter.ConvertStringToLimitPstFileSize(size.ConvertLimitPstFileSizeToString()));
+            }
+            Assert.Equal(PdfFileStandard.PDF_A, EnumIniConverter.ConvertStringToPdfFileStandard(PdfFileStandard.PDF_A.ConvertPdfFileStandardToString()));
+        }
     }
 }

@@ -52,5 +52,57 @@ namespace SyviZa.Tests
             Assert.False(NetJsonReader.ReadObject("{\"Command\":\"GetSessionUID\",\"Result\":\"not a number\"}", ref args));
             Assert.Same(before, args);
         }
+    
+        [Fact]
+        public void ItemProgressLineGivesTheTotalsAndLeavesMissingCountsEmpty()
+        {
+            object args = new ItemReadEventArgs();
+            Assert.True(NetJsonReader.ReadObject("{\"ProgressType\":\"Item\",\"ItemName\":\"Re: plan\",\"ItemsPercent\":40,\"ItemsProcessed\":4,\"ItemsFailed\":1,\"ElapsedTime\":12,\"ThroughputBytes\":2048.5}", ref args));
+            var item = (ItemReadEventArgs)args;
+            Assert.Equal("Re: plan", item.ItemName);
+            Assert.Equal(40, item.ItemsPercent);
+            Assert.Equal(4, item.ItemsProcessed);
+            Assert.Equal(1, item.ItemsFailed);
+            Assert.Equal(2048.5, item.ThroughputBytes);
+            Assert.Null(item.TotalItems);
+            Assert.Null(item.EstimatedTimeLeft);
+        }
+
+        [Fact]
+        public void FinishedLineCarriesItsStatusAndBatesNumber()
+        {
+            object args = new FinishedEventArgs();
+            Assert.True(NetJsonReader.ReadObject("{\"ProgressType\":\"Finished\",\"Status\":\"Ended\",\"ItemsPercent\":100,\"TotalItems\":3,\"FoldersFailed\":2,\"BatesNumber\":1203}", ref args));
+            var finished = (FinishedEventArgs)args;
+            Assert.Equal("Ended", finished.Status);
+            Assert.Equal(3, finished.TotalItems);
+            Assert.Equal(2, finished.FoldersFailed);
+            Assert.Equal(1203, finished.BatesNumber);
+        }
+
+        [Fact]
+        public void NewsRequestAndReplyTravelThroughTheirClassesLackADataContract()
+        {
+            Assert.Equal("{\"Command\":\"GetAppNews\",\"GuiVersion\":\"6.1.0.0\"}", new NetJsonWriter(new A4MCommandGetAppNews { Command = "GetAppNews", GuiVersion = "6.1.0.0" }).BuildJson());
+
+            object args = new GetAppNewsArgs();
+            Assert.True(NetJsonReader.ReadObject("{\"Command\":\"GetAppNews\",\"ErrorCode\":0,\"Result\":{\"App\":\"SyviZa\",\"Data\":{\"Items\":[{\"Title\":\"New release\",\"Pinned\":true}]}}}", ref args));
+            var news = (GetAppNewsArgs)args;
+            Assert.Equal("New release", news.Result.Data.Items.Single().Title);
+            Assert.True(news.Result.Data.Items[0].Pinned);
+        }
+
+        [Fact]
+        public void ProxyWithoutPortTravelsAsNull()
+        {
+            string json = new NetJsonWriter(new A4MCommandProxy { Command = "SetProxy", ProxyType = "http", Server = "proxy.local", Port = null }).BuildJson();
+            Assert.Contains("\"Port\":null", json);
+
+            object args = new ProxyArgs();
+            Assert.True(NetJsonReader.ReadObject("{\"Command\":\"GetProxy\",\"ErrorCode\":0,\"ProxyType\":\"http\",\"Enabled\":true,\"Server\":\"proxy.local\",\"Port\":null}", ref args));
+            var proxy = (ProxyArgs)args;
+            Assert.True(proxy.Enabled);
+            Assert.Null(proxy.Port);
+        }
     }
 }
