@@ -1049,7 +1049,7 @@ namespace SyviZa.ViewModel
 
             // Token dictionaries are loaded last, after every switch on this instance has been
             // set.
-            A4MTokens.Get().LoadTokenDictonaries(this); 
+            Model.Automation.A4MTokens.Get().LoadTokenDictonaries(this); 
         }
 
         public void LoadLicenseInfo(LicenseArgs licenseArgs)
