@@ -92,6 +92,7 @@ namespace SyviZa
         public string GuiVersion;
     }
 
+    [DataContract]
     public class A4MCommandGetAppNews : A4MCommand
     {
         [DataMember]

@@ -578,6 +578,7 @@ public class AppNewsList
     [DataMember] public NewsList Data { get; set; }
 }
 
+[DataContract]
 public class GetAppNewsArgs : StandardArgs
 {
     [DataMember] public AppNewsList Result { get; set; }

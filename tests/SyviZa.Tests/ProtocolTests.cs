@@ -81,7 +81,7 @@ namespace SyviZa.Tests
         }
 
         [Fact]
-        public void NewsRequestAndReplyTravelThroughTheirClassesLackADataContract()
+        public void NewsRequestAndReplyTravelThroughTheirClasses()
         {
             Assert.Equal("{\"Command\":\"GetAppNews\",\"GuiVersion\":\"6.1.0.0\"}", new NetJsonWriter(new A4MCommandGetAppNews { Command = "GetAppNews", GuiVersion = "6.1.0.0" }).BuildJson());
 
