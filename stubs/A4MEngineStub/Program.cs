@@ -104,6 +104,8 @@ namespace A4MEngineStub
                     return CheckProxy(command, request);
                 case "GetHardwareSig":
                     return HardwareSig(command, request);
+                case "GetSessionUID":    // a new id on each request
+                    return Reply(command, result: Guid.NewGuid().ToString("N").ToUpperInvariant());
                 case "CheckAppUpdate":   // no update service: the program reads "unknown" as nothing to offer
                     return Reply(command, result: new JObject { ["DownloadType"] = "unknown" });
                 case "GetAppNews":       // no update service: no news
@@ -239,6 +241,10 @@ namespace A4MEngineStub
                 case "BIOS":
                     source = Sys(bios, "SystemManufacturer", dmi + "sys_vendor") + "|" + Sys(bios, "SystemProductName", dmi + "product_name")
                         + "|" + Sys(bios, "BIOSVersion", dmi + "bios_version") + "|" + Sys(bios, "BIOSReleaseDate", dmi + "bios_date");
+                    break;
+                case "VM":               // a virtual machine: its BIOS product and serial (where the system reports one), with the machine id
+                    source = Sys(bios, "SystemProductName", dmi + "product_name") + "|" + Sys(bios, "SystemSerialNumber", dmi + "product_serial")
+                        + "|" + Sys(@"SOFTWARE\Microsoft\Cryptography", "MachineGuid", "/etc/machine-id");
                     break;
                 case "Account":
                     source = Environment.UserDomainName + "\\" + Environment.UserName;
