@@ -361,6 +361,17 @@ namespace SyviZa.View
             btnInsert.IsEnabled = tbxInsertEditor.SelectionLength > 0;
         }
 
+        private void WordWrap_Click(object sender, RoutedEventArgs e)
+        {
+            _a4MEditor_VM.Editor_VM.Format.Wrap = ((MenuItem)sender).IsChecked ? TextWrapping.Wrap : TextWrapping.NoWrap;
+        }
+
+        private void Font_Click(object sender, RoutedEventArgs e)
+        {
+            Editor_VM editor_VM = _a4MEditor_VM.Editor_VM;
+            new FontDialog(editor_VM, this, editor_VM.Format.Family, editor_VM.Format.Size) { DataContext = editor_VM }.ShowDialog();
+        }
+
         private void Help_Click(object sender, RoutedEventArgs e)
         {
             ShowHelp();
