@@ -284,11 +284,11 @@ namespace SyviZa.ViewModel
 
                     if (_isSessionProgressLogPageSelected)
                     {
-                        SetProgressLog();
+                        System.Windows.Application.Current?.Dispatcher.Invoke(() => SetProgressLog());
                     }
                     if (_isSessionErrorLogPageSelected)
                     {
-                        SetErrorLog();
+                        System.Windows.Application.Current?.Dispatcher.Invoke(() => SetErrorLog());
                     }
                 }
             }
@@ -413,11 +413,11 @@ namespace SyviZa.ViewModel
 
                                 if (_isSessionProgressLogPageSelected)
                                 {
-                                    SetProgressLog();
+                                    System.Windows.Application.Current?.Dispatcher.Invoke(() => SetProgressLog());
                                 }
                                 if (_isSessionErrorLogPageSelected)
                                 {
-                                    SetErrorLog();
+                                    System.Windows.Application.Current?.Dispatcher.Invoke(() => SetErrorLog());
                                 }
                             }
                         }
