@@ -773,8 +773,8 @@ namespace SyviZa.ViewModel
         private void A4MSessionConsoleModel_EventOccured(object sender, EventArgs e)
         {
             EventOccuredEventArgs eventOccuredEventArgs = e as EventOccuredEventArgs;
-            // Only the "NewProgressLog" type is acted on here. Other progress types are ignored.
-            if (eventOccuredEventArgs.ProgressType == "NewProgressLog")
+            // Only the "NewProgressLog" event is acted on here. Other event names are ignored.
+            if (eventOccuredEventArgs.EventName == "NewProgressLog")
                 NotifyPropertyChanged("ShowHyperlinkProgressLogFilePath");
         }
         /// <summary>
