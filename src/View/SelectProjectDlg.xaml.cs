@@ -167,7 +167,8 @@ namespace SyviZa.View
     /// <summary>
     /// Lets the user pick a project folder directly, starting from the current
     /// folder (or the default projects folder when none is set); a folder that
-    /// holds a project is selected and the dialog closes.
+    /// holds a project is selected and the dialog closes (in delete mode, once
+    /// RequestDelete confirms).
     /// </summary>
     private void BtnOpenProjectFolder_Click(object sender, RoutedEventArgs e)
     {
@@ -187,8 +188,14 @@ namespace SyviZa.View
         // section, not merely because the file exists
         if (File.Exists(projectIniPath) && SelectProject_VM.HasProjectSection(projectIniPath))
         {
-          // The chosen folder is a project: select it and close so the caller opens it
+          // The chosen folder is a project: select it and close so the caller opens it (or
+          // deletes it once confirmed)
           _selectProject_VM.SelectProjectFilePath = chosenFolderPath;
+          if (_deleteMode)
+          {
+            RequestDelete();
+            return;
+          }
           DialogResult = true;
         }
       }
