@@ -250,6 +250,11 @@ namespace SyviZa.View
             e.Handled = !Validator.IsPositiveInteger(e.Text);
         }
 
+        private void Passwordbox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _proxy_VM.Password = passwordbox.Password;
+        }
+
         /// <summary>
         /// Records the protocol before the user changes it, so SelectionChanged can compare the old
         /// and new values.

@@ -239,6 +239,11 @@ namespace SyviZa.View
             e.Handled = !Validator.IsPositiveInteger(e.Text);
         }
 
+        private void Passwordbox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _proxy_VM.Password = passwordbox.Password;
+        }
+
         #endregion
     }
 }

@@ -221,6 +221,11 @@ namespace SyviZa.View
             e.Handled = !Validator.IsPositiveInteger(e.Text);
         }
 
+        void Passwordbox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _proxy_VM.Password = passwordbox.Password;
+        }
+
 
         /// <summary>
         /// For all control's validation to enable and diable controls.
