@@ -522,8 +522,8 @@ namespace SyviZa.ViewModel
 			{
 				if (SelectedSession == null)
 					return false;
-				// This check uses the source license flag, and there is no app-only check here.
-				return SelectedSession.SessionSettings.TargetOAuthTokenFullFileName != "(None)" && MailFormatHelper.AcceptsDelegateAddress(SelectedSession.SessionSettings.TargetMailFormat) && A4MLicense.CanShowSourceDelegateSection;
+				// This check uses the target license flag, and there is no app-only check here.
+				return SelectedSession.SessionSettings.TargetOAuthTokenFullFileName != "(None)" && MailFormatHelper.AcceptsDelegateAddress(SelectedSession.SessionSettings.TargetMailFormat) && A4MLicense.CanShowTargetDelegateSection;
 			}
 		}
 		public void Notify_ShowSourceDelegateSection()
