@@ -38,7 +38,7 @@ namespace SyviZa.View
         {
             ReloadNews();
 
-            if (lvNews.SelectedIndex < 0)
+            if (_newsInsertPage_VM.Preselect && lvNews.SelectedIndex < 0)
             {
                 // Selecting the first entry gives the link handler a selected item to read after
                 // load; with an empty list the index stays -1.
