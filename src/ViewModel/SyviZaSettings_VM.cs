@@ -1455,8 +1455,19 @@ namespace SyviZa.ViewModel
         {
           _reopenLastProjectOnStartup = value;
           NotifyPropertyChanged("ReopenLastProjectOnStartup");
+          NotifyPropertyChanged("StartWithHomePage");
         }
       }
+    }
+
+    /// <summary>
+    /// Check-box binding: the start opens the home page exactly when the last project is not
+    /// reopened.
+    /// </summary>
+    public bool StartWithHomePage
+    {
+      get => !_reopenLastProjectOnStartup;
+      set => ReopenLastProjectOnStartup = !value;
     }
 
     /// <summary>
