@@ -133,6 +133,13 @@ namespace SyviZa.View
             MainWindow_VM mainWindow_VM = MainWindow_VM.Get();
             mainWindow_VM.CleaningUpEnable = true;
             mainWindow_VM.CleaningUpPanelZIndex = 1;
+            // As App's crash handler does, the pages' typed values are pushed before the save.
+            if (App.IsInitialized)
+            {
+                try { mainWindow_VM.SyviZaSettingsPage?.UpdateBoundSources(); } catch { }
+                try { mainWindow_VM.ProjectSettingsPage?.UpdateBoundSources(); } catch { }
+                try { mainWindow_VM.SessionSettingsPage?.UpdateBoundSources(); } catch { }
+            }
             mainWindow_VM.PrepareClosing(ClosingMode.Quit);
             mainWindow_VM.Exit();
         }

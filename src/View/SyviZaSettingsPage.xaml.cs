@@ -708,12 +708,15 @@ namespace SyviZa.View
         }
 
         /// <summary>
+        /// First pushes the typed values to the view model, however the page is left.
         /// Records the current tab for navigation unless that is suppressed, restores the session
         /// list and saves settings. If the Microsoft 365 app-only mode changed while the page was
         /// open, the Microsoft dictionary and source OAuth tokens are reloaded.
         /// </summary>
         private void SyviZaSettingsPage_Unloaded(object sender, RoutedEventArgs e)
         {
+            UpdateBoundSources();
+
             if (!_ignoreTabSelection && Navigator.Get().AllowAddingPage)
             {
                 Navigator.Get().Add(this, null, tbcSyviZaSettingsPage.SelectedIndex);
