@@ -718,6 +718,8 @@ namespace SyviZa.ViewModel
             TargetFolderPathTemplateErrorVisibility = System.Windows.Visibility.Collapsed;
             TargetFileNameTemplateErrorVisibility = System.Windows.Visibility.Collapsed;
             TargetFieldsFileNameErrorVisibility = System.Windows.Visibility.Collapsed;
+            DateErrorVisibility = System.Windows.Visibility.Collapsed;
+            DateToErrorVisibility = System.Windows.Visibility.Collapsed;
 
             // Only finished states are restored from the progress file. Any other saved status
             // leaves Status at its default value. As a result, a session is never reloaded as
