@@ -237,6 +237,37 @@ namespace SyviZa.View
 
         #endregion
 
+        #region Session menu
+
+        private void AddSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().NewSession();
+        private void DuplicateSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().DuplicateSession();
+        private void DeleteSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().DeleteSelectedSession(e.Source.GetType().ToString());
+        private void ResetSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ResetSelectedSession();
+        private void PauseSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().PauseSelectedSession();
+        private void StopSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().StopSelectedSession();
+        private void RunAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().RunAllSessions();
+        private void ResumeAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ResumeAllSessions();
+        private void PauseAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().PauseAllSessions();
+        private void StopAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().StopAllSessions();
+        private void SelectSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SelectSession();
+        private void MoveSessionUp_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionUp();
+        private void MoveSessionDown_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionDown();
+        private void MoveSessionToTop_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionToTop();
+        private void MoveSessionToBottom_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionToBottom();
+
+        /// <summary>
+        /// As MainPage's Run button: a typed but uncommitted source location is applied before the
+        /// run.
+        /// </summary>
+        private void RunSession_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow_VM mainWindow_VM = MainWindow_VM.Get();
+            mainWindow_VM.SessionSettingsPage.ChangeSourceMailLocation(mainWindow_VM.SessionSettingsPage.tbxSourceMailLocation.Text);
+            mainWindow_VM.RunSelectedSession();
+        }
+
+        #endregion
+
         #region Settings and Tools menus
 
         private void ProjectSettings_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ProjectSettings_Click();
