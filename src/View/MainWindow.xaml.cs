@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
+using SyviZa.Tools;
 using SyviZa.ViewModel;
 
 namespace SyviZa.View
@@ -145,7 +146,8 @@ namespace SyviZa.View
         }
 
         /// <summary>
-        /// The main page's keys: F6 / Shift+F6 cycle the panes, Ctrl+S saves all, Ctrl +/- zoom.
+        /// The main page's keys: F6 / Shift+F6 cycle the panes, F1 opens the help file, Ctrl+S
+        /// saves all, Ctrl +/- zoom.
         /// They do nothing on the intro pages, nor while the processing panel is up (the view
         /// model then takes every key).
         /// </summary>
@@ -163,6 +165,11 @@ namespace SyviZa.View
                     mainWindow_VM.F6PaneCycleBackward();
                 else
                     mainWindow_VM.F6PaneCycleForward();
+                e.Handled = true;
+            }
+            else if (e.Key == Key.F1)
+            {
+                AppHelp.ShowChm(HelpProvider.HelpFilePath);
                 e.Handled = true;
             }
             else if (Keyboard.Modifiers == ModifierKeys.Control)
@@ -270,6 +277,7 @@ namespace SyviZa.View
 
         #region Settings and Tools menus
 
+        private void SessionSettings_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SessionSettings_Click();
         private void ProjectSettings_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ProjectSettings_Click();
         private void Options_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().Options_Click();
         private void HttpProxy_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().LoadMainProxySettingsHttpPage();
@@ -289,11 +297,14 @@ namespace SyviZa.View
         private void SessionList_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SwitchSessionListVisibility();
         private void NextPane_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().F6PaneCycleForward();
         private void PreviousPane_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().F6PaneCycleBackward();
+        private void SessionTabs_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().JumpToSessionTabs();
+        private void StatusBar_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().JumpToStatusBar();
 
         #endregion
 
         #region Help menu
 
+        private void Help_Click(object sender, RoutedEventArgs e) => AppHelp.ShowChm(HelpProvider.HelpFilePath);
         private void LatestNews_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CheckLatestNews();
         private void CheckForUpdates_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CheckAppUpdate(true);
         private void ActivateLicense_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowActivationLicensePage();
