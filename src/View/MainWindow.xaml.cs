@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -59,6 +60,17 @@ namespace SyviZa.View
             {
                 WindowState = WindowState.Maximized;
             }
+        }
+
+        /// <summary>
+        /// The caption follows the theme, now and on each change; the main window lives as long
+        /// as the palette, so the handler is not removed.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            DarkModeHelper.InitCaptionDarkMode(this);
+            Palette.Instance.DarkModeChanged += (s, args) => DarkModeHelper.InitCaptionDarkMode(this);
         }
 
         /// <summary>
