@@ -181,8 +181,10 @@ namespace SyviZa.View
 
         private void IntroLicenseSelectionPage_Loaded(object sender, RoutedEventArgs e)
         {
-            // This page shows the start menu in place of the standard one.
+            // This page shows the start menu in place of the standard one; a licence is asked for
+            // here, so Create license signature is shown too (it stays shown afterwards).
             _mainWindow_VM.ShowStartMenu = true;
+            _mainWindow_VM.ShowCreateLicenseSignatureMenuItem = true;
             _mainWindow_VM.ShowStandardMenu = false;
             gdIntroLicenseSelectionPage.Focus();
         }
