@@ -1,8 +1,10 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Interop;
 using Microsoft.Win32;
 using SyviZa.Tools;
 using SyviZa.ViewModel;
@@ -64,13 +66,42 @@ namespace SyviZa.View
 
         /// <summary>
         /// The caption follows the theme, now and on each change; the main window lives as long
-        /// as the palette, so the handler is not removed.
+        /// as the palette, so the handler is not removed. The window's messages are hooked for the
+        /// authenticator's reply.
         /// </summary>
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
             DarkModeHelper.InitCaptionDarkMode(this);
             Palette.Instance.DarkModeChanged += (s, args) => DarkModeHelper.InitCaptionDarkMode(this);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
+        }
+
+        private const int WM_COPYDATA = 0x004A;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct COPYDATASTRUCT
+        {
+            public IntPtr dwData;
+            public int cbData;
+            public IntPtr lpData;
+        }
+
+        /// <summary>
+        /// The authenticator, started with this window's handle (-clientHandle), sends the path of
+        /// the token file it saved as a UTF-16 string in WM_COPYDATA, while MainWindow_VM waits
+        /// for it to exit.
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_COPYDATA)
+            {
+                COPYDATASTRUCT copyData = Marshal.PtrToStructure<COPYDATASTRUCT>(lParam);
+                MainWindow_VM.Get().TmpOAuthTokenFilePath = Marshal.PtrToStringUni(copyData.lpData, copyData.cbData / 2).TrimEnd('\0');
+                handled = true;
+                return new IntPtr(1);
+            }
+            return IntPtr.Zero;
         }
 
         /// <summary>

@@ -129,6 +129,8 @@ namespace SyviZa.ViewModel
 				UseShellExecute = false
 			};
 
+			// Cleared before each start; the main window sets it from the helper's WM_COPYDATA reply.
+			TmpOAuthTokenFilePath = null;
 			try
 			{
 				// This blocks the UI thread until the helper closes. The window was dimmed and the
@@ -153,8 +155,8 @@ namespace SyviZa.ViewModel
 			{
 				if (exitCode == 1)
 				{
-					// TmpOAuthTokenFilePath is written outside this method. When it is null, the
-					// source tree is still rebuilt but no list item gets selected.
+					// The main window sets TmpOAuthTokenFilePath from the helper's reply. When it is
+					// null, the source tree is still rebuilt but no list item gets selected.
 					if (TmpOAuthTokenFilePath != null)
 					{
 						UpdateUI_OAuthTokens(Path.GetFileName(TmpOAuthTokenFilePath), isSource);
@@ -246,6 +248,7 @@ namespace SyviZa.ViewModel
 				UseShellExecute = false
 			};
 
+			TmpOAuthTokenFilePath = null;
 			try
 			{
 				ProcessA4MAuthenticator = System.Diagnostics.Process.Start(processStartInfo);
