@@ -532,11 +532,11 @@ namespace SyviZa.ViewModel
 
         public bool IsSessionFilterActive => _activeFilter != "";
         /// <summary>
-        /// Importing is blocked while any filter is active, as well as while run-all graying blocks
-        /// the list commands.
+        /// Importing needs an open project and is blocked while any filter is active, as well as
+        /// while run-all graying blocks the list commands.
         /// </summary>
-        public bool EnableImportSessionMenu => !IsSessionFilterActive && !AreSessionListCommandsBlockedByRunAllGraying;
-        public bool EnableAddFromTemplateMenu => !AreSessionListCommandsBlockedByRunAllGraying;
+        public bool EnableImportSessionMenu => HasProjectOpened && !IsSessionFilterActive && !AreSessionListCommandsBlockedByRunAllGraying;
+        public bool EnableAddFromTemplateMenu => HasProjectOpened && !AreSessionListCommandsBlockedByRunAllGraying;
         public bool ShowSaveAsTemplateMenu => App.SaveAsTemplateEnabled;
         /// <summary>
         /// Deleting templates separately requires both app flags to be on.

@@ -248,6 +248,8 @@ namespace SyviZa.ViewModel
                 {
                     _hasProjectOpened = value;
                     NotifyPropertyChanged("HasProjectOpened");
+                    NotifyPropertyChanged("EnableImportSessionMenu");
+                    NotifyPropertyChanged("EnableAddFromTemplateMenu");
                 }
             }
         }
