@@ -15,16 +15,11 @@ namespace SyviZa.Tools
     public static readonly string HelpFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SyviZa.chm");
 
     /// <summary>
-    /// One hidden form owns the help viewer, as in AppHelp, so callers need not pass a window.
-    /// </summary>
-    private static readonly System.Windows.Forms.Form _frmDummyHost = new System.Windows.Forms.Form();
-
-    /// <summary>
     /// Opens the help file at the topic with this numeric id (the help file's topic map).
     /// </summary>
     public static void ShowHelpTopicId(string topicId)
     {
-      System.Windows.Forms.Help.ShowHelp(_frmDummyHost, HelpFilePath, System.Windows.Forms.HelpNavigator.TopicId, topicId);
+      System.Windows.Forms.Help.ShowHelp(View.AppHelp.frmDummyHost, HelpFilePath, System.Windows.Forms.HelpNavigator.TopicId, topicId);
     }
   }
 }

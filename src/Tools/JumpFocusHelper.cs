@@ -13,8 +13,8 @@ namespace SyviZa.Tools
   {
     /// <summary>
     /// WPF draws the focus rectangle only when the keyboard moved the focus, so a focus set from
-    /// code after a mouse click or a menu command shows none. This shows (or hides) it on the
-    /// element if it has the keyboard focus, through WPF's own KeyboardNavigation, whose
+    /// code after a mouse click or a menu command shows none. This shows it on the element if it
+    /// has the keyboard focus, through WPF's own KeyboardNavigation, whose
     /// methods for it are internal.
     /// </summary>
     public static void SetShowFocusRect(FrameworkElement element, bool show)
@@ -22,15 +22,10 @@ namespace SyviZa.Tools
       if (!element.IsKeyboardFocused)
         return;
 
-      const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+      const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
       if (show)
       {
         typeof(KeyboardNavigation).GetMethod("ShowFocusVisual", flags, null, Type.EmptyTypes, null)?.Invoke(null, null);
-      }
-      else
-      {
-        object current = typeof(KeyboardNavigation).GetProperty("Current", flags)?.GetValue(null);
-        typeof(KeyboardNavigation).GetMethod("HideFocusVisual", flags, null, Type.EmptyTypes, null)?.Invoke(current, null);
       }
     }
 

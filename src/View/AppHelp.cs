@@ -9,7 +9,7 @@ namespace SyviZa.View
 		/// One shared form, never shown, owns the help viewer so any caller can open help without
 		/// passing its own window.
 		/// </summary>
-		private static readonly System.Windows.Forms.Form frmDummyHost = new System.Windows.Forms.Form(); 	// Used as the host for the CHM viewer.
+		internal static readonly System.Windows.Forms.Form frmDummyHost = new System.Windows.Forms.Form(); 	// Used as the host for the CHM viewer.
 
 		/// <summary>
 		/// Show embedded HTML help for the current application.

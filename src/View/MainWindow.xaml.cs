@@ -17,6 +17,8 @@ namespace SyviZa.View
     /// </summary>
     public partial class MainWindow : Window
     {
+        private MainWindow_VM _mainWindow_VM;
+
         /// <summary>
         /// The normal bounds the window started with; Gui saves them while the window is maximized
         /// or minimized, when its own bounds are not the ones to restore.
@@ -30,7 +32,8 @@ namespace SyviZa.View
         {
             InitializeComponent();
 
-            DataContext = MainWindow_VM.Get();
+            _mainWindow_VM = MainWindow_VM.Get();
+            DataContext = _mainWindow_VM;
 
             // These menu captions are localized; the view model reuses them as dialog titles.
             mnuDuplicateProject.Header = App.Localized["mnuDuplicateProject"];
@@ -250,17 +253,60 @@ namespace SyviZa.View
 
         #region File menu
 
-        private void NewProject_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CreateProject();
-        private void OpenProject_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowDlgOpenProject();
-        private void CloseProject_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CloseProject();
-        private void DeleteProject_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowDlgDeleteProject();
-        private void DuplicateProject_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().DuplicateProject();
-        private void SaveProjectAs_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SaveProjectAs();
-        private void SaveAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SaveAllIniFiles();
-        private void AddFromTemplate_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowDlgAddFromTemplate();
-        private void SaveAsTemplate_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowDlgSaveAsTemplate();
-        private void DeleteTemplates_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowDlgDeleteTemplate();
-        private void Exit_Click(object sender, RoutedEventArgs e) => Close();
+        private void NewProject_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CreateProject();
+        }
+
+        private void OpenProject_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowDlgOpenProject();
+        }
+
+        private void CloseProject_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CloseProject();
+        }
+
+        private void DeleteProject_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowDlgDeleteProject();
+        }
+
+        private void DuplicateProject_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.DuplicateProject();
+        }
+
+        private void SaveProjectAs_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SaveProjectAs();
+        }
+
+        private void SaveAll_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SaveAllIniFiles();
+        }
+
+        private void AddFromTemplate_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowDlgAddFromTemplate();
+        }
+
+        private void SaveAsTemplate_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowDlgSaveAsTemplate();
+        }
+
+        private void DeleteTemplates_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowDlgDeleteTemplate();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
 
         /// <summary>
         /// The chosen session settings files are added after the last session, as a drop below the
@@ -289,21 +335,80 @@ namespace SyviZa.View
 
         #region Session menu
 
-        private void AddSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().NewSession();
-        private void DuplicateSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().DuplicateSession();
-        private void DeleteSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().DeleteSelectedSession(e.Source.GetType().ToString());
-        private void ResetSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ResetSelectedSession();
-        private void PauseSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().PauseSelectedSession();
-        private void StopSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().StopSelectedSession();
-        private void RunAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().RunAllSessions();
-        private void ResumeAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ResumeAllSessions();
-        private void PauseAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().PauseAllSessions();
-        private void StopAll_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().StopAllSessions();
-        private void SelectSession_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SelectSession();
-        private void MoveSessionUp_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionUp();
-        private void MoveSessionDown_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionDown();
-        private void MoveSessionToTop_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionToTop();
-        private void MoveSessionToBottom_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().MoveSelectedSessionToBottom();
+        private void AddSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.NewSession();
+        }
+
+        private void DuplicateSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.DuplicateSession();
+        }
+
+        private void DeleteSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.DeleteSelectedSession(e.Source.GetType().ToString());
+        }
+
+        private void ResetSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ResetSelectedSession();
+        }
+
+        private void PauseSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.PauseSelectedSession();
+        }
+
+        private void StopSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.StopSelectedSession();
+        }
+
+        private void RunAll_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.RunAllSessions();
+        }
+
+        private void ResumeAll_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ResumeAllSessions();
+        }
+
+        private void PauseAll_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.PauseAllSessions();
+        }
+
+        private void StopAll_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.StopAllSessions();
+        }
+
+        private void SelectSession_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SelectSession();
+        }
+
+        private void MoveSessionUp_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.MoveSelectedSessionUp();
+        }
+
+        private void MoveSessionDown_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.MoveSelectedSessionDown();
+        }
+
+        private void MoveSessionToTop_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.MoveSelectedSessionToTop();
+        }
+
+        private void MoveSessionToBottom_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.MoveSelectedSessionToBottom();
+        }
 
         /// <summary>
         /// As MainPage's Run button: a typed but uncommitted source location is applied before the
@@ -320,40 +425,133 @@ namespace SyviZa.View
 
         #region Settings and Tools menus
 
-        private void SessionSettings_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SessionSettings_Click();
-        private void ProjectSettings_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ProjectSettings_Click();
-        private void Options_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().Options_Click();
-        private void HttpProxy_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().LoadMainProxySettingsHttpPage();
-        private void ImapProxy_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().LoadMainProxySettingsImapPage();
-        private void ClearCacheIndexData_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ClearCacheIndexData();
-        private void ClearCacheIncrementalData_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ClearCacheIncrementalData();
-        private void ClearCacheAllData_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ClearCacheAllData();
-        private void OutlookInfo_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().GetOutlookInfo();
-        private void FixRegistryForMapi_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().FixRegistryForMapi();
+        private void SessionSettings_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SessionSettings_Click();
+        }
+
+        private void ProjectSettings_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ProjectSettings_Click();
+        }
+
+        private void Options_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.Options_Click();
+        }
+
+        private void HttpProxy_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.LoadMainProxySettingsHttpPage();
+        }
+
+        private void ImapProxy_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.LoadMainProxySettingsImapPage();
+        }
+
+        private void ClearCacheIndexData_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ClearCacheIndexData();
+        }
+
+        private void ClearCacheIncrementalData_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ClearCacheIncrementalData();
+        }
+
+        private void ClearCacheAllData_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ClearCacheAllData();
+        }
+
+        private void OutlookInfo_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.GetOutlookInfo();
+        }
+
+        private void FixRegistryForMapi_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.FixRegistryForMapi();
+        }
 
         #endregion
 
         #region View menu
 
-        private void ZoomIn_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().UpdateZoom(true);
-        private void ZoomOut_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().UpdateZoom(false);
-        private void SessionList_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SwitchSessionListVisibility();
-        private void NextPane_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().F6PaneCycleForward();
-        private void PreviousPane_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().F6PaneCycleBackward();
-        private void SessionTabs_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().JumpToSessionTabs();
-        private void StatusBar_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().JumpToStatusBar();
+        private void ZoomIn_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.UpdateZoom(true);
+        }
+
+        private void ZoomOut_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.UpdateZoom(false);
+        }
+
+        private void SessionList_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SwitchSessionListVisibility();
+        }
+
+        private void NextPane_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.F6PaneCycleForward();
+        }
+
+        private void PreviousPane_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.F6PaneCycleBackward();
+        }
+
+        private void SessionTabs_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.JumpToSessionTabs();
+        }
+
+        private void StatusBar_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.JumpToStatusBar();
+        }
 
         #endregion
 
         #region Help menu
 
-        private void Help_Click(object sender, RoutedEventArgs e) => AppHelp.ShowChm(HelpProvider.HelpFilePath);
-        private void LatestNews_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CheckLatestNews();
-        private void CheckForUpdates_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CheckAppUpdate(true);
-        private void ActivateLicense_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowActivationLicensePage();
-        private void ImportKeyFile_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().SelectImportKeyFile();
-        private void CreateLicenseSignature_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CreateLicenseSignature();
-        private void About_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().ShowAbout();
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            AppHelp.ShowChm(HelpProvider.HelpFilePath);
+        }
+
+        private void LatestNews_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CheckLatestNews();
+        }
+
+        private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CheckAppUpdate(true);
+        }
+
+        private void ActivateLicense_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowActivationLicensePage();
+        }
+
+        private void ImportKeyFile_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SelectImportKeyFile();
+        }
+
+        private void CreateLicenseSignature_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CreateLicenseSignature();
+        }
+
+        private void About_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.ShowAbout();
+        }
 
         /// <summary>
         /// Each edition item switches the licence through the engine (SetLicense). As on the
@@ -387,8 +585,15 @@ namespace SyviZa.View
 
         #region Panels
 
-        private void CancelProcessing_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().RequestCancelDuplicateCopy();
-        private void CancelCleaningUp_Click(object sender, RoutedEventArgs e) => MainWindow_VM.Get().CancelCleaningUp();
+        private void CancelProcessing_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.RequestCancelDuplicateCopy();
+        }
+
+        private void CancelCleaningUp_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.CancelCleaningUp();
+        }
 
         #endregion
     }

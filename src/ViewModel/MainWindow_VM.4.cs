@@ -10,9 +10,6 @@ using SyviZa.Interfaces;
 
 namespace SyviZa.ViewModel {
     public partial class MainWindow_VM : MVVM.Base_VM, INavigatorObserver {
-
-
-
         /// <summary>
         /// Rebuilds the source format list from the licence flags. "Select…" under None is always
         /// the first entry. A group header is added only when at least one flag in its group is

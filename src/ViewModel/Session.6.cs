@@ -186,10 +186,6 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// Reset to zero at the start of every run.
-        /// </summary>
-
-        /// <summary>
         /// Start running a session.
         /// </summary>
         public int Run()
@@ -311,7 +307,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         /// <summary>
         /// Resume a session if it has been paused.
         /// </summary>
@@ -353,7 +348,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool IsDragTarget
         {
             get { return _isDragTarget; }
@@ -366,7 +360,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool IsInsertAbove
         {
@@ -381,7 +374,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool IsDropAtEnd
         {
             get { return _isDropAtEnd; }
@@ -394,7 +386,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool IsChecked
         {
@@ -429,7 +420,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool EnableRunButton
         {
             get { return _enableRunButton; }
@@ -442,7 +432,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool ShowPauseButton
         {
@@ -457,7 +446,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowStopButton
         {
             get { return _showStopButton; }
@@ -470,7 +458,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool EnableStopButton
         {
@@ -485,7 +472,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowRunMenu
         {
             get { return _showRunMenu; }
@@ -498,7 +484,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool EnableRunMenu
         {
@@ -513,7 +498,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowPauseMenu
         {
             get { return _showPauseMenu; }
@@ -527,7 +511,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowStopMenu
         {
             get { return _showStopMenu; }
@@ -540,7 +523,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool EnableStopMenu
         {
@@ -578,7 +560,6 @@ namespace SyviZa.ViewModel
         }
         #endregion
 
-
         public bool ShowSourceMicrosoftV6
         {
             get { return _showSourceMicrosoftV6; }
@@ -591,7 +572,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool ShowSourceGoogleV6
         {
@@ -606,7 +586,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowSourceFolderOrFilePopup
         {
             get { return _showSourceFolderOrFilePopup; }
@@ -619,7 +598,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool ShowTargetFolderOrFilePopup
         {
@@ -634,7 +612,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public string LabelTargetMailLocationLink
         {
             get { return _labelTargetMailLocationLink; }
@@ -648,7 +625,6 @@ namespace SyviZa.ViewModel
             }
         }
 
-
         public bool ShowMenuOpenTarget
         {
             get { return _showMenuOpenTarget; }
@@ -661,7 +637,6 @@ namespace SyviZa.ViewModel
                 }
             }
         }
-
 
         public bool ShowMenuLocateTargetInExplorer
         {
