@@ -479,6 +479,11 @@ namespace SyviZa.View
 
         #region View menu
 
+        private void Filter_Click(object sender, RoutedEventArgs e)
+        {
+            _mainWindow_VM.SetSessionFilter(((MenuItem)sender).Tag.ToString());
+        }
+
         private void ZoomIn_Click(object sender, RoutedEventArgs e)
         {
             _mainWindow_VM.UpdateZoom(true);
