@@ -850,6 +850,7 @@ namespace SyviZa.ViewModel
             Update_PasswordSourcePstFileLink(keepPstTargetMailLocation);
             Update_EditTargetImapTokenFileLink();
             Update_SelectTargetMailLocationLink();
+            EnableSelectTargetCloudAttachmentLocationLink = !IsConsoleRunning;
             Update_ReloadTargetMapiProfileLink();
             Update_ReloadTargetMapiStoreLink();
             Update_PasswordTargetPstFileLink(keepPstTargetMailLocation);
