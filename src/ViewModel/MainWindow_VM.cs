@@ -63,6 +63,7 @@ namespace SyviZa.ViewModel
         public A4MLicense A4MLicense { get; private set; }
         public Project Project { get; private set; }
         public A4MFileManager A4MFileManager { get; private set; }
+        public SyviZaSettings_VM SyviZaSettings_VM => SyviZaSettings_VM.Get();
 
         public Session SelectedSession { get; private set; }
         public System.Diagnostics.Process ProcessA4MAuthenticator { get; set; }
