@@ -65,12 +65,12 @@ namespace SyviZa.View
 					_mainWindow_VM.SelectedSession.NativeDateErrorDescription = "Invalid date or format";
 					// The error text is stored even when this mode is not selected, but the label
 					// shows only while the specific-date option is checked.
-					lblNativeDateErrorDescription.Visibility = rbtnNativeSpecificDate.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateErrorVisibility = rbtnNativeSpecificDate.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
 				}
 				else
 				{
 					_mainWindow_VM.SelectedSession.NativeDateErrorDescription = "";
-					lblNativeDateErrorDescription.Visibility = Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateErrorVisibility = Visibility.Collapsed;
 				}
 			}
 		}
@@ -89,12 +89,12 @@ namespace SyviZa.View
 					_mainWindow_VM.SelectedSession.NativeDateFromErrorDescription = "Invalid date or format";
 					// The From error is visible only in date-range mode. The description is still
 					// kept for the view model.
-					lblNativeDateFromErrorDescription.Visibility = rbtnNativeDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateFromErrorVisibility = rbtnNativeDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
 				}
 				else
 				{
 					_mainWindow_VM.SelectedSession.NativeDateFromErrorDescription = "";
-					lblNativeDateFromErrorDescription.Visibility = Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateFromErrorVisibility = Visibility.Collapsed;
 				}
 			}
 		}
@@ -111,12 +111,12 @@ namespace SyviZa.View
 				if (Validator.IsValidDate(tbxNativeDateTo.Text.Trim(), new[] { "yyyy", "yyyy-MM", "yyyy-MM-dd" }, true) == false)
 				{
 					_mainWindow_VM.SelectedSession.NativeDateToErrorDescription = "Invalid date or format";
-					lblNativeDateToErrorDescription.Visibility = rbtnNativeDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateToErrorVisibility = rbtnNativeDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
 				}
 				else
 				{
 					_mainWindow_VM.SelectedSession.NativeDateToErrorDescription = "";
-					lblNativeDateToErrorDescription.Visibility = Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.NativeDateToErrorVisibility = Visibility.Collapsed;
 				}
 			}
 		}
@@ -182,12 +182,12 @@ namespace SyviZa.View
 				if (Validator.IsValidDate(tbxDateFrom.Text.Trim(), new[] { "yyyy", "yyyy-MM", "yyyy-MM-dd" }, true) == false)
 				{
 					_mainWindow_VM.SelectedSession.DateFromErrorDescription = "Invalid date or format";
-					lblDateFromErrorDescription.Visibility = rbtnDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.DateFromErrorVisibility = rbtnDateRange.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
 				}
 				else
 				{
 					_mainWindow_VM.SelectedSession.DateFromErrorDescription = "";
-					lblDateFromErrorDescription.Visibility = Visibility.Collapsed;
+					_mainWindow_VM.SelectedSession.DateFromErrorVisibility = Visibility.Collapsed;
 				}
 			}
 		}

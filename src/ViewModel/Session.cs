@@ -718,7 +718,11 @@ namespace SyviZa.ViewModel
             TargetFolderPathTemplateErrorVisibility = System.Windows.Visibility.Collapsed;
             TargetFileNameTemplateErrorVisibility = System.Windows.Visibility.Collapsed;
             TargetFieldsFileNameErrorVisibility = System.Windows.Visibility.Collapsed;
+            NativeDateErrorVisibility = System.Windows.Visibility.Collapsed;
+            NativeDateFromErrorVisibility = System.Windows.Visibility.Collapsed;
+            NativeDateToErrorVisibility = System.Windows.Visibility.Collapsed;
             DateErrorVisibility = System.Windows.Visibility.Collapsed;
+            DateFromErrorVisibility = System.Windows.Visibility.Collapsed;
             DateToErrorVisibility = System.Windows.Visibility.Collapsed;
 
             // Only finished states are restored from the progress file. Any other saved status
