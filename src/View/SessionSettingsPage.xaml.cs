@@ -57,6 +57,7 @@ namespace SyviZa.View
 			{ Interval = new TimeSpan(0, 0, 0, 0, 750) };
 
 			tbxTargetCloudAttachmentLocation_placeholder.Text = App.Localized["lblEnterRelativeOrFullPathName"] ?? "";
+			txbWarningNativeFilterSection.Text = App.Localized["txtWarningNativeFilterSection"] ?? "";
 		}
 
 
