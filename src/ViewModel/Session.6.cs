@@ -750,7 +750,7 @@ namespace SyviZa.ViewModel
             EventOccuredEventArgs eventOccuredEventArgs = e as EventOccuredEventArgs;
             // Only the "NewProgressLog" event is acted on here. Other event names are ignored.
             if (eventOccuredEventArgs.EventName == "NewProgressLog")
-                NotifyPropertyChanged("ShowHyperlinkProgressLogFilePath");
+                Update_ShowHyperlinkProgressLogFilePath();
         }
         /// <summary>
         /// Console application raised the UpdateTotalEvent event.
