@@ -551,8 +551,10 @@ namespace SyviZa.ViewModel
         /// </summary>
         public void CreateProject(bool onStartup = false, bool resetProject = true)
         {
-            // Pushes pending edits from the settings page into its sources before anything is
-            // saved or reset.
+            // Pushes pending edits from the settings page, and from the Options page while it is
+            // open, into their sources before anything is saved, reset or read.
+            if (IsSyviZaSettingsPageSelected)
+                SyviZaSettingsPage.UpdateBoundSources();
             SessionSettingsPage.UpdateBoundSources();
             if (_isDuplicatingProcessRunning)
             {
