@@ -50,12 +50,12 @@ namespace SyviZa.View
             this.Cursor = Cursors.Arrow;
 
             // An ErrorCode of 0 means the test succeeded; any other code shows the returned
-            // ErrorMsg.
+            // ErrorMsg, and no answer (null) only the message prefix.
             if (args != null && args.ErrorCode == 0)
                 _mainWindow_VM.MainWindow.ShowMessage("Your HTTP proxy settings are valid.", "Test HTTP Settings", MessageBoxDlgButtons.OK, SystemIcons.Information,
                     MessageBoxDefaultButton.Button1, false, null);
             else
-                _mainWindow_VM.MainWindow.ShowMessage(App.Localized["msgServerConnectionError_1"] + args.ErrorMsg, "Test HTTP Settings", MessageBoxDlgButtons.OK, SystemIcons.Warning,
+                _mainWindow_VM.MainWindow.ShowMessage(App.Localized["msgServerConnectionError_1"] + args?.ErrorMsg, "Test HTTP Settings", MessageBoxDlgButtons.OK, SystemIcons.Warning,
                     MessageBoxDefaultButton.Button1, false, null);
         }
 
