@@ -122,11 +122,12 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// Returns false when the text was not saved (Save As cancelled).
+        /// Returns false when the text was not saved (Save As cancelled). A new file, or one outside
+        /// the type's folder (such as a bundled script), goes through Save As into that folder.
         /// </summary>
         public bool SaveFile()
         {
-            if (string.IsNullOrEmpty(Document.FilePath))
+            if (string.IsNullOrEmpty(Document.FilePath) || Path.GetDirectoryName(Document.FilePath) != FolderPath)
             {
                 return SaveFileAs();
             }
@@ -154,7 +155,9 @@ namespace SyviZa.ViewModel
 
             Document.FilePath = sfd.FileName;
             Document.FileName = Path.GetFileName(sfd.FileName);
-            SaveFile();
+            File.WriteAllText(Document.FilePath, _a4MEditor_VM.Text);
+            _a4MEditor_VM.IsTextModified = false;
+            _a4MEditor_VM.UpdateTitle();
             _a4MEditor_VM.IsFileAdded = true;
 
             // The caller selects the new file by name in the list of its type, so a file saved
