@@ -26,8 +26,8 @@ namespace SyviZa.View
 
         private void ButtonGotoIntroLicenseSelectionPage_Click(object sender, RoutedEventArgs e)
         {
-            // The Skip button on the selection page binds to this flag, which the selection page's
-            // own constructor sets to false.
+            // The Skip buttons of the selection and activation pages bind to this flag, which is
+            // cleared again when the main page is loaded.
             _mainWindow_VM.ShowSkipButton = true;
             _mainWindow_VM.LoadIntroLicenseSelectionPage();
         }

@@ -459,6 +459,7 @@ namespace SyviZa.ViewModel
         public void LoadMainPage(bool showHomePage = false)
         {
             _isInIntroPage = false;
+            ShowSkipButton = false;
             NotifyPropertyChanged("EnableDeleteProjectMenu");
 
             MainWindow.MinWidth = App.MinWidth;
