@@ -302,10 +302,10 @@ namespace SyviZa
 			{
 				IsServerEdition = gw.WinServer;
 			}
-			// This assumes a path shaped like "C:\Users\jo\AppData\Roaming". Split on '\' gives
-			// parts[2] = "jo", which gives "C:\Users\jo\Downloads".
-			string[] parts = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).Split('\\');
-			DownloadsFolderPath = "C:\\Users\\" + parts[2] + "\\Downloads";
+			// The Downloads folder is taken as the "Downloads" subfolder of the user profile folder,
+			// wherever that profile lives.
+			string userProfilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+			DownloadsFolderPath = System.IO.Path.Combine(userProfilePath, "Downloads");
 
 			GetConfigPathArgs gp = a4m.GetConfigPath();
 			AppExeFolderPath = gp.App;
