@@ -145,10 +145,10 @@ namespace SyviZa.Model
         _A4MCheckAppUpdateConsoleModel._processA4MCheckAppUpdateConsole = null;
       }
 
-      // Only a process seen as exited is unregistered and reported, so the exit code is read
-      // safely.
+      // The process is waited on until it has exited before it is unregistered and reported, so the
+      // exit code is read safely.
       if (_A4MCheckAppUpdateConsoleModel._processA4MCheckAppUpdateConsole != null &&
-        _A4MCheckAppUpdateConsoleModel._processA4MCheckAppUpdateConsole.HasExited)
+        _A4MCheckAppUpdateConsoleModel._processA4MCheckAppUpdateConsole.WaitForExit(System.Threading.Timeout.Infinite))
       {
         lock (App.RunningProcess)
         {
