@@ -42,6 +42,7 @@ namespace SyviZa.Model
             {
                 _isA4MConsoleProcessRunning = false;
                 _isA4MConsoleProcessExited = false;
+                ExitCode = 0;
             }
         }
 
@@ -144,6 +145,8 @@ namespace SyviZa.Model
                     Thread.Sleep(10);
                 }
             }
+            else if (_processA4MConsole == null)
+                return false;
             // A true result means the helper did not exit during startup, and it can be true while
             // the process is still running.
             return !_isA4MConsoleProcessExited;
@@ -341,7 +344,9 @@ namespace SyviZa.Model
                 _a4MNamespaceConsoleModel._processA4MConsole = null;
             }
             // The process is removed from the shared list and the exit is reported only when it
-            // has really ended; if the loops break while it is still running, neither happens.
+            // has really ended; if the loops break while it is still running, the thread waits for it.
+            if (_a4MNamespaceConsoleModel._processA4MConsole != null)
+                _a4MNamespaceConsoleModel._processA4MConsole.WaitForExit();
             if (_a4MNamespaceConsoleModel._processA4MConsole != null && _a4MNamespaceConsoleModel._processA4MConsole.HasExited)
             {
                 lock (App.RunningProcess)
