@@ -311,7 +311,7 @@ namespace SyviZa.Model {
 					_gotStringEncryptDecrypt = true;
 					break;
 				// Setting _failedRequest lets GetLicense stop waiting when the helper dies. The
-				// other waits do not check this flag and rely on their own timeouts instead.
+				// other waits rely on their own timeouts or on the exited flag set by the event below.
 				case "A4MConsoleProcessExited":
 					var args = new EventThreadBase { ExitCode = exitCode };
 					_failedRequest = true;
@@ -374,7 +374,8 @@ namespace SyviZa.Model {
 		}
 
 		/// <summary>
-		/// This wait has no timeout and no message pumping, so it blocks until the reply arrives.
+		/// This wait has no timeout and no message pumping, so it blocks until the reply arrives
+		/// or the helper exits.
 		/// The same holds for ClearCache, ClearTempResources, ImportStemmingFile, GetConfigInfo,
 		/// GetProxy, GetImapConfig and ValidateFilter.
 		/// </summary>
@@ -386,7 +387,7 @@ namespace SyviZa.Model {
 				NetJsonWriter c = new NetJsonWriter(new A4MCommand { Command = "GetOutlookInfo" });
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while (!_gotOutlookInfo) {
+				while (!_gotOutlookInfo && !_isA4MConsoleProcessExited) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -402,7 +403,7 @@ namespace SyviZa.Model {
 				NetJsonWriter c = new NetJsonWriter(new A4MCommandClearCache {Command="ClearCache",Cache=cache,Location=location});
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while ( !_clearCache ) {
+				while ( !_clearCache && !_isA4MConsoleProcessExited ) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -419,7 +420,7 @@ namespace SyviZa.Model {
 				NetJsonWriter c = new NetJsonWriter(new A4MCommand { Command = "ClearTempResources" });
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while ( !_clearTempResources ) {
+				while ( !_clearTempResources && !_isA4MConsoleProcessExited ) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -436,7 +437,7 @@ namespace SyviZa.Model {
 				NetJsonWriter c = new NetJsonWriter(new A4MCommandImportStemmingFile { Command = "ImportStemmingFile", Source = sourceLocation });
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while ( !_importedStemmingFile ) {
+				while ( !_importedStemmingFile && !_isA4MConsoleProcessExited ) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -474,8 +475,8 @@ namespace SyviZa.Model {
 		}
 
 		/// <summary>
-		/// Waits without a timeout but leaves the loop when the application closes, and then
-		/// returns whatever session data was stored earlier.
+		/// Waits without a timeout but leaves the loop when the application closes or the helper
+		/// exits, and then returns whatever session data was stored earlier.
 		/// </summary>
 		public SessionUIDArgs GetSessionUID() {
 			if (_isA4MConsoleProcessRunning) {
@@ -484,7 +485,7 @@ namespace SyviZa.Model {
 
 				NetJsonWriter c = new NetJsonWriter(new A4MCommand { Command = "GetSessionUID" });
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
-				while ( !_gotSessionUID ) {
+				while ( !_gotSessionUID && !_isA4MConsoleProcessExited ) {
 					System.Threading.Thread.Sleep(10);
 					App.DoEvents();
 					if ( App.IsClosed ) {
@@ -505,7 +506,7 @@ namespace SyviZa.Model {
 				NetJsonWriter c = new NetJsonWriter(new A4MCommandGetConfigInfo {Command = "GetConfigInfo",License=license});
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while (!_gotConfigInfo) {
+				while (!_gotConfigInfo && !_isA4MConsoleProcessExited) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -584,7 +585,7 @@ namespace SyviZa.Model {
 				});
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while (!_gotProxy) {
+				while (!_gotProxy && !_isA4MConsoleProcessExited) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -740,7 +741,7 @@ namespace SyviZa.Model {
 				});
 				_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-				while (!_gotImapConfig) {
+				while (!_gotImapConfig && !_isA4MConsoleProcessExited) {
 					System.Threading.Thread.Sleep(10);
 				}
 				IsBusy = false;
@@ -761,7 +762,7 @@ namespace SyviZa.Model {
 					});
 					_a4MQueryConsoleModel.WriteLineIntoUTF8StandardInput(c.BuildJson());
 
-					while (!_gotFilterScript) {
+					while (!_gotFilterScript && !_isA4MConsoleProcessExited) {
 						System.Threading.Thread.Sleep(10);
 					}
 					IsBusy = false;
