@@ -78,9 +78,10 @@ namespace SyviZa.Model
         /// </summary>
         public override void RunThreadError()
         {
-            while (!_a4MQueryConsoleModel._processA4MQueryConsole.HasExited)
+            Process process = _a4MQueryConsoleModel._processA4MQueryConsole;
+            while (!process.HasExited)
             {
-                while (_a4MQueryConsoleModel._processA4MQueryConsole.StandardError.ReadLine() != null)
+                while (process.StandardError.ReadLine() != null)
                 {
                 }
                 Thread.Sleep(10);
@@ -89,7 +90,7 @@ namespace SyviZa.Model
             // Reads whatever stderr still holds after exit, until end of stream.
             do
             {
-            } while (_a4MQueryConsoleModel._processA4MQueryConsole.StandardError.ReadLine() != null);
+            } while (process.StandardError.ReadLine() != null);
         }
 
         /// <summary>
