@@ -124,9 +124,9 @@ namespace SyviZa.Model
       {
         _allaVelFolderTreeConsoleModel._processA4MConsole = null;
       }
-      // The exit event fires only for a process that has really exited. Otherwise waiters are
-      // released only by other paths.
-      if (_allaVelFolderTreeConsoleModel._processA4MConsole == null || !_allaVelFolderTreeConsoleModel._processA4MConsole.HasExited)
+      // The process is waited on until it has exited, so the exit event always fires once the
+      // output ends.
+      if (_allaVelFolderTreeConsoleModel._processA4MConsole == null || !_allaVelFolderTreeConsoleModel._processA4MConsole.WaitForExit(Timeout.Infinite))
         return;
       lock (App.RunningProcess)
         App.RunningProcess.Remove(_allaVelFolderTreeConsoleModel._processA4MConsole);
