@@ -810,7 +810,7 @@ namespace SyviZa.Tools
 				FgExpander = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF2F6B9D");
 				FgExpanderDark = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF153758");
 				BgSectionSidebar = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFE5E5E5");
-				BgText = (SolidColorBrush)new BrushConverter().ConvertFrom("#000");
+				BgText = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFF");
 				FgText = (SolidColorBrush)new BrushConverter().ConvertFrom("#333");
 				FgHomeTitle = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF856D9C");
 				FgIntroTitle = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF2F6B9D");
