@@ -325,13 +325,11 @@ namespace SyviZa.View
         }
 
         /// <summary>
-        /// Delete is done as Cut followed by clearing the clipboard, so the removed text is not
-        /// left on the clipboard.
+        /// Delete removes the selected text directly, so the clipboard is left untouched.
         /// </summary>
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            tbxEditor.Cut();
-            System.Windows.Clipboard.Clear();
+            tbxEditor.SelectedText = string.Empty;
         }
 
         private void TbxEditor_PreviewKeyDown(object sender, KeyEventArgs e)
