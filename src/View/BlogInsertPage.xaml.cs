@@ -72,12 +72,12 @@ namespace SyviZa.View
 			// < or > means 'smaller than' or 'larger than' the current version
 			// no operand means 'equel to' current version
 			// remove < or > in order to compare version numbers
-			int version = 0;
+			int[] version = { 0 };
 			try
 			{
 				// If the file version cannot be read or parsed, version stays 0, so only "<" items
 				// with a positive version pass the check.
-				version = int.Parse(FileVersionInfo.GetVersionInfo(App.A4M32ExeName).FileVersion.Replace(".", ""));
+				version = Array.ConvertAll(FileVersionInfo.GetVersionInfo(App.A4M32ExeName).FileVersion.Split('.'), int.Parse);
 			}
 			catch (Exception){}
 
@@ -97,11 +97,12 @@ namespace SyviZa.View
 						}
 						// An unparsable validity throws here, and nothing in this method catches
 						// it, so one bad item stops the whole reload.
-						int itemVersion = int.Parse(validity.Replace(".", ""));
+						int[] itemVersion = Array.ConvertAll(validity.Split('.'), int.Parse);
+						int cmp = CompareVersions(version, itemVersion);
 						// "<" keeps items when this version is below the item version, ">" when
 						// above, and a bare number only on an exact match.
-						isValid = (((firstChar == "<") && (version < itemVersion)) || ((firstChar == ">") && (version > itemVersion)) ||
-							((firstChar != "<") && (firstChar!=">") && (version == itemVersion)));
+						isValid = (((firstChar == "<") && (cmp < 0)) || ((firstChar == ">") && (cmp > 0)) ||
+							((firstChar != "<") && (firstChar!=">") && (cmp == 0)));
 					}
 
 					// Add News
@@ -125,6 +126,20 @@ namespace SyviZa.View
 				}
 			}
 			lvNews.ItemsSource = _newsInsertPage_VM.News;
+		}
+
+		private static int CompareVersions(int[] a, int[] b)
+		{
+			for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+			{
+				int x = i < a.Length ? a[i] : 0;
+				int y = i < b.Length ? b[i] : 0;
+				if (x != y)
+				{
+					return x.CompareTo(y);
+				}
+			}
+			return 0;
 		}
 
 		#endregion
