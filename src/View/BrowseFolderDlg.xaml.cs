@@ -185,6 +185,17 @@ namespace SyviZa.View
       if (!Directory.Exists(path))
         return;
 
+      // A folder whose contents cannot be listed is ignored the same way.
+      DirectoryInfo[] subDirs;
+      try
+      {
+        subDirs = new DirectoryInfo(path).GetDirectories();
+      }
+      catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
+      {
+        return;
+      }
+
       // History must be pushed before _currentPath is overwritten, since PushHistory saves the
       // folder being left.
       PushHistory();
@@ -196,11 +207,9 @@ namespace SyviZa.View
       Cursor = Cursors.Wait;
       try
       {
-        DirectoryInfo dirInfo = new DirectoryInfo(path);
-        // GetDirectories can throw, for example on access denial; only the cursor is restored
-        // here, and the exception reaches the caller after _currentPath and history have already
-        // moved.
-        foreach (DirectoryInfo sub in dirInfo.GetDirectories())
+        // The subfolders were listed before _currentPath and history moved, so a folder that
+        // cannot be read never gets this far.
+        foreach (DirectoryInfo sub in subDirs)
         {
           string projectIniPath = Path.Combine(sub.FullName, App.A4MProjectIniName);
           // A folder counts as a project only if its project.ini holds a project
