@@ -150,6 +150,7 @@ namespace SyviZa.View
 				// set and the window is closing.
 				_SetUserInterfaceState(true);
 				_cancellationTokenSource?.Dispose();
+				_cancellationTokenSource = null;
 			}
 		}
 
