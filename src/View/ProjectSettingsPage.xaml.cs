@@ -283,7 +283,7 @@ namespace SyviZa.View
             {
                 tbxMaxTokens.Text = _mainWindow_VM.A4MLicense.DefaultValuesList.AiMaxTokens.ToString();
             }
-            else if(int.Parse(tbxMaxTokens.Text) == 0)
+            else if(int.TryParse(tbxMaxTokens.Text, out int value) && value == 0)
             {
                 tbxMaxTokens.Text = "1";
             }
@@ -294,7 +294,7 @@ namespace SyviZa.View
 
                 // Values above App.MaxTokens are clamped, and the caret is moved to the end of the
                 // new text.
-                if(int.Parse(tbxMaxTokens.Text) > App.MaxTokens)
+                if(!int.TryParse(tbxMaxTokens.Text, out int tokens) || tokens > App.MaxTokens)
                 {
                     tbxMaxTokens.Text = App.MaxTokens.ToString();
                     tbxMaxTokens.CaretIndex = tbxMaxTokens.Text.Length;
@@ -459,6 +459,11 @@ namespace SyviZa.View
 
             // Model keys are looked up in lower case. Item2 of the model entry names the provider,
             // and Item2 of that provider's entry is the API key.
+            if(string.IsNullOrEmpty(model) || !A4MAiData.Get().ModelDictionary.ContainsKey(model.ToLower()))
+            {
+                _mainWindow_VM.MainWindow.Opacity = 1;
+                return;
+            }
             string aiProvider = A4MAiData.Get().ModelDictionary[model.ToLower()].Item2;
             string apiKey = A4MAiData.Get().ApiKeyDictionary[aiProvider].Item2;
             var console = A4MQueryConsoleModel.Get(false);
