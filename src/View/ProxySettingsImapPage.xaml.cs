@@ -261,7 +261,7 @@ namespace SyviZa.View
         /// </summary>
         private void CmbxProtocol_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            _savLocalProtocol = cmbxProtocol.SelectedValue.ToString();
+            _savLocalProtocol = cmbxProtocol.SelectedValue?.ToString();
         }
 
         private void CmbxProtocol_SelectionChanged(object sender, SelectionChangedEventArgs e)
