@@ -277,7 +277,7 @@ namespace SyviZa.View
 					lblTargetFileContentFields.Content = EmailFieldList_VM.GetEmailFieldsTitle(targetFormat.Key, true) + ":";
 
 					// Disable append for HTML to fix a bug where it is (erroneously) enable
-					if (_mainWindow_VM.SelectedSession.SessionSettings.TargetMailFormat == MailFormat.HTML)
+					if (targetFormat.Key == MailFormat.HTML)
 					{
 						_mainWindow_VM.SelectedSession.SessionSettings.EnableAppendMail = false;
 					}
