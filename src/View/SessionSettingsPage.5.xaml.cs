@@ -89,9 +89,8 @@ namespace SyviZa.View {
         private void ExpanderTargetSettings_Expanded(object sender, RoutedEventArgs e) {
             if (_mainWindow_VM.SelectedSession != null) {
                 _mainWindow_VM.SelectedSession.BuildTargetNamespaces();
-                // The target MAPI lists depend on the source format being MAPI, not on the target
-                // format.
-                if (_mainWindow_VM.SelectedSession.SessionSettings.SourceMailFormat == MailFormat.MAPI) {
+                // The target MAPI lists depend on the target format being MAPI.
+                if (_mainWindow_VM.SelectedSession.SessionSettings.TargetMailFormat == MailFormat.MAPI) {
                     _mainWindow_VM.SelectedSession.BuildTargetMapiProfiles();
                     _mainWindow_VM.SelectedSession.BuildTargetMapiStores();
                 }
@@ -198,8 +197,10 @@ namespace SyviZa.View {
         //--------------------------------------------------------------------------------------------
 
         private void TbxSourceMailLocation_LostFocus(object sender, RoutedEventArgs e) {
-            // Pushes the edited text to the session explicitly. The rest of this page relies on
-            // the binding only being updated at chosen points.
+            // Applies the edited location before the session holds it, then pushes the text to
+            // the session explicitly. The rest of this page relies on the binding only being
+            // updated at chosen points.
+            ChangeSourceMailLocation(tbxSourceMailLocation.Text);
             BindingExpression be = BindingOperations.GetBindingExpression(tbxSourceMailLocation, TextBox.TextProperty);
             be.UpdateSource();
         }
