@@ -811,7 +811,7 @@ namespace SyviZa.View
         /// <summary>
         /// Strips invalid path characters from pasted text and inserts the remainder itself, then
         /// cancels the original paste. If the pasted text is already valid, the default paste
-        /// proceeds. The selected span is cut out first, and the cleaned text goes in at the caret.
+        /// proceeds. The selected span is cut out first, and the cleaned text goes in where it started.
         /// For example, pasting "C:\a*b" gives "C:\ab".
         /// </summary>
         private void DefaultDataFolderPasteHandler(object sender, DataObjectPastingEventArgs e)
@@ -827,12 +827,12 @@ namespace SyviZa.View
                     TextBox textBox = sender as TextBox ?? tbxCacheFolder;
                     int selectionStart = textBox.SelectionStart;
                     int selectionLength = textBox.SelectionLength;
-                    int caretIndex = textBox.CaretIndex;
+                    int caretIndex = selectionStart;
                     string tempString = textBox.Text.Substring(0, selectionStart);
                     tempString += textBox.Text.Substring(selectionStart + selectionLength);
-                    // The caret position read before the selection was removed is used as the
-                    // insertion point in the shortened text.
-                    string newString = tempString.Substring(0, textBox.CaretIndex)
+                    // The start of the removed selection is used as the insertion point in the
+                    // shortened text.
+                    string newString = tempString.Substring(0, caretIndex)
                                          + validatedString;
                     newString += tempString.Substring(caretIndex);
                     textBox.Text = newString;
