@@ -267,16 +267,15 @@ namespace SyviZa.ViewModel
 		#region UI Properties
         /// <summary>
         /// Writes name plus the target format's fields extension into the user Fields folder,
-        /// overwriting without backup; any exception is swallowed, so failure leaves no trace
-        /// except EmailFieldListFilePath being set.
+        /// overwriting without backup. When the file can't be written, EmailFieldListFilePath is
+        /// cleared, so the caller doesn't select a file that was never written.
         /// </summary>
         public void SaveEmailFieldList(string name, string description, ref List<string> selectedEmailFields)
         {
 			string A4MSettingsSessionExt = _mainWindow_VM.A4MFileManager.GetA4MFieldsFileExt( _mainWindow_VM.SelectedSession.SessionSettings.TargetMailFormat);
 			try
             {
-				// Path is assigned before writing, so it holds the intended file even when writing
-				// fails.
+				// Path is assigned before writing, since the writer is built on it.
 				EmailFieldListFilePath = System.IO.Path.Combine(App.UserTemplatesFolderPath, App.FieldsFolderName, name + A4MSettingsSessionExt);
 				IniFileWriter iniFileWriter = new IniFileWriter(EmailFieldListFilePath);
 				iniFileWriter.AddSectionWithoutNewLine("Info");
@@ -290,10 +289,14 @@ namespace SyviZa.ViewModel
 				}
 
 				var withBackup = false;
-				iniFileWriter.WriteFile(withBackup);
+				if (iniFileWriter.WriteFile(withBackup) != 0)
+				{
+					EmailFieldListFilePath = null;
+				}
 			}
 			catch (Exception)
             {
+				EmailFieldListFilePath = null;
             }
 		}
 		#endregion
