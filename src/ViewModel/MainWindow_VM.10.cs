@@ -18,8 +18,8 @@ namespace SyviZa.ViewModel
         {
             if (SelectedSession != null)
             {
-                // Raised for the whole run. It is lowered only on the normal path at the end; the
-                // early returns for "no match" leave it raised.
+                // Raised for the whole run. It is lowered on the normal path at the end and before
+                // the early returns for "no match".
                 _isDuplicatingProcessRunning = true;
 
                 // Set once a wildcard run has finished its loop. It stops the single plain copy at
@@ -306,9 +306,10 @@ namespace SyviZa.ViewModel
                                     }
                                     else
                                     {
-                                        // This returns before UpdateUI_SessionsItems and before
-                                        // the busy flag is lowered at the end of the method.
+                                        // This returns before UpdateUI_SessionsItems, so the busy
+                                        // flag is lowered here instead of at the end of the method.
                                         MainWindow.ShowMessage("No file matches your search pattern.", App.SyviZa, MessageBoxDlgButtons.OK, System.Drawing.SystemIcons.Warning);
+                                        _isDuplicatingProcessRunning = false;
                                         return;
                                     }
                                 }
@@ -523,6 +524,7 @@ namespace SyviZa.ViewModel
                                         else
                                         {
                                             MainWindow.ShowMessage("No file matches your search pattern.", App.SyviZa, MessageBoxDlgButtons.OK, System.Drawing.SystemIcons.Warning);
+                                            _isDuplicatingProcessRunning = false;
                                             return;
                                         }
                                     }
@@ -696,6 +698,7 @@ namespace SyviZa.ViewModel
                                         else
                                         {
                                             MainWindow.ShowMessage("No subfolder matches your search pattern.", App.SyviZa, MessageBoxDlgButtons.OK, System.Drawing.SystemIcons.Warning);
+                                            _isDuplicatingProcessRunning = false;
                                             return;
                                         }
                                     }
