@@ -135,13 +135,18 @@ namespace SyviZa.ViewModel
 			{
 				// This blocks the UI thread until the helper closes. The window was dimmed and the
 				// settings page disabled beforehand, so the user can't change the session while
-				// waiting. If the start fails, the Win32Exception is swallowed and the flow
-				// carries on to read the exit code.
+				// waiting. If the start fails, the window is restored and the method returns
+				// without reading an exit code.
 				ProcessA4MAuthenticator = System.Diagnostics.Process.Start(processStartInfo);
 				ProcessA4MAuthenticator.WaitForExit();
 			}
 			catch (Win32Exception)
-			{ }
+			{
+				ProcessA4MAuthenticator = null;
+				SessionSettingsPage.IsEnabled = true;
+				MainWindow.Opacity = 1.0;
+				return;
+			}
 
 			SessionSettingsPage.IsEnabled = true;
 
@@ -255,7 +260,12 @@ namespace SyviZa.ViewModel
 				ProcessA4MAuthenticator.WaitForExit();
 			}
 			catch (Win32Exception)
-			{ }
+			{
+				ProcessA4MAuthenticator = null;
+				SessionSettingsPage.IsEnabled = true;
+				MainWindow.Opacity = 1.0;
+				return;
+			}
 
 			SessionSettingsPage.IsEnabled = true;
 
