@@ -211,7 +211,7 @@ namespace SyviZa.ViewModel
 
 					// The Projects folder is relative to the SyviZa application folder, so write the project path as relative if the app is running off USB key
 					if (App.OnUsbKey)
-						projectsFolderPath = Helpers.GetRelativePath(SyviZaSettings_VM.Get().ProjectsFolderPath, projectsFolderPath, true);
+						projectsFolderPath = Helpers.GetRelativePath(AppDomain.CurrentDomain.BaseDirectory, projectsFolderPath, true);
 
 					if ((idx = iniFileReaderWriter.FindFullKey("app.projectsfolderpath", 0)) < 0)
 						iniFileReaderWriter.InsertLine(++lineNumber, "app.projectsfolderpath", "ProjectsFolderPath", IniFileIOBase.AddQuotes(projectsFolderPath));
@@ -307,11 +307,11 @@ namespace SyviZa.ViewModel
 					// updated, and any existing entries are left unchanged.
 					if (A4MLicense.CanUseBatesNumbering)
 					{	// Bates Numbering
-						// Unlike the other sections, lineNumber is not set to the header index
-						// here. If the section has no entries, the cursor stays where the previous
-						// section left it, and new keys go there instead of under [Bates].
+						// As with the other sections, lineNumber starts at the header index, so
+						// new keys go under [Bates] even if the section has no entries.
 						if ((idx = iniFileReaderWriter.FindFullKey("bates", 0)) >= 0)
 						{	// Section stub exists.
+							lineNumber = idx;
 							idx++;
 
 							while (iniFileReaderWriter.Lines[idx].lineType != LINE_TYPE.BLANK &&
