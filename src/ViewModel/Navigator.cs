@@ -203,6 +203,7 @@ namespace SyviZa.ViewModel
             if (_currentPageStatesIndex < _PageStates.Count - 1)
             {
                 _PageStates.RemoveRange(_currentPageStatesIndex, _PageStates.Count - _currentPageStatesIndex);
+                _currentPageStatesIndex = _PageStates.Count - 1;
             }
 
             for (int i = _PageStates.Count - 1; i >= 0; i--)
