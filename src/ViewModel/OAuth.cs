@@ -70,9 +70,17 @@ namespace SyviZa.ViewModel
                     A4MQueryConsoleModel.Get(false).SetOAuthClientInfo(_googleApiEnabled, "Google", null, null, _googleApiClientID, _googleApiClientSecret, _googleApiRedirectUrl, _googleApiUserAgent);
                 }
             }
-            else if (File.Exists(App.AuthGoogleIniPath))
+            else
             {
-                File.Delete(App.AuthGoogleIniPath);
+                _googleApiClientID = null;
+                _googleApiClientSecret = null;
+                _googleApiRedirectUrl = null;
+                _googleApiUserAgent = null;
+
+                if (File.Exists(App.AuthGoogleIniPath))
+                {
+                    File.Delete(App.AuthGoogleIniPath);
+                }
             }
         }
 
@@ -113,9 +121,18 @@ namespace SyviZa.ViewModel
                     A4MQueryConsoleModel.Get(false).SetOAuthClientInfo(_microsoftApiEnabled, "Microsoft", settings.GetFSAccessTypeFromAccessType(_microsoftApiAccessType), _microsoftApiTenantID, _microsoftApiClientID, _microsoftApiClientSecret, _microsoftApiRedirectUrl, _microsoftApiUserAgent);
                 }
             }
-            else if (File.Exists(App.AuthMicrosoftIniPath))
+            else
             {
-                File.Delete(App.AuthMicrosoftIniPath);
+                _microsoftApiClientID = null;
+                _microsoftApiClientSecret = null;
+                _microsoftApiRedirectUrl = null;
+                _microsoftApiTenantID = null;
+                _microsoftApiUserAgent = null;
+
+                if (File.Exists(App.AuthMicrosoftIniPath))
+                {
+                    File.Delete(App.AuthMicrosoftIniPath);
+                }
             }
 
             return saved;
