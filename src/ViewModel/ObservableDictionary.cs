@@ -5,7 +5,7 @@ namespace SyviZa.ViewModel
 {
     /// <summary>
     /// An indexer that returns default(TValue) for a missing key instead of throwing. Setting a
-    /// value raises PropertyChanged named "[key]", so WPF bindings like Path=[key] update.
+    /// value raises PropertyChanged named "Item[]", so WPF bindings like Path=[key] update.
     /// </summary>
     public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INotifyPropertyChanged
     {
@@ -28,7 +28,7 @@ namespace SyviZa.ViewModel
             set
             {
                 base[key] = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs($"[{key}]"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
             }
         }
 
