@@ -437,7 +437,17 @@ namespace SyviZa.ViewModel
                 // there.
                 Get().LastAiPromptsLocation = System.IO.Path.GetDirectoryName(ofd.FileName);
 
-                string[] lines = System.IO.File.ReadAllLines(ofd.FileName);
+                string[] lines;
+                try
+                {
+                    lines = System.IO.File.ReadAllLines(ofd.FileName);
+                }
+                catch (System.Exception)
+                {
+                    MainWindow_VM.Get().MainWindow.Opacity = 1;
+                    App.DoEvents();
+                    return;
+                }
                 string prompt = null;
                 string values = null;
                 string maxTokens = null;
