@@ -275,7 +275,8 @@ namespace SyviZa.ViewModel
                                 if (StopBuildTargetTree)
                                 {
                                     StopBuildTargetTree = false;
-                                    _targetFolderTreeView = new List<FolderTree_VM>();
+                                    targetFolderTreeView = new List<FolderTree_VM>();
+                                    _targetFolderTreeView = targetFolderTreeView;
                                 }
                                 else
                                 {
