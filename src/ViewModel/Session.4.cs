@@ -1018,7 +1018,7 @@ namespace SyviZa.ViewModel
                         TargetMailLocationErrorDescription = "The file name is missing";
                     }
                     // if file type, it should end with pdf
-                    else if (_sessionSettings.ExportAllToASingleFile && !_sessionSettings.TargetMailLocation.ToLower().EndsWith(".pdf"))
+                    else if (_sessionSettings.ExportAllToASingleFile && !txtToMatch.ToLower().EndsWith(".pdf"))
                     {
                         TargetMailLocationErrorDescription = App.Localized["msgSpecifiedLocationIsNotValid"] ?? "";
                     }
