@@ -199,7 +199,7 @@ namespace SyviZa.ViewModel
                 try
                 {
                     // The state is reset before the INI file is written. A failed save therefore
-                    // leaves the session in Initializing with the progress already cleared.
+                    // sets FailedAtStart with the progress already cleared.
                     _savItemsProcessed = 0;
                     Status = SessionStatus.Initializing;
 
@@ -208,7 +208,11 @@ namespace SyviZa.ViewModel
 
                     // Save ini file
                     if (!SaveSessionIniFile())
+                    {
+                        Status = SessionStatus.FailedAtStart;
+                        UpdateUI_SessionItems();
                         return -2;
+                    }
 
                     // Execute A4M run in process
                     A4MSessionConsoleModel = new A4MSessionConsoleModel(this, SettingsFilePath);
