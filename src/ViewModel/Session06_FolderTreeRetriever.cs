@@ -606,7 +606,10 @@ namespace SyviZa.ViewModel
     {
       // The hidden counter is reset before recounting, otherwise it would accumulate across calls.
       CounterHiddenEmptyFolderTreeItems = 0;
-      ManageFolderTree.SetVisibilityInFolderTree(SourceFolderTreeView[0], HideEmptyFolders, ref CounterHiddenEmptyFolderTreeItems);
+      if (SourceFolderTreeView.Count > 0)
+      {
+        ManageFolderTree.SetVisibilityInFolderTree(SourceFolderTreeView[0], HideEmptyFolders, ref CounterHiddenEmptyFolderTreeItems);
+      }
       UpdateSelectedFoldersLabel();
     }
     
