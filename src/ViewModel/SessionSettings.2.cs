@@ -396,12 +396,12 @@ namespace SyviZa.ViewModel
             // One code path serves both filter sets: isNative picks the native date fields,
             // otherwise the basic item-filter fields.
             bool isChecked_SpecificDate = isNative ? IsChecked_NativeSpecificDate : IsChecked_SpecificDate;
-            bool isChecked_ItemSearchQuery = isNative ? IsChecked_NativeSearchQuery : IsChecked_ItemSearchQuery;
+            bool isChecked_DateRange = isNative ? IsChecked_NativeDateRange : IsChecked_DateRange;
             string date = isNative ? NativeDate : Date;
             string dateFrom = isNative ? NativeDateFrom : DateFrom;
             string dateTo = isNative ? NativeDateTo : DateTo;
 
-            if (isChecked_SpecificDate && (!string.IsNullOrWhiteSpace(date)) || isChecked_ItemSearchQuery &&
+            if (isChecked_SpecificDate && (!string.IsNullOrWhiteSpace(date)) || isChecked_DateRange &&
                 ((!string.IsNullOrWhiteSpace(dateFrom)) || (!string.IsNullOrWhiteSpace(dateTo))))
             {
                 // For IMAP sources the real dialect comes from the IMAP settings file. This
@@ -414,7 +414,7 @@ namespace SyviZa.ViewModel
                 Model.A4MQueryConsoleModel A4MQueryConsoleModel = Model.A4MQueryConsoleModel.Get(false);
                 // The console must start before a script can be requested. If Run fails, the
                 // method returns false and leaves the script empty.
-                if (A4MQueryConsoleModel.Run())
+                if (A4MQueryConsoleModel != null && A4MQueryConsoleModel.Run())
                 {
                     // A specific date is sent as a range whose start and end are the same day. For
                     // example, Date "2020-05-01" gives From and To "2020-05-01".
@@ -540,6 +540,7 @@ namespace SyviZa.ViewModel
             NativeDateTo = "";
 
             IsChecked_ProcessAllItems = true;
+            IsChecked_BasicSearch = false;
             IsChecked_ItemSearchQuery = false;
             SaveIncrementalData = SyviZaSettings_VM.Get().SaveIncrementalData;
             // These defaults come from the license's default values list, so they can differ
