@@ -612,8 +612,9 @@ namespace SyviZa.ViewModel
 
                 if (ShowNativeFilterSection)
                 {
-                    // IsChecked_NativeDateFilter is not cleared here, so it can stay checked from
-                    // an earlier state.
+                    // All native filter options are cleared first so exactly one ends up checked
+                    // below.
+                    IsChecked_NativeDateFilter = false;
                     IsChecked_ProcessAll = false;
                     IsChecked_DateRange = false;
                     IsChecked_NativeSearchQuery = false;
