@@ -13,9 +13,10 @@ namespace SyviZa.ViewModel
             CanChange_IsModified_Flag = false;
             try
             {
-                if (!File.Exists(_session.SettingsFilePath))
+                string _sessionFilePath = _session.SettingsFilePath.Replace("*", App.SpecialDuplicateChar);
+                if (!File.Exists(_sessionFilePath))
                     return;
-                IniFileReader _iniFileReader = new IniFileReader(_session.SettingsFilePath);
+                IniFileReader _iniFileReader = new IniFileReader(_sessionFilePath);
                 _iniFileReader.ReadSettingsIniFile();
                 string _value;
                 if (_iniFileReader.Read("Filter", "FolderSearch", out _value))
@@ -31,7 +32,10 @@ namespace SyviZa.ViewModel
                         FolderList = _value;
             }
             catch (Exception) { }
-            CanChange_IsModified_Flag = true;
+            finally
+            {
+                CanChange_IsModified_Flag = true;
+            }
         }
         public bool SaveSessionIniFile(bool force = false,
                                        bool resetFilterFolderList = false)
