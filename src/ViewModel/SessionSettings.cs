@@ -74,7 +74,7 @@ namespace SyviZa.ViewModel
         /// </summary>
         public void UpdateTargetFileNameFormatDictionary(Dictionary<string, string> ConfigDictionary)
         {
-            TargetFileNameFormatDictionary.Clear();
+            TargetFileNameFormatDictionary?.Clear();
             TargetFileNameFormatDictionary = null;
             // A new instance replaces the old one, so bindings receive the fresh list through the
             // notification at the end.
