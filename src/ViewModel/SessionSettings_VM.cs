@@ -19,6 +19,7 @@ namespace SyviZa.ViewModel
                     // single-file export. That decision is refreshed before the view hears about
                     // this change.
                     _session.Update_ShowTargetFolderPathFormat();
+                    UpdateEnableAppendMail();
                     NotifyPropertyChanged( "ExportAllToASingleFile" );
                 }
             }
