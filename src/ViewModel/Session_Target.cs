@@ -244,12 +244,11 @@ namespace SyviZa.ViewModel
 
         public void StopProcess()
         {
-            lock (LockBuildTargetMapiStoreList)
+            // The worker holds the lock for its whole query, so the flag is set without it.
+            ExBackgroundWorker worker = _BackgroundWorker_BuildTargetMapiStoreList;
+            if (worker != null)
             {
-                if (_BackgroundWorker_BuildTargetMapiStoreList != null)
-                {
-                    _BackgroundWorker_BuildTargetMapiStoreList.StopProcess = true;
-                }
+                worker.StopProcess = true;
             }
         }
 
@@ -538,30 +537,29 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// The lock keeps this from running while a worker is inside its locked section. The flag
-        /// set here is read by that worker after its query returns.
+        /// This does not wait for a running worker. The flag set here is read by that worker
+        /// after its query returns.
         /// </summary>
         public void ResetTargetMapiProfiles(bool killProcess = false, string? mapiProfile = null)
         {
-            lock (LockBuildTargetMapiProfileList)
+            ExBackgroundWorker worker = _BackgroundWorker_BuildTargetMapiProfileList;
+            if (worker != null)
             {
-                if (killProcess && A4MTargetMapiProfileConsoleModel != null)
-                {
-                    A4MTargetMapiProfileConsoleModel.Quit(true);
-                    A4MTargetMapiProfileConsoleModel = null;
-                }
-
-                if (_BackgroundWorker_BuildTargetMapiProfileList != null)
-                {
-                    _BackgroundWorker_BuildTargetMapiProfileList.StopProcess = true;
-                }
-
-                IsTargetMapiProfilesLoaded = false;
-
-                // A null profile falls back to the localized default profile name, and to an empty
-                // string if that name is missing.
-                SessionSettings.DelayedTargetMapiProfile = mapiProfile ?? App.Localized["strDefaultMapiProfile"] ?? "";
+                worker.StopProcess = true;
             }
+
+            A4MMapiProfileConsoleModel consoleModel = A4MTargetMapiProfileConsoleModel;
+            if (killProcess && consoleModel != null)
+            {
+                consoleModel.Quit(true);
+                A4MTargetMapiProfileConsoleModel = null;
+            }
+
+            IsTargetMapiProfilesLoaded = false;
+
+            // A null profile falls back to the localized default profile name, and to an empty
+            // string if that name is missing.
+            SessionSettings.DelayedTargetMapiProfile = mapiProfile ?? App.Localized["strDefaultMapiProfile"] ?? "";
         }
 
         public Cursor TargetMapiProfilesCursor
