@@ -139,9 +139,9 @@ namespace SyviZa.Model
         _a4MClearTempResourcesModel._processA4MConsole = null;
       }
 
-      // Unregister and report the exit only for a process that is still set and has exited.
+      // Unregister and report the exit for a process that is still set, once it has exited.
       if (_a4MClearTempResourcesModel._processA4MConsole != null &&
-        _a4MClearTempResourcesModel._processA4MConsole.HasExited)
+        _a4MClearTempResourcesModel._processA4MConsole.WaitForExit(System.Threading.Timeout.Infinite))
       {
         lock (App.RunningProcess)
         {

@@ -183,9 +183,9 @@ namespace SyviZa.Model
                 // below is not raised.
                 _a4MQueryConsoleModel._processA4MQueryConsole = null;
             }
-            // The exit event with the exit code is sent only if the process is still referenced
-            // and has really exited.
-            if (_a4MQueryConsoleModel._processA4MQueryConsole != null && _a4MQueryConsoleModel._processA4MQueryConsole.HasExited)
+            // The exit event with the exit code is sent once the process, still referenced, has
+            // exited; it is waited on, since its output can end just before it is seen as exited.
+            if (_a4MQueryConsoleModel._processA4MQueryConsole != null && _a4MQueryConsoleModel._processA4MQueryConsole.WaitForExit(Timeout.Infinite))
             {
                 _a4MQueryConsoleModel._processA4MQueryConsole.StandardOutput.Close();
                 _a4MQueryConsoleModel.ProcessConsoleEvent(null, "A4MConsoleProcessExited",_a4MQueryConsoleModel._processA4MQueryConsole.ExitCode);

@@ -119,8 +119,8 @@ namespace SyviZa.Model
       {
         _allaVelMapiProfileConsoleModel._processA4MConsole = null;
       }
-      // Only a process that has really exited is unregistered and reported.
-      if (_allaVelMapiProfileConsoleModel._processA4MConsole == null || !_allaVelMapiProfileConsoleModel._processA4MConsole.HasExited)
+      // The process is waited on until it has exited, then unregistered and reported.
+      if (_allaVelMapiProfileConsoleModel._processA4MConsole == null || !_allaVelMapiProfileConsoleModel._processA4MConsole.WaitForExit(Timeout.Infinite))
         return;
       lock (App.RunningProcess)
         App.RunningProcess.Remove(_allaVelMapiProfileConsoleModel._processA4MConsole);

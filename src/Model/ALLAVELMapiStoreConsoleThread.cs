@@ -110,8 +110,8 @@ namespace SyviZa.Model
       {
         _allaVelMapiStoreConsoleModel._processA4MConsole = null;
       }
-      // Only a process that has really exited is unregistered and reported.
-      if (_allaVelMapiStoreConsoleModel._processA4MConsole == null || !_allaVelMapiStoreConsoleModel._processA4MConsole.HasExited)
+      // The process is waited on until it has exited, then unregistered and reported.
+      if (_allaVelMapiStoreConsoleModel._processA4MConsole == null || !_allaVelMapiStoreConsoleModel._processA4MConsole.WaitForExit(Timeout.Infinite))
         return;
       lock (App.RunningProcess)
         App.RunningProcess.Remove(_allaVelMapiStoreConsoleModel._processA4MConsole);
