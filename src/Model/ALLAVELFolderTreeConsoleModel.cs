@@ -45,6 +45,7 @@ namespace SyviZa.Model
       {
         _isA4MConsoleProcessRunning = false;
         _isA4MConsoleProcessExited = false;
+        ExitCode = 0;
       }
     }
 
@@ -150,8 +151,9 @@ namespace SyviZa.Model
         while (!_isA4MConsoleProcessRunning && !_isA4MConsoleProcessExited)
           Thread.Sleep(10);
       }
-      // Returns true when the helper is running. It also returns true when Init failed before any
-      // exit was seen.
+      else if (_processA4MConsole == null)
+        return false;
+      // Returns true when the helper is running, and false when it could not be started.
       return !_isA4MConsoleProcessExited;
     }
 

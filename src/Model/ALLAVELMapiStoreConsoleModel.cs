@@ -43,6 +43,7 @@ namespace SyviZa.Model
       {
         _isA4MConsoleProcessRunning = false;
         _isA4MConsoleProcessExited = false;
+        ExitCode = 0;
       }
     }
 
@@ -138,6 +139,8 @@ namespace SyviZa.Model
         while (!_isA4MConsoleProcessRunning && !_isA4MConsoleProcessExited)
           Thread.Sleep(10);
       }
+      else if (_processA4MConsole == null)
+        return false;
       return !_isA4MConsoleProcessExited;
     }
 
