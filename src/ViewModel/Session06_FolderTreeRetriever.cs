@@ -381,7 +381,8 @@ namespace SyviZa.ViewModel
                   if (StopBuildSourceTree)
                   {
                     StopBuildSourceTree = false;
-                    _sourceFolderTreeView = new List<FolderTree_VM>();
+                    folderTreeView = new List<FolderTree_VM>();
+                    _sourceFolderTreeView = folderTreeView;
                   }
                   else
                   {
