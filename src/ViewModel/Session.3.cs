@@ -927,30 +927,27 @@ namespace SyviZa.ViewModel
 
         public void ResetSourceMapiProfiles(bool killProcess = false, string mapiProfile = null)
         {
-            // Held under the same lock as the build, so a reset waits for a running build to leave
-            // the lock.
-            lock (LockBuildSourceMapiProfileList)
+            // This does not wait for a running build, which holds the lock for its whole query;
+            // the flag set here is read by that build after its query returns.
+            if (killProcess)
             {
-                if (killProcess)
+                if (A4MSourceMapiProfileConsoleModel != null)
                 {
-                    if (A4MSourceMapiProfileConsoleModel != null)
-                    {
-                        A4MSourceMapiProfileConsoleModel.Quit(true);
-                    }
-
-                    A4MSourceMapiProfileConsoleModel = null;
+                    A4MSourceMapiProfileConsoleModel.Quit(true);
                 }
 
-                // Instruct background worker to stop processing entire list and exit.
-                if (_BackgroundWorker_BuildSourceMapiProfileList != null)
-                {
-                    _BackgroundWorker_BuildSourceMapiProfileList.StopProcess = true;
-                }
-
-                IsSourceMapiProfilesLoaded = false;
-                // A null mapiProfile resets the pending profile to the localized default.
-                this.SessionSettings.DelayedSourceMapiProfile = mapiProfile ?? App.Localized["strDefaultMapiProfile"] ?? "";
+                A4MSourceMapiProfileConsoleModel = null;
             }
+
+            // Instruct background worker to stop processing entire list and exit.
+            if (_BackgroundWorker_BuildSourceMapiProfileList != null)
+            {
+                _BackgroundWorker_BuildSourceMapiProfileList.StopProcess = true;
+            }
+
+            IsSourceMapiProfilesLoaded = false;
+            // A null mapiProfile resets the pending profile to the localized default.
+            this.SessionSettings.DelayedSourceMapiProfile = mapiProfile ?? App.Localized["strDefaultMapiProfile"] ?? "";
         }
 
         public Cursor SourceMapiProfilesCursor
