@@ -469,15 +469,15 @@ namespace SyviZa.View
                     }));
                     // Cleaned paste: this rebuilds the text by hand so characters matching the
                     // extended pattern are dropped. First the current selection is removed, then
-                    // the cleaned text goes in at the caret. Example: for "abcdef" with "cd"
-                    // selected (start 2, length 2), the text becomes "abef" and the cleaned text
-                    // is inserted at the caret.
+                    // the cleaned text goes in where the selection started. Example: for "abcdef"
+                    // with "cd" selected (start 2, length 2), the text becomes "abef" and the
+                    // cleaned text is inserted at index 2.
                     int selStart = tbxSessionName.SelectionStart;
                     int selLength = tbxSessionName.SelectionLength;
-                    int caretIndex = tbxSessionName.CaretIndex;
+                    int caretIndex = selStart;
                     string newText = tbxSessionName.Text.Substring(0, selStart);
                     newText += tbxSessionName.Text.Substring(selStart + selLength);
-                    string newText2 = newText.Substring(0, tbxSessionName.CaretIndex) + validText;
+                    string newText2 = newText.Substring(0, caretIndex) + validText;
                     newText2 += newText.Substring(caretIndex);
                     // The name is capped at 64 characters after merging, so a paste that pushes it
                     // past the limit is cut off at the end rather than being rejected.
