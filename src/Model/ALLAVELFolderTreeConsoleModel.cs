@@ -215,9 +215,9 @@ namespace SyviZa.Model
       if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
-        int num1 = 0;
+        int i = 0;
         // 100 polls of 10 ms give about a one-second limit for the reply.
-        int num2 = 100;
+        int max = 100;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
           new A4MCommandSetCacheTempRoot()
           {
@@ -226,13 +226,13 @@ namespace SyviZa.Model
             TempFolder = tempFolder
           });
         WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
-        while (!_gotSetCacheTempRoot && num1 < num2)
+        while (!_gotSetCacheTempRoot && i < max)
         {
-          ++num1;
+          ++i;
           Thread.Sleep(10);
         }
         // Null means the reply did not arrive in time.
-        return num1 == num2 ? null :
+        return i == max ? null :
           _setCacheTempRootArgs;
       }
       return null;

@@ -156,18 +156,18 @@ namespace SyviZa.Model
       if (_isA4MConsoleProcessRunning)
       {
         _gotMapiProfiles = false;
-        int num1 = 0;
+        int i = 0;
         // 6000 polls of 10 ms give about 60 seconds.
-        int num2 = 6000;
+        int max = 6000;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
           new A4MCommand(){ Command = "GetMapiProfiles"});
         WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
-        while (!_gotMapiProfiles && num1 < num2)
+        while (!_gotMapiProfiles && i < max)
         {
-          ++num1;
+          ++i;
           Thread.Sleep(10);
         }
-        if (num1 == num2)
+        if (i == max)
           return null;
         if (ExitCode == 0)
           return _getMapiProfilesArgs;
@@ -182,9 +182,9 @@ namespace SyviZa.Model
       if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
-        int num1 = 0;
+        int i = 0;
         // 100 polls of 10 ms give about one second.
-        int num2 = 100;
+        int max = 100;
         Tools.Json.NetJsonWriter netJength = new Tools.Json.NetJsonWriter(
           new A4MCommandSetCacheTempRoot()
           {
@@ -194,12 +194,12 @@ namespace SyviZa.Model
             TempFolder = tempFolder
           });
         WriteLineIntoUTF8StandardInput(netJength.BuildJson());
-        while (!_gotSetCacheTempRoot && num1 < num2)
+        while (!_gotSetCacheTempRoot && i < max)
         {
-          ++num1;
+          ++i;
           Thread.Sleep(10);
         }
-        return num1 == num2 ? null :
+        return i == max ? null :
           _setCacheTempRootArgs;
       }
       return null;

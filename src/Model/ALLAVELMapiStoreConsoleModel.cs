@@ -153,8 +153,8 @@ namespace SyviZa.Model
       if (_isA4MConsoleProcessRunning)
       {
         _gotMapiStores = false;
-        int num1 = 0;
-        int num2 = 6000;
+        int i = 0;
+        int max = 6000;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
           new A4MCommandGetMapiStores()
           {
@@ -164,12 +164,12 @@ namespace SyviZa.Model
         // This writes through the process's own StandardInput, not the UTF-8 writer the other
         // requests use.
         _processA4MConsole.StandardInput.WriteLine(netJsonWriter.BuildJson());
-        while (!_gotMapiStores && num1 < num2)
+        while (!_gotMapiStores && i < max)
         {
-          ++num1;
+          ++i;
           Thread.Sleep(10);
         }
-        if (num1 == num2)
+        if (i == max)
           return null;
         if (ExitCode == 0)
           return _getMapiStoresArgs;
@@ -184,9 +184,9 @@ namespace SyviZa.Model
       if (_isA4MConsoleProcessRunning)
       {
         _gotSetCacheTempRoot = false;
-        int num1 = 0;
+        int i = 0;
         // 100 polls of 10 ms give about one second.
-        int num2 = 100;
+        int max = 100;
         Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
           new A4MCommandSetCacheTempRoot()
           {
@@ -195,12 +195,12 @@ namespace SyviZa.Model
             TempFolder = tempFolder
           });
         WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
-        while (!_gotSetCacheTempRoot && num1 < num2)
+        while (!_gotSetCacheTempRoot && i < max)
         {
-          ++num1;
+          ++i;
           Thread.Sleep(10);
         }
-        return num1 == num2 ? null :
+        return i == max ? null :
           _setCacheTempRootArgs;
       }
       return null;
