@@ -196,7 +196,7 @@ namespace SyviZa
 
 		protected override void OnStartup(StartupEventArgs e)
 		{
-			RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;	// MEL-96, MEL-99 (vm: MEL-132).
+			RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
 			// If ANYTHING goes wrong while loading, or there are unhandled exceptions, catch here
 			Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
 			base.OnStartup(e);
@@ -227,7 +227,7 @@ namespace SyviZa
 					{
 						// This is to prevent the error:
 						// "This type of CollectionView does not support changes to its SourceCollection from a thread different from the Dispatcher thread."
-						// when a new instance of the app is started (PALO-914).
+						// when a new instance of the app is started.
 						App.Current.Dispatcher.BeginInvoke((Action)(() =>
 						{
 							// This runs on the dispatcher thread because window access from the
@@ -236,7 +236,7 @@ namespace SyviZa
 							mainWindow.BringToForeground();
 						}));
 					}
-					catch (Exception e2) { // Must catch this in case the activate/inactive flash animation is triggered and the window is closed before it completes (MEL-68).
+					catch (Exception e2) { // Must catch this in case the activate/inactive flash animation is triggered and the window is closed before it completes.
 						MessageBox.Show("An unknown error occurred. Please try to start SyviZa again.", App.SyviZa, MessageBoxButton.OK, MessageBoxImage.Warning);
 						Shutdown();
 					}
@@ -366,7 +366,6 @@ namespace SyviZa
 			AuthGoogleIniPath = System.IO.Path.Combine(AppConfigFolderPath, A4MAuthGoogleIniName);
 			AuthMicrosoftIniPath = System.IO.Path.Combine(AppConfigFolderPath, A4MAuthMicrosoftIniName);
 
-			// MEL-6.2.0 New feature.
 			A4MFileManager.Get().LoadStemmingFileDictionary();
 
 			A4MTokens a4mTokens = A4MTokens.Get();
@@ -382,7 +381,7 @@ namespace SyviZa
 				{
 					IniFileReader reader = new IniFileReader(GuiIniPath);
 					reader.ReadFile();
-					if (reader.Read("UI", "DarkMode", out darkModeEnabled)) // MEL-165 Old method.
+					if (reader.Read("UI", "DarkMode", out darkModeEnabled)) // Old method.
 					{
 						Palette.Instance.IsDarkMode = darkModeEnabled;
 						darkModeSet = true;
@@ -649,7 +648,7 @@ namespace SyviZa
 
 		private static ResourceDictionary _localized = new ResourceDictionary();
 
-		// MEL-124 Temporary (until we support more languages).
+		// Temporary (until we support more languages).
 		public static void SetLocalization()
 		{
 			// Only the English dictionary is loaded. Every lookup in Localized depends on the keys
@@ -675,7 +674,7 @@ namespace SyviZa
 			Dispatcher.PushFrame(frame);
 		}
 
-		public static string A4MAuthenticatorDisplayArg // Both displayed and A4M.exe need to use the remembered setting (MEL-220).
+		public static string A4MAuthenticatorDisplayArg // Both displayed and A4M.exe need to use the remembered setting.
 		{
 			get {
 				return Palette.Instance.IsDarkMode ? "-display:darkmode" : "-display:lightmode";
