@@ -99,18 +99,18 @@ namespace SyviZa.Model
           // A reply that fails to parse leaves _getFolderTreeArgs null. The waiter is released
           // either way, so the caller can receive null.
           case "GetFolderTree":
-            object result1 = new GetFolderTreeArgs();
-            if (Tools.Json.NetJsonReader.ReadObject(json, ref result1))
-              _getFolderTreeArgs = result1 as GetFolderTreeArgs;
+            object getFolderTreeArgs = new GetFolderTreeArgs();
+            if (Tools.Json.NetJsonReader.ReadObject(json, ref getFolderTreeArgs))
+              _getFolderTreeArgs = getFolderTreeArgs as GetFolderTreeArgs;
             else
               _getFolderTreeArgs = null;
             _gotFolderTree = true;
             IsBusy = false;
             break;
           case "SetCacheTempRoot":
-            object result2 = new SetCacheTempRootArgs();
-            Tools.Json.NetJsonReader.ReadObject(json, ref result2);
-            _setCacheTempRootArgs = result2 as SetCacheTempRootArgs;
+            object setCacheTempRootArgs = new SetCacheTempRootArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref setCacheTempRootArgs);
+            _setCacheTempRootArgs = setCacheTempRootArgs as SetCacheTempRootArgs;
             _gotSetCacheTempRoot = true;
             break;
           // Also sets _gotFolderTree, so a GetFolderTree caller waiting on a process that died

@@ -96,17 +96,17 @@ namespace SyviZa.Model
             break;
           // A failed parse stores null, which the caller receives as a successful result.
           case "GetMapiProfiles":
-            object result1 = new GetMapiProfilesArgs();
-            if (Tools.Json.NetJsonReader.ReadObject(json, ref result1))
-              _getMapiProfilesArgs = result1 as GetMapiProfilesArgs;
+            object getMapiProfilesArgs = new GetMapiProfilesArgs();
+            if (Tools.Json.NetJsonReader.ReadObject(json, ref getMapiProfilesArgs))
+              _getMapiProfilesArgs = getMapiProfilesArgs as GetMapiProfilesArgs;
             else
               _getMapiProfilesArgs = null;
             _gotMapiProfiles = true;
             break;
           case "SetCacheTempRoot":
-            object result2 = new SetCacheTempRootArgs();
-            Tools.Json.NetJsonReader.ReadObject(json, ref result2);
-            _setCacheTempRootArgs = result2 as SetCacheTempRootArgs;
+            object setCacheTempRootArgs = new SetCacheTempRootArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref setCacheTempRootArgs);
+            _setCacheTempRootArgs = setCacheTempRootArgs as SetCacheTempRootArgs;
             _gotSetCacheTempRoot = true;
             break;
           // Releases a waiting GetMapiProfiles caller when the process dies.
@@ -185,7 +185,7 @@ namespace SyviZa.Model
         int i = 0;
         // 100 polls of 10 ms give about one second.
         int max = 100;
-        Tools.Json.NetJsonWriter netJength = new Tools.Json.NetJsonWriter(
+        Tools.Json.NetJsonWriter netJsonWriter = new Tools.Json.NetJsonWriter(
           new A4MCommandSetCacheTempRoot()
           {
             Command = nameof (SetCacheTempRoot),
@@ -193,7 +193,7 @@ namespace SyviZa.Model
             CacheFolder = cacheFolder,
             TempFolder = tempFolder
           });
-        WriteLineIntoUTF8StandardInput(netJength.BuildJson());
+        WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
         while (!_gotSetCacheTempRoot && i < max)
         {
           ++i;

@@ -93,17 +93,17 @@ namespace SyviZa.Model
             break;
           // A failed parse stores null and still releases the waiter.
           case "GetMapiStores":
-            object result1 = new GetMapiStoresArgs();
-            if (Tools.Json.NetJsonReader.ReadObject(json, ref result1))
-              _getMapiStoresArgs = result1 as GetMapiStoresArgs;
+            object getMapiStoresArgs = new GetMapiStoresArgs();
+            if (Tools.Json.NetJsonReader.ReadObject(json, ref getMapiStoresArgs))
+              _getMapiStoresArgs = getMapiStoresArgs as GetMapiStoresArgs;
             else
               _getMapiStoresArgs = null;
             _gotMapiStores = true;
             break;
           case "SetCacheTempRoot":
-            object result2 = new SetCacheTempRootArgs();
-            Tools.Json.NetJsonReader.ReadObject(json, ref result2);
-            _setCacheTempRootArgs = result2 as SetCacheTempRootArgs;
+            object setCacheTempRootArgs = new SetCacheTempRootArgs();
+            Tools.Json.NetJsonReader.ReadObject(json, ref setCacheTempRootArgs);
+            _setCacheTempRootArgs = setCacheTempRootArgs as SetCacheTempRootArgs;
             _gotSetCacheTempRoot = true;
             break;
           // Wakes a waiting GetMapiStores caller when the process dies.
