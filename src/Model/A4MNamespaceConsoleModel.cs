@@ -218,9 +218,9 @@ namespace SyviZa.Model
     internal class A4MNamespaceConsoleThread : BaseThread
     {
         A4MNamespaceConsoleModel _a4MNamespaceConsoleModel;
-        public A4MNamespaceConsoleThread(A4MNamespaceConsoleModel a4MQueryConsoleModel)
+        public A4MNamespaceConsoleThread(A4MNamespaceConsoleModel a4MNamespaceConsoleModel)
         {
-            _a4MNamespaceConsoleModel = a4MQueryConsoleModel;
+            _a4MNamespaceConsoleModel = a4MNamespaceConsoleModel;
         }
 
         public bool Init()
@@ -314,10 +314,10 @@ namespace SyviZa.Model
                     {
                         // Each reply line is parsed only to learn its Command; ProcessConsoleEvent
                         // parses the same line again into the type that command needs.
-                        object queryArgs = new QueryArgs();
-                        NetJsonReader.ReadObject(line, ref queryArgs);
-                        QueryArgs queryArgsclass = queryArgs as QueryArgs;
-                        _a4MNamespaceConsoleModel.ProcessConsoleEvent(line, queryArgsclass.Command);
+                        object args = new QueryArgs();
+                        NetJsonReader.ReadObject(line, ref args);
+                        QueryArgs queryArgs = args as QueryArgs;
+                        _a4MNamespaceConsoleModel.ProcessConsoleEvent(line, queryArgs.Command);
                         System.Threading.Thread.Sleep(10);
                     }
                 }
@@ -330,10 +330,10 @@ namespace SyviZa.Model
                     }
                     else
                     {
-                        object queryArgs = new LicenseArgs();
-                        NetJsonReader.ReadObject(line, ref queryArgs);
-                        LicenseArgs queryArgsclass = queryArgs as LicenseArgs;
-                        _a4MNamespaceConsoleModel.ProcessConsoleEvent(line, queryArgsclass.Command);
+                        object args = new LicenseArgs();
+                        NetJsonReader.ReadObject(line, ref args);
+                        LicenseArgs licenseArgs = args as LicenseArgs;
+                        _a4MNamespaceConsoleModel.ProcessConsoleEvent(line, licenseArgs.Command);
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace SyviZa.Model
   {
     private A4MFolderTreeConsoleModel _allaVelFolderTreeConsoleModel;
 
-    public ALLAVELFolderTreeConsoleThread(A4MFolderTreeConsoleModel allaVelQueryConsoleModel) => _allaVelFolderTreeConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELFolderTreeConsoleThread(A4MFolderTreeConsoleModel allaVelFolderTreeConsoleModel) => _allaVelFolderTreeConsoleModel = allaVelFolderTreeConsoleModel;
 
     /// <summary>
     /// Starts a process only when the model holds none. It returns false when one already exists or

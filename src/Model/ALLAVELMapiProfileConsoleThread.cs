@@ -13,7 +13,7 @@ namespace SyviZa.Model
   {
     private A4MMapiProfileConsoleModel _allaVelMapiProfileConsoleModel;
 
-    public ALLAVELMapiProfileConsoleThread(A4MMapiProfileConsoleModel allaVelQueryConsoleModel) => _allaVelMapiProfileConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELMapiProfileConsoleThread(A4MMapiProfileConsoleModel allaVelMapiProfileConsoleModel) => _allaVelMapiProfileConsoleModel = allaVelMapiProfileConsoleModel;
 
     /// <summary>
     /// Returns false if a process already exists or the launch throws Win32Exception.

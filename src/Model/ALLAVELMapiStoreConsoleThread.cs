@@ -13,7 +13,7 @@ namespace SyviZa.Model
   {
     private A4MMapiStoreConsoleModel _allaVelMapiStoreConsoleModel;
 
-    public ALLAVELMapiStoreConsoleThread(A4MMapiStoreConsoleModel allaVelQueryConsoleModel) => _allaVelMapiStoreConsoleModel = allaVelQueryConsoleModel;
+    public ALLAVELMapiStoreConsoleThread(A4MMapiStoreConsoleModel allaVelMapiStoreConsoleModel) => _allaVelMapiStoreConsoleModel = allaVelMapiStoreConsoleModel;
 
     /// <summary>
     /// Returns false if a process already exists or the launch throws Win32Exception.
