@@ -1737,38 +1737,38 @@ public sealed class Gui : MVVM.Base_VM
             }
 
             // UI
-            bool gotTargetExpander = true;
+            bool gotAllExpanders = true;
 
             // If any of the three expander keys is missing, InitExpanders below resets all three
             // to their defaults. A partial set from an older file is never mixed with defaults.
-            if (iniFileReader.Read("UI", "IsSourceSettingsExpandedOnStart", out bool expanded))
+            if (iniFileReader.Read("UI", "IsSourceSettingsExpandedOnStart", out bool sourceExpanded))
             {
-                IsSourceSettingsExpandedOnStart = expanded;
+                IsSourceSettingsExpandedOnStart = sourceExpanded;
             }
 
             else
             {
-                gotTargetExpander = false;
+                gotAllExpanders = false;
             }
 
-            if (iniFileReader.Read("UI", "IsTargetSettingsExpandedOnStart", out bool expanded1))
+            if (iniFileReader.Read("UI", "IsTargetSettingsExpandedOnStart", out bool targetExpanded))
             {
-                IsTargetSettingsExpandedOnStart = expanded1;
-            }
-
-            else
-            {
-                gotTargetExpander = false;
-            }
-
-            if (iniFileReader.Read("UI", "IsFilterSettingsExpandedOnStart", out bool expanded2))
-            {
-                IsFilterSettingsExpandedOnStart = expanded2;
+                IsTargetSettingsExpandedOnStart = targetExpanded;
             }
 
             else
             {
-                gotTargetExpander = false;
+                gotAllExpanders = false;
+            }
+
+            if (iniFileReader.Read("UI", "IsFilterSettingsExpandedOnStart", out bool filterExpanded))
+            {
+                IsFilterSettingsExpandedOnStart = filterExpanded;
+            }
+
+            else
+            {
+                gotAllExpanders = false;
             }
 
             if (iniFileReader.Read("UI", "CompactSessionView", out bool compactSessionView))
@@ -1777,9 +1777,9 @@ public sealed class Gui : MVVM.Base_VM
             }
 
             // Backwards compatibility.
-            if (iniFileReader.Read("UI", "darkmode", out bool themeMode))
+            if (iniFileReader.Read("UI", "darkmode", out bool darkMode))
             {
-                MainWindow_VM.Get().DarkMode = themeMode;
+                MainWindow_VM.Get().DarkMode = darkMode;
             }
 
             else if(iniFileReader.Read("UI", "thememode", typeof(ThemeMode), out Enum thememodeEnum))
@@ -1809,7 +1809,7 @@ public sealed class Gui : MVVM.Base_VM
 
             // This runs after the individual settings, so it overrides any of the three expander
             // values that were read.
-            if (gotTargetExpander == false)
+            if (gotAllExpanders == false)
             {
                 InitExpanders();
             }
@@ -1911,9 +1911,9 @@ public sealed class Gui : MVVM.Base_VM
                 SyviZaSettings_VM.Get().LastTargetMailLocation_CSV = lastTargetMailLocation_CSV;
             }
 
-            if (iniFileReader.Read("UI-Target", MailFormat.EML.ToString(), out string lastTargetMailLocation_EML00))
+            if (iniFileReader.Read("UI-Target", MailFormat.EML.ToString(), out string lastTargetMailLocation_EML))
             {
-                SyviZaSettings_VM.Get().LastTargetMailLocation_EML = lastTargetMailLocation_EML00;
+                SyviZaSettings_VM.Get().LastTargetMailLocation_EML = lastTargetMailLocation_EML;
             }
 
             if (iniFileReader.Read("UI-Target", MailFormat.HTML.ToString(), out string lastTargetMailLocation_HTML))
