@@ -250,12 +250,12 @@ namespace SyviZa.Controls
 
                 // A bracket at either end is enough to skip quoting, even if the other end has
                 // none.
-                bool transpo1 = s[0] == '(' || s[l - 1] == ')';
-                bool transpo2 = s[0] == c || s[l - 1] == c;
-                bool transpo3 = s[0] == '[' || s[l - 1] == ']';
-                bool transpo4 = s[0] == '{' || s[l - 1] == '}';
+                bool hasParenthesis = s[0] == '(' || s[l - 1] == ')';
+                bool hasQuote = s[0] == c || s[l - 1] == c;
+                bool hasBracket = s[0] == '[' || s[l - 1] == ']';
+                bool hasBrace = s[0] == '{' || s[l - 1] == '}';
 
-                if (!transpo1 && !transpo2 && !transpo3 && !transpo4)
+                if (!hasParenthesis && !hasQuote && !hasBracket && !hasBrace)
                 {
                     s = c + s + c;    // Multi-worded internal parameters with spaces need wrapping in a quote
                 }

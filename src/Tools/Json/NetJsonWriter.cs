@@ -20,13 +20,13 @@ namespace SyviZa.Tools.Json
     /// </summary>
     public string BuildJson()
     {
-      MemoryStream stream1 = new MemoryStream();
+      MemoryStream stream = new MemoryStream();
       DataContractJsonSerializer wrappedObjectSerializer = new DataContractJsonSerializer(_command.GetType());
-      wrappedObjectSerializer.WriteObject((Stream)stream1, (object)_command);
+      wrappedObjectSerializer.WriteObject((Stream)stream, (object)_command);
       // ToArray still works after the writer is done; the stream is closed only once the bytes are
       // copied.
-      byte[] bytes = stream1.ToArray();
-      stream1.Close();
+      byte[] bytes = stream.ToArray();
+      stream.Close();
       return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
     }
   }
