@@ -15,7 +15,7 @@ namespace SyviZa.Tools
       this.ExitCode = exitCode;
     }
 
-    public ExceptionEx(string paramName, int exitCode) : base(paramName)
+    public ExceptionEx(string message, int exitCode) : base(message)
     {
       this.ExitCode = exitCode;
     }

@@ -634,10 +634,10 @@ namespace SyviZa.View
                         // But we can accept the paste after removing the invalid characters from the clipboard content
                         var selectionStart = tbxProjectName.SelectionStart;
                         var selectionLength = tbxProjectName.SelectionLength;
-                        var leftPart_ = tbxProjectName.Text.Substring(0, selectionStart);
-                        leftPart_ += tbxProjectName.Text.Substring(selectionStart + selectionLength);
-                        var projectName = leftPart_.Substring(0, selectionStart) + cleanedContent;
-                        projectName += leftPart_.Substring(selectionStart);
+                        var remainingText = tbxProjectName.Text.Substring(0, selectionStart);
+                        remainingText += tbxProjectName.Text.Substring(selectionStart + selectionLength);
+                        var projectName = remainingText.Substring(0, selectionStart) + cleanedContent;
+                        projectName += remainingText.Substring(selectionStart);
 
                         // The result is cut to 64 characters, and the caret is placed after the
                         // inserted text.

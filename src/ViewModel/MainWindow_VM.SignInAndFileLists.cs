@@ -882,7 +882,7 @@ namespace SyviZa.ViewModel
 				var currentSourceGoogleV6FileName = SelectedSession.SessionSettings.SourceGoogleV6FileName;
 				// This holds the opposite side's token name. It is used below to clear both sides
 				// when the deleted token was selected on each of them.
-				var currentTargetAOAuthTokenFullFileName = isSource ? SelectedSession.SessionSettings.TargetOAuthTokenFullFileName : SelectedSession.SessionSettings.SourceOAuthTokenFullFileName;
+				var otherOAuthTokenFullFileName = isSource ? SelectedSession.SessionSettings.TargetOAuthTokenFullFileName : SelectedSession.SessionSettings.SourceOAuthTokenFullFileName;
 
 				A4MFileManager.LoadMicrosoftV6Dictionary();
 				A4MFileManager.LoadGoogleV6Dictionary();
@@ -891,12 +891,12 @@ namespace SyviZa.ViewModel
 
 				// The side being deleted is always cleared, and the other side only when it used
 				// the same file.
-				if (isSource || currentTargetAOAuthTokenFullFileName == OAuthTokenFullFileName)
+				if (isSource || otherOAuthTokenFullFileName == OAuthTokenFullFileName)
 				{
 					SessionSettingsPage.cbxSourceMailAddress.SelectedIndex = 0;
 				}
 
-				if (!isSource || currentTargetAOAuthTokenFullFileName == OAuthTokenFullFileName)
+				if (!isSource || otherOAuthTokenFullFileName == OAuthTokenFullFileName)
 				{
 					SessionSettingsPage.cbxTargetMailAddress.SelectedIndex = 0;
 				}

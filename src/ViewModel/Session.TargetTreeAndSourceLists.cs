@@ -120,7 +120,7 @@ namespace SyviZa.ViewModel
                     if (storePath != "" && storePath != "(None)")
                     {
                         Model.GetFolderTreeArgs FolderTreeArgs = new Model.GetFolderTreeArgs();
-                        int existCode = 0;
+                        int exitCode = 0;
                         try
                         {
                             if (A4MTargetFolderTreeConsoleModel == null)
@@ -165,7 +165,7 @@ namespace SyviZa.ViewModel
                         }
                         catch (Tools.ExceptionEx ex)
                         {
-                            existCode = ex.ExitCode;
+                            exitCode = ex.ExitCode;
                         }
 
                         // On cancel the method returns early, leaving the tree, cursor and console
@@ -178,7 +178,7 @@ namespace SyviZa.ViewModel
 
                         _DispatcherTimer_ShowMessageLoadingFolderTree_Stop();
 
-                        if (existCode == 0 && FolderTreeArgs != null)
+                        if (exitCode == 0 && FolderTreeArgs != null)
                         {
                             if (FolderTreeArgs.Result != null && FolderTreeArgs.Result.Folders.Count > 0)
                             {
@@ -504,7 +504,7 @@ namespace SyviZa.ViewModel
                     A4MSourceNamespaceConsoleModel.SetCacheTempRoot(SyviZaSettings_VM.Get().CacheFolder, SyviZaSettings_VM.Get().TempFolder);
 
                     Model.GetNamespaceArgs getNamespaceArgs = new Model.GetNamespaceArgs();
-                    int existCode = 0;
+                    int exitCode = 0;
                     try
                     {
                         SourceNamespacesCursor = Cursors.Wait;
@@ -512,7 +512,7 @@ namespace SyviZa.ViewModel
                     }
                     catch (Tools.ExceptionEx ex)
                     {
-                        existCode = ex.ExitCode;
+                        exitCode = ex.ExitCode;
                     }
 
                     if (exBackgroundWorker.StopProcess)
@@ -521,7 +521,7 @@ namespace SyviZa.ViewModel
                         return;
                     }
 
-                    if (existCode == 0 && getNamespaceArgs != null)
+                    if (exitCode == 0 && getNamespaceArgs != null)
                     {
                         // The localized default namespace is always the first entry, and empty
                         // names from the console are dropped.
@@ -826,7 +826,7 @@ namespace SyviZa.ViewModel
                         A4MSourceMapiProfileConsoleModel.SetCacheTempRoot(SyviZaSettings_VM.Get().CacheFolder, SyviZaSettings_VM.Get().TempFolder);
 
                         Model.GetMapiProfilesArgs getMapiProfilesArgs = new Model.GetMapiProfilesArgs();
-                        int existCode = 0;
+                        int exitCode = 0;
                         try
                         {
                             SourceMapiProfilesCursor = Cursors.Wait;
@@ -834,7 +834,7 @@ namespace SyviZa.ViewModel
                         }
                         catch (Tools.ExceptionEx ex)
                         {
-                            existCode = ex.ExitCode;
+                            exitCode = ex.ExitCode;
                         }
 
                         // On cancel the list and the loaded flag are left untouched, so a later
@@ -853,7 +853,7 @@ namespace SyviZa.ViewModel
                             return;
                         }
 
-                        if (existCode == 0 && getMapiProfilesArgs != null)
+                        if (exitCode == 0 && getMapiProfilesArgs != null)
                         {
                             // Add the entry for the default MAPI profile.
                             sourceMapiProfiles.Add(App.Localized["strDefaultMapiProfile"] ?? "");

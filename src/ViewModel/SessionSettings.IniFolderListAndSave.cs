@@ -40,7 +40,7 @@ namespace SyviZa.ViewModel
         public bool SaveSessionIniFile(bool force = false,
                                        bool resetFilterFolderList = false)
         {
-            bool _flag = true;
+            bool _saved = true;
             if (IsModified | force)
             {
                 _session.RemoveSessionNameErrorDescription();
@@ -62,19 +62,19 @@ namespace SyviZa.ViewModel
                     _iniFileReaderWriter.ReadSettingsIniFile();
                     _MergeIniFileLines(_iniFileReaderWriter);
                     _InsertFilterFolderList(_iniFileReaderWriter, resetFilterFolderList);
-                    _flag = _iniFileReaderWriter.WriteFile(force);
-                    if (_flag)
+                    _saved = _iniFileReaderWriter.WriteFile(force);
+                    if (_saved)
                         IsModified = false;
                 }
                 catch (Exception e)
                 {
                     // Any failure returns false, leaves IsModified set, and shows the exception
                     // message on the session.
-                    _flag = false;
+                    _saved = false;
                     _session.ShowSessionNameErrorDescription(e.Message);
                 }
             }
-            return _flag;
+            return _saved;
         }
     }
 }
