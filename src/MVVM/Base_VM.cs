@@ -53,9 +53,9 @@ namespace MVVM
         /// Uses the argument's runtime type, so the names raised come from that object, not
         /// necessarily this one.
         /// </summary>
-        protected virtual void NotifyPropertyChangedAll(object inOjbect)
+        protected virtual void NotifyPropertyChangedAll(object inObject)
         {
-            foreach (var x in inOjbect.GetType().GetProperties())
+            foreach (var x in inObject.GetType().GetProperties())
                 NotifyPropertyChanged(x.Name);
         }
 

@@ -279,7 +279,7 @@ namespace SyviZa.Model
         _gotCheckAppUpdateArgs = false;
         int timeout = 0;
         // 2000 polls of 10 ms each, about 20 seconds before giving up.
-        int timeoutTreshSholdInCentiseconds = 2000;
+        int timeoutThresholdInCentiseconds = 2000;
 
         A4MCommandCheckAppUpdate commandCheckAppUpdate = new A4MCommandCheckAppUpdate() {
           Command = "CheckAppUpdate",
@@ -289,7 +289,7 @@ namespace SyviZa.Model
         var command = new NetJsonWriter(commandCheckAppUpdate);
         _A4MCheckAppUpdateConsoleModel.WriteLineIntoUTF8StandardInput(command.BuildJson());
 
-        while (!_gotCheckAppUpdateArgs && timeout < timeoutTreshSholdInCentiseconds)
+        while (!_gotCheckAppUpdateArgs && timeout < timeoutThresholdInCentiseconds)
         {
           timeout++;
           System.Threading.Thread.Sleep(10);
@@ -302,7 +302,7 @@ namespace SyviZa.Model
         IsBusy = false;
         // A timeout returns null, but so does an app close that happens after the reply arrives
         // only if the count hit the limit exactly.
-        if (timeout == timeoutTreshSholdInCentiseconds)
+        if (timeout == timeoutThresholdInCentiseconds)
         {
           return null;
         }

@@ -175,7 +175,7 @@ namespace SyviZa.Model
         _gotSetCacheTempRoot = false;
         int timeout = 0;
         // 100 polls of 10 ms, about 1 second.
-        int timeoutTreshSholdInCentiseconds = 100;
+        int timeoutThresholdInCentiseconds = 100;
 
         A4MCommandSetCacheTempRoot commandSetCacheTempRoot = new A4MCommandSetCacheTempRoot
         {
@@ -187,13 +187,13 @@ namespace SyviZa.Model
         var command = new NetJsonWriter(commandSetCacheTempRoot);
         WriteLineIntoUTF8StandardInput(command.BuildJson());
 
-        while (!_gotSetCacheTempRoot && timeout < timeoutTreshSholdInCentiseconds)
+        while (!_gotSetCacheTempRoot && timeout < timeoutThresholdInCentiseconds)
         {
           timeout++;
           System.Threading.Thread.Sleep(10);
         }
         // Null means no reply within the limit.
-        if (timeout == timeoutTreshSholdInCentiseconds)
+        if (timeout == timeoutThresholdInCentiseconds)
         {
           return null;
         }

@@ -234,14 +234,14 @@ namespace SyviZa.ViewModel
                     A4MSessionConsoleModel.ErrorOccured += A4MSessionConsoleModel_ErrorOccured;
                     A4MSessionConsoleModel.ProcessExitCode += A4MSessionConsoleModel_ProcessExitCode;
                     // Outlook is involved if either the source or the target format is MAPI.
-                    bool isOutlookSettng = MailFormatHelper.IsMapiFormat(_sessionSettings.SourceMailFormat, SessionSettings.SourceHasOutlookOption) ||
+                    bool isOutlookSetting = MailFormatHelper.IsMapiFormat(_sessionSettings.SourceMailFormat, SessionSettings.SourceHasOutlookOption) ||
                         MailFormatHelper.IsMapiFormat(_sessionSettings.TargetMailFormat, SessionSettings.TargetHasOutlookOption);
                     // A 32-bit OS always runs in 32-bit mode. For MAPI formats the bitness follows
                     // the installed Outlook. Otherwise it follows the user's 64-bit setting.
                     bool run64Mode = false;
                     if (_mainWindow_VM.Is64BitOS)
                     {
-                        if (isOutlookSettng)
+                        if (isOutlookSetting)
                         {
                             if (App.IsOutlook64Installed)
                             {
