@@ -247,7 +247,7 @@ namespace SyviZa.View
         public void SortLeftEmailFields()
         {
             System.Windows.Data.CollectionViewSource.
-                GetDefaultView(lvLeftEmailFields.ItemsSource as System.Collections.IEnumerable).SortDescriptions.Add
+                GetDefaultView(lvLeftEmailFields.ItemsSource).SortDescriptions.Add
                     (new System.ComponentModel.SortDescription("Name",
                         System.ComponentModel.ListSortDirection.Ascending));
         }
@@ -255,14 +255,14 @@ namespace SyviZa.View
         private void _RefreshLeftEmailFields()
         {
             System.Windows.Data.CollectionViewSource.
-                GetDefaultView(lvLeftEmailFields.ItemsSource as System.Collections.IEnumerable).
+                GetDefaultView(lvLeftEmailFields.ItemsSource).
                 Refresh();
         }
 
         private void _RefreshRightEmailFields()
         {
             System.Windows.Data.CollectionViewSource.
-                GetDefaultView(lvRightEmailFields.ItemsSource as System.Collections.IEnumerable).
+                GetDefaultView(lvRightEmailFields.ItemsSource).
                 Refresh();
         }
         /// <summary>

@@ -114,7 +114,7 @@ namespace SyviZa.View
 
 			_homePage_VM.MainWindow_VM.SetSelectedPage("HomePage");
 			// Registers this page with the navigator; -1 is passed as the last argument.
-			Navigator.Get().Add((Page)this, _homePage_VM.MainWindow_VM.SelectedSession, -1);
+			Navigator.Get().Add(this, _homePage_VM.MainWindow_VM.SelectedSession, -1);
 			// The session list state is saved here and restored in HomePage_Unloaded, so the home
 			// page hides the list without losing the user's choice.
 			_homePage_VM.MainWindow_VM.SavSessionListIsOpen = _homePage_VM.MainWindow_VM.SessionListIsOpen;

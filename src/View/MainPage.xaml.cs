@@ -85,7 +85,7 @@ namespace SyviZa.View
         // All three handlers must be declared before any is assigned so each lambda can
         // unsubscribe the others; every exit path removes all window hooks so none outlive one
         // press.
-        lostCaptureHandler = (MouseEventHandler)((s, ev) =>
+        lostCaptureHandler = (s, ev) =>
         {
           Mouse.OverrideCursor = null;
           draggedItem.LostMouseCapture -= lostCaptureHandler;
@@ -95,9 +95,9 @@ namespace SyviZa.View
             window.PreviewMouseLeftButtonUp -= cancelHandler;
             window.PreviewMouseRightButtonDown -= cancelHandler;
           }
-        });
+        };
 
-        moveHandler = (MouseEventHandler)((s, ev) =>
+        moveHandler = (s, ev) =>
         {
           Point pos = ev.GetPosition(draggedItem);
           // The drag threshold is checked per axis against SystemParameters so small jitter during
@@ -111,9 +111,9 @@ namespace SyviZa.View
             if (Mouse.Captured != draggedItem)
               Mouse.Capture(draggedItem);
           }
-        });
+        };
 
-        cancelHandler = (MouseButtonEventHandler)((s, ev) =>
+        cancelHandler = (s, ev) =>
         {
           // With capture held, releasing it raises LostMouseCapture, whose handler does the
           // cleanup; without capture that event never fires, so the same cleanup runs here
@@ -131,7 +131,7 @@ namespace SyviZa.View
               window.PreviewMouseRightButtonDown -= cancelHandler;
             }
           }
-        });
+        };
 
         draggedItem.LostMouseCapture += lostCaptureHandler;
         if (window != null)

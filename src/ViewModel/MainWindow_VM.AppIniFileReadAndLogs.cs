@@ -256,7 +256,7 @@ namespace SyviZa.ViewModel
                 // bValue still holds the result of the SmartCaseDetection read here; when the key
                 // is missing it is the value left by the failed Read, not the false assigned just
                 // above, so CaseDetection and SmartCaseDetection can disagree.
-                SyviZaSettings_VM.Get().CaseDetection = (CaseDetection)(bValue ? CaseDetection.Auto : CaseDetection.Ignore);
+                SyviZaSettings_VM.Get().CaseDetection = bValue ? CaseDetection.Auto : CaseDetection.Ignore;
 
                 if (iniFileReader.Read("Filter", "Tokenization", out bValue))
                 {

@@ -467,7 +467,7 @@ namespace SyviZa.ViewModel
 				// Below 1,000 the value is whole and labelled "bytes/s".
 				SizeUnit sizeUnit = GetSizeUnit(_bytesPerSecond);
 				int unitIndex = (int)sizeUnit;
-				double bytesPerSecond = (double)_bytesPerSecond / (Math.Pow(1000, unitIndex));
+				double bytesPerSecond = _bytesPerSecond / (Math.Pow(1000, unitIndex));
 
 				string frmtDec = ((int)sizeUnit == 0) ? "N0" : "N2";
 				string unitDesc = ((int)sizeUnit == 0) ? "bytes" : sizeUnit.ToString();

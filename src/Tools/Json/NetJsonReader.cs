@@ -20,9 +20,8 @@ namespace SyviZa.Tools.Json
       DataContractJsonSerializer p = new DataContractJsonSerializer(o.GetType());
       try
       {
-        // The cast is needed because the parameter is untyped; callers cast the result back with
-        // "as".
-        o = (object)p.ReadObject(ms);
+        // The parameter is untyped; callers cast the result back with "as".
+        o = p.ReadObject(ms);
       }
       catch (Exception)
       {

@@ -22,7 +22,7 @@ namespace SyviZa.Tools.Json
     {
       MemoryStream stream = new MemoryStream();
       DataContractJsonSerializer wrappedObjectSerializer = new DataContractJsonSerializer(_command.GetType());
-      wrappedObjectSerializer.WriteObject((Stream)stream, (object)_command);
+      wrappedObjectSerializer.WriteObject(stream, _command);
       // ToArray still works after the writer is done; the stream is closed only once the bytes are
       // copied.
       byte[] bytes = stream.ToArray();
