@@ -375,8 +375,7 @@ namespace SyviZa.Controls
         public SearchOperator FindSearchOperator(string displayName)
         {
             List<SearchOperator> operatorList = new List<SearchOperator>( SearchOperators.Values );
-            SearchOperator searchOperator = operatorList.Find( x => x.DisplayName == displayName );
-            return searchOperator;
+            return operatorList.Find( x => x.DisplayName == displayName );
         }
 
         /// <summary>
