@@ -33,7 +33,7 @@ namespace SyviZa.View
 
       // Watchdog: clears the external drop line if no further DragOver arrives.
       // Starts in _SetExternalDropLine and stops when the line is cleared.
-      _dropLineWatchdog = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(400) };
+      _dropLineWatchdog = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(UiConstants.DropLineWatchdogMs) };
       _dropLineWatchdog.Tick += _DropLineWatchdog_Tick;
     }
 

@@ -919,7 +919,7 @@ namespace SyviZa.ViewModel
                         EnsureSelectedSessionVisible();
                     }));
                     
-                    _ShowStatusBarMessage("Import completed successfully", 8, false);
+                    _ShowStatusBarMessage("Import completed successfully", UiConstants.StatusBarInfoMessageDurationSeconds, false);
                 }
             }
             finally

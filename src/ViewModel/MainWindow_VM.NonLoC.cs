@@ -895,7 +895,7 @@ namespace SyviZa.ViewModel
                         RefreshSessionListCommandsEnabled();
                         if (AreSessionListCommandsBlockedByRunAllGraying)
                         {
-                            _ShowStatusBarMessage($"Some commands are unavailable during {RunAllButtonLabel}", 8);
+                            _ShowStatusBarMessage($"Some commands are unavailable during {RunAllButtonLabel}", UiConstants.StatusBarInfoMessageDurationSeconds);
                             _runAllHintShowing = true;
                         }
                     }

@@ -99,7 +99,7 @@ namespace SyviZa.ViewModel
 		{
 			// The pane index cycles through 0 to 4. From 4 it wraps to 0, which is the session
 			// list.
-			_f6PaneIndex = (_f6PaneIndex + 1) % 5;
+			_f6PaneIndex = (_f6PaneIndex + 1) % UiConstants.F6PaneCount;
 			NavigateToF6Pane(_f6PaneIndex);
 		}
 
@@ -110,7 +110,7 @@ namespace SyviZa.ViewModel
 		{
 			// Adding 5 keeps the operand from going negative. From 0 the result is (0 + 4) % 5,
 			// which gives 4, the left bar.
-			_f6PaneIndex = (_f6PaneIndex + 5 - 1) % 5; // +5 to avoid negative modulo
+			_f6PaneIndex = (_f6PaneIndex + UiConstants.F6PaneCount - 1) % UiConstants.F6PaneCount; // +5 to avoid negative modulo
 			NavigateToF6Pane(_f6PaneIndex);
 		}
 
@@ -851,7 +851,7 @@ namespace SyviZa.ViewModel
 			_runAllHintShowing = false;
 			// Longer messages stay up twice as long. With the default of 4 seconds, a 41-character
 			// message stays for 8 seconds.
-			if (message != null && message.Length > 40)
+			if (message != null && message.Length > UiConstants.StatusBarLongMessageThreshold)
 				durationSeconds *= 2;
 			// A running background message is paused rather than dropped. Its remaining time is
 			// captured from the expiry so it can be resumed after this foreground message ends. If
@@ -952,11 +952,11 @@ namespace SyviZa.ViewModel
 			// more gives 60 seconds.
 			int count = Gui.Get().F1HintDisplayCount;
 			bool isFirstLaunch = count == 0;
-			bool isLongPhase = count >= 1 && count < 6;
+			bool isLongPhase = count >= 1 && count < UiConstants.F1HintMaxDisplays;
 
 			// The counter stops at 6 once the last phase is reached, so the settings file is no
 			// longer rewritten on every launch.
-			if (count < 6)
+			if (count < UiConstants.F1HintMaxDisplays)
 			{
 				Gui.Get().F1HintDisplayCount = count + 1;
 				Gui.Get().SaveGuiIniFile();
@@ -965,7 +965,7 @@ namespace SyviZa.ViewModel
 			// This timer is created on the current thread's dispatcher, so its Tick runs on that
 			// thread. The hint appears 2 seconds later.
 			_dispatcherTimer_F1Hint = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher.CurrentDispatcher);
-			_dispatcherTimer_F1Hint.Interval = TimeSpan.FromMilliseconds(2000);
+			_dispatcherTimer_F1Hint.Interval = TimeSpan.FromMilliseconds(UiConstants.F1HintDelayMs);
 			_dispatcherTimer_F1Hint.Tick += (s, _) =>
 			{
 				// The timer is stopped on its first tick, so the hint is shown only once per call.
@@ -973,9 +973,9 @@ namespace SyviZa.ViewModel
 				if (isFirstLaunch)
 					_ShowStatusBarBackground("F1 for context-sensitive help", highlighted: true);
 				else if (isLongPhase)
-					_ShowStatusBarBackground("F1 for context-sensitive help", highlighted: true, durationSeconds: 90);
+					_ShowStatusBarBackground("F1 for context-sensitive help", highlighted: true, durationSeconds: UiConstants.F1HintTimedDurationSeconds);
 				else
-					_ShowStatusBarBackground("F1 for context-sensitive help", highlighted: true, durationSeconds: 60);
+					_ShowStatusBarBackground("F1 for context-sensitive help", highlighted: true, durationSeconds: UiConstants.F1HintDurationSeconds);
 			};
 			_dispatcherTimer_F1Hint.Start();
 		}

@@ -556,7 +556,7 @@ namespace SyviZa.ViewModel
 
             _dispatcherTimer_StatusBarBackgroundResume =
                 new DispatcherTimer(DispatcherPriority.Background, Dispatcher.CurrentDispatcher)
-                { Interval = TimeSpan.FromMilliseconds(800) };
+                { Interval = TimeSpan.FromMilliseconds(UiConstants.StatusBarBackgroundResumeDelayMs) };
             _dispatcherTimer_StatusBarBackgroundResume.Tick += (s, e) =>
             {
                 _dispatcherTimer_StatusBarBackgroundResume.Stop();
@@ -565,7 +565,7 @@ namespace SyviZa.ViewModel
 
             _dispatcherTimer_StatusBarMessageShow =
                 new DispatcherTimer(DispatcherPriority.Background, Dispatcher.CurrentDispatcher)
-                { Interval = TimeSpan.FromMilliseconds(800) };
+                { Interval = TimeSpan.FromMilliseconds(UiConstants.StatusBarMessageShowDelayMs) };
             // Applies a deferred message 800 ms after it was queued. The hide timer's interval is
             // then set to the pending duration, for example 10 for a 10-second message, instead of
             // the default 4 seconds.

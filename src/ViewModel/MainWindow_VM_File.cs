@@ -133,7 +133,7 @@ namespace SyviZa.ViewModel
                 // is left unchanged.
                 Session.WriteSessionDescription(destFilePath, templateDescription);
 
-                _ShowStatusBarMessage("Template saved", 8);
+                _ShowStatusBarMessage("Template saved", UiConstants.StatusBarInfoMessageDurationSeconds);
             }
             catch (Exception ex)
             {
@@ -362,7 +362,7 @@ namespace SyviZa.ViewModel
                 }
                 else
                 {
-                    _ShowStatusBarMessage("Project duplication cancelled", 8);
+                    _ShowStatusBarMessage("Project duplication cancelled", UiConstants.StatusBarInfoMessageDurationSeconds);
                 }
                 return;
             }
@@ -372,7 +372,7 @@ namespace SyviZa.ViewModel
             if (openAfterDuplicate)
                 OpenProject(destFolder);
 
-            _ShowStatusBarMessage("Project duplicated successfully", 8);
+            _ShowStatusBarMessage("Project duplicated successfully", UiConstants.StatusBarInfoMessageDurationSeconds);
         }
 
         // ********************************************************************
@@ -540,7 +540,7 @@ namespace SyviZa.ViewModel
                 {
                     copiedBytes += bytes;
 
-                    if (!showProgress && sw.ElapsedMilliseconds >= 500)
+                    if (!showProgress && sw.ElapsedMilliseconds >= UiConstants.DuplicateProgressBarShowAfterMs)
                         ensureProgressShown();
 
                     if (!showProgress) return;
@@ -569,7 +569,7 @@ namespace SyviZa.ViewModel
                     // App.DoEvents runs at most every 100 ms. This keeps the UI responsive, lets
                     // the Escape handler and the cancel button run, and stops pumping from slowing
                     // the copy.
-                    if (uiPumpSw.ElapsedMilliseconds >= 100)
+                    if (uiPumpSw.ElapsedMilliseconds >= UiConstants.DuplicateCopyUiPumpIntervalMs)
                     {
                         App.DoEvents();
                         uiPumpSw.Restart();
