@@ -110,7 +110,7 @@ namespace SyviZa.ViewModel
 		{
 			// Adding 5 keeps the operand from going negative. From 0 the result is (0 + 4) % 5,
 			// which gives 4, the left bar.
-			_f6PaneIndex = (_f6PaneIndex + UiConstants.F6PaneCount - 1) % UiConstants.F6PaneCount; // +5 to avoid negative modulo
+			_f6PaneIndex = (_f6PaneIndex + UiConstants.F6PaneCount - 1) % UiConstants.F6PaneCount; // adding the pane count avoids a negative modulo
 			NavigateToF6Pane(_f6PaneIndex);
 		}
 
