@@ -161,9 +161,7 @@ namespace SyviZa.Model
             Command = "GetMapiStores",
             Profile = MapiProfile
           });
-        // This writes through the process's own StandardInput, not the UTF-8 writer the other
-        // requests use.
-        _processA4MConsole.StandardInput.WriteLine(netJsonWriter.BuildJson());
+        WriteLineIntoUTF8StandardInput(netJsonWriter.BuildJson());
         while (!_gotMapiStores && i < max)
         {
           ++i;
