@@ -71,8 +71,8 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// Both "No limit" spellings map to _0K here, not to NoLimit. Unknown text, including
-        /// "32K", yields _32K.
+        /// The empty text written for NoLimit reads back as NoLimit. Both "No limit" spellings map
+        /// to _0K here, not to NoLimit. Unknown text, including "32K", yields _32K.
         /// </summary>
         public static MinImageSize ConvertStringToMinImageSize(string strMinImageSize)
         {
@@ -86,6 +86,7 @@ namespace SyviZa.ViewModel
                 "128K" => MinImageSize._128K,
                 "256K" => MinImageSize._256K,
                 "No limit" or "No Limit" => MinImageSize._0K,
+                NO_LIMIT_STR_CC => MinImageSize.NoLimit,
                 _ => MinImageSize._32K
             };
         }

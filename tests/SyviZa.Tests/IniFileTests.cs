@@ -78,6 +78,10 @@ namespace SyviZa.Tests
             {
                 Assert.Equal(size, EnumIniConverter.ConvertStringToMaxSearchSize(size.ConvertMaxSearchSizeToString()));
             }
+            foreach (MinImageSize size in Enum.GetValues<MinImageSize>())
+            {
+                Assert.Equal(size, EnumIniConverter.ConvertStringToMinImageSize(size.ConvertMinImageSizeToString()));
+            }
             foreach (LimitPstFileSize size in Enum.GetValues<LimitPstFileSize>())
             {
                 Assert.Equal(size, EnumIniConverter.ConvertStringToLimitPstFileSize(size.ConvertLimitPstFileSizeToString()));
