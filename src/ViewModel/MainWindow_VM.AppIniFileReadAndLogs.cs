@@ -727,8 +727,8 @@ namespace SyviZa.ViewModel
         }
 
         /// <summary>
-        /// With clearLog false the raw list is not cleared first; a missing file then leaves both
-        /// lists untouched.
+        /// With clearLog false the raw and displayed lists are not cleared first; a missing file
+        /// then leaves both lists untouched.
         /// </summary>
         public void ReloadErrorLog(bool clearLog = true)
         {
@@ -741,6 +741,7 @@ namespace SyviZa.ViewModel
                     if (clearLog)
                     {
                         _errorLogFile_Lines.Clear();
+                        ErrorLogLines.Clear();
                     }
 
                     string logFilePath = SelectedSession.ErrorLogFilePath;
