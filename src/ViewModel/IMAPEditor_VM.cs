@@ -245,9 +245,9 @@ namespace SyviZa.ViewModel
 
 
     /// <summary>
-    /// Does nothing without an email address. An empty password keeps the current SecuredPassword.
-    /// Otherwise the password is stored as given when there is an expiry date, or encrypted (true)
-    /// when there is none.
+    /// Does nothing without an email address. An empty password keeps the current SecuredPassword,
+    /// which a load without an expiry date holds decrypted. The password is stored as given when
+    /// there is an expiry date, or encrypted (true) when there is none.
     /// </summary>
     public void SaveIMAPFile(string password = "")
     {
@@ -268,13 +268,14 @@ namespace SyviZa.ViewModel
         this.LastImapFilePath = Path.Combine(App.ImapFilesFolderPath, thisImapFileName);
         IniFileWriter iniFile = new IniFileWriter(this.LastImapFilePath);
 
-        if (password != "")
+        string newPassword = password != "" ? password : this.SecuredPassword;
+        if (!string.IsNullOrEmpty(newPassword))
         {
           if (_hasExpiryDate)
-            this.SecuredPassword = password;
+            this.SecuredPassword = newPassword;
           else
           {
-            var ret = A4MQueryConsoleModel.Get().StringEncryptDecrypt(true, password);
+            var ret = A4MQueryConsoleModel.Get().StringEncryptDecrypt(true, newPassword);
             // On a non-zero error code, the previous SecuredPassword is written unchanged.
             if (ret.ErrorCode == 0)
               this.SecuredPassword = ret.Result;
