@@ -247,7 +247,9 @@ namespace SyviZa.ViewModel
     /// <summary>
     /// Does nothing without an email address. An empty password keeps the current SecuredPassword,
     /// which a load without an expiry date holds decrypted. The password is stored as given when
-    /// there is an expiry date, or encrypted (true) when there is none.
+    /// there is an expiry date, or encrypted (true) when there is none. When the file can't be
+    /// written, LastImapFilePath and ImapFileToDelete are cleared, so the caller neither selects it
+    /// nor deletes the file it was to replace.
     /// </summary>
     public void SaveIMAPFile(string password = "")
     {
@@ -340,7 +342,12 @@ namespace SyviZa.ViewModel
 
         // The file is written with inUtf8 set to false.
         bool inUtf8 = false;
-        iniFile.WriteFile(inUtf8);
+        if (iniFile.WriteFile(inUtf8) != 0)
+        {
+          this.LastImapFilePath = null;
+          this.ImapFileToDelete = null;
+          return;
+        }
 
         // This concatenation uses the password argument, not SecuredPassword. IsModified becomes
         // true when it differs from the last snapshot, and it then becomes the new snapshot.
@@ -355,6 +362,8 @@ namespace SyviZa.ViewModel
       }
       catch
       {
+        this.LastImapFilePath = null;
+        this.ImapFileToDelete = null;
       }
     }
 
