@@ -815,7 +815,8 @@ public sealed class Gui : MVVM.Base_VM
                     lineIndex = iniFileReaderWriter.FindFullKey("ui-source.diskimage", 0);
 
                     // An absent key is added only when it has a value. A present key whose value
-                    // is now empty is marked SKIP, so empty paths are never stored.
+                    // is now empty is marked SKIP, so empty paths are never stored; otherwise it
+                    // takes the current value.
                     if (lineIndex < 0)
                     {
                         if (!String.IsNullOrEmpty(SyviZaSettings_VM.Get().LastSourceMailLocation_DiskImage))
@@ -830,6 +831,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (String.IsNullOrEmpty(SyviZaSettings_VM.Get().LastSourceMailLocation_DiskImage))
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_DiskImage);
                         }
                     }
 
@@ -851,6 +858,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_EML);
+                        }
                     }
 
 
@@ -870,6 +883,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_EMLX == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_EMLX);
                         }
                     }
 
@@ -891,6 +910,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_GoogleVault);
+                        }
                     }
 
 
@@ -910,6 +935,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_Maildir == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Maildir);
                         }
                     }
                     
@@ -933,6 +964,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Msg);
+                        }
                     }
 
 
@@ -952,6 +989,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_PST == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_PST);
                         }
                     }
 
@@ -973,6 +1016,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Mbox);
+                        }
                     }
 
 
@@ -992,6 +1041,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_Mimecast == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Mimecast);
                         }
                     }
 
@@ -1013,6 +1068,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Msg);
+                        }
                     }
 
                     
@@ -1032,6 +1093,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_OLM == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_OLM);
                         }
                     }
 
@@ -1053,6 +1120,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_OST);
+                        }
                     }
 
 
@@ -1072,6 +1145,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_OtherFormat == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_OtherFormat);
                         }
                     }
 
@@ -1093,6 +1172,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Proofpoint);
+                        }
                     }
 
                     lineIndex = iniFileReaderWriter.FindFullKey("ui-source.ost", 0);
@@ -1111,6 +1196,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_OST == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_OST);
                         }
                     }
                     
@@ -1132,6 +1223,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_OtherFormat);
+                        }
                     }
 
 
@@ -1151,6 +1248,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_SeaMonkey == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_SeaMonkey);
                         }
                     }
                     
@@ -1172,6 +1275,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Takeout);
+                        }
                     }
 
                     
@@ -1191,6 +1300,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastSourceMailLocation_Thunderbird == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastSourceMailLocation_Thunderbird);
                         }
                     }
                 }
@@ -1266,6 +1381,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_CSV);
+                        }
                     }
 
 
@@ -1285,6 +1406,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_EML == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_EML);
                         }
                     }
 
@@ -1306,6 +1433,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_HTML);
+                        }
                     }
 
 
@@ -1325,6 +1458,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_IMAP == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_IMAP);
                         }
                     }
 
@@ -1346,6 +1485,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_MAPI);
+                        }
                     }
                     
 
@@ -1365,6 +1510,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_Mbox == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_Mbox);
                         }
                     }
 
@@ -1386,6 +1537,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_Msg);
+                        }
                     }
 
 
@@ -1405,6 +1562,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_PDF == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_PDF);
                         }
                     }
 
@@ -1426,6 +1589,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_PlainText);
+                        }
                     }
 
 
@@ -1445,6 +1614,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_SeaMonkey == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_SeaMonkey);
                         }
                     }
 
@@ -1466,6 +1641,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_TSV);
+                        }
                     }
 
 
@@ -1486,6 +1667,12 @@ public sealed class Gui : MVVM.Base_VM
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
                         }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_Thunderbird);
+                        }
                     }
 
 
@@ -1505,6 +1692,12 @@ public sealed class Gui : MVVM.Base_VM
                         if (SyviZaSettings_VM.Get().LastTargetMailLocation_XML == "")
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_XML);
                         }
                     }
                 }
@@ -1568,8 +1761,8 @@ public sealed class Gui : MVVM.Base_VM
 
                     else
                     {
-                        // Here, unlike UI-Source and UI-Target, an existing key is also updated to
-                        // the current value when it is not empty.
+                        // As in UI-Source and UI-Target, an existing key is also updated to the
+                        // current value when it is not empty.
                         if (String.IsNullOrEmpty(ProjectSettings_VM.Get().LastAiPromptsLocation))
                         {
                             iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
