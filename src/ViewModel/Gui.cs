@@ -1332,6 +1332,7 @@ public sealed class Gui : MVVM.Base_VM
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_EML != "") ||
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_HTML != "") ||
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_IMAP != "") ||
+                    !String.IsNullOrEmpty(SyviZaSettings_VM.Get().LastTargetMailLocation_JSON) ||
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_MAPI != "") ||
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_Mbox != "") ||
                     (SyviZaSettings_VM.Get().LastTargetMailLocation_Msg != "") ||
@@ -1468,6 +1469,32 @@ public sealed class Gui : MVVM.Base_VM
                     }
 
                     
+                    lineIndex = iniFileReaderWriter.FindFullKey("ui-target.json", 0);
+
+                    if (lineIndex < 0)
+                    {
+                        if (!String.IsNullOrEmpty(SyviZaSettings_VM.Get().LastTargetMailLocation_JSON))
+                        {
+                            iniFileReaderWriter.InsertLine(++lastLine, "ui-target.json", "JSON",
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_JSON);
+                        }
+                    }
+
+                    else
+                    {
+                        if (String.IsNullOrEmpty(SyviZaSettings_VM.Get().LastTargetMailLocation_JSON))
+                        {
+                            iniFileReaderWriter.ModifyType(lineIndex, LINE_TYPE.SKIP);
+                        }
+
+                        else
+                        {
+                            iniFileReaderWriter.ModifyValue(lineIndex,
+                                SyviZaSettings_VM.Get().LastTargetMailLocation_JSON);
+                        }
+                    }
+
+
                     lineIndex = iniFileReaderWriter.FindFullKey("ui-target.mapi", 0);
 
                     if (lineIndex < 0)
@@ -2119,7 +2146,6 @@ public sealed class Gui : MVVM.Base_VM
                 SyviZaSettings_VM.Get().LastTargetMailLocation_IMAP = lastTargetMailLocation_IMAP;
             }
 
-            // JSON is read here although the merge writes no JSON key.
             if (iniFileReader.Read("UI-Target", MailFormat.JSON.ToString(), out string lastTargetMailLocation_JSON))
             {
                 SyviZaSettings_VM.Get().LastTargetMailLocation_JSON = lastTargetMailLocation_JSON;
