@@ -41,7 +41,8 @@ namespace SyviZa.Model
 
         /// <summary>
         /// Status is set to Started even when Process.Start throws. The process reference then
-        /// stays null, and the reader threads fail when they use it.
+        /// stays null, so the model's Run fails on it before any reader thread starts, and the
+        /// session that called Run marks itself FailedAtStart.
         /// </summary>
         public void Init(bool use64)
         {
